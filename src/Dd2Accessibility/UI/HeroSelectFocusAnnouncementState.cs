@@ -1,0 +1,21 @@
+namespace Dd2Accessibility.UI
+{
+    /// <summary>
+    /// One duplicate filter shared by the hero card announcer and the control announcer on the hero
+    /// select screen.
+    /// </summary>
+    public static class HeroSelectFocusAnnouncementState
+    {
+        private static readonly global::Accessibility.L Tracker = new global::Accessibility.L();
+
+        public static bool ShouldAnnounce(int focusId, string text)
+        {
+            return Tracker.A(focusId, text);
+        }
+
+        public static void Reset()
+        {
+            Tracker.A();
+        }
+    }
+}
