@@ -309,7 +309,7 @@ internal static class EmbarkNavigator2
         if (skillButton != null
             && skillButton.GetComponentInParent<EmbarkRelationshipBtnBhv>(true) != null)
         {
-            return Dd2CharacterSheetButtonController.BuildDescription(skillButton);
+            return WhatTextResolver.GetText(skillButton);
         }
 
         EmbarkRelationshipBtnBhv relationshipButton = source.GetComponentInParent<EmbarkRelationshipBtnBhv>(true);
@@ -705,7 +705,7 @@ internal static class EmbarkNavigator2
 
     private static void AnnounceSelectable(Selectable selectable)
     {
-        string description = Dd2CharacterSheetButtonController.BuildDescription(
+        string description = WhatTextResolver.GetText(
             selectable == null ? null : selectable.GetComponent<CharacterSheetSkillButtonBhv>());
         if (!string.IsNullOrWhiteSpace(description))
             ScreenReaderService.Say(description);

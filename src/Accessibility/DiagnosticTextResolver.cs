@@ -416,7 +416,7 @@ namespace Accessibility
 
         private static string GetComponentPath(Transform transform)
         {
-            return TransformPathUtility.GetPath(transform);
+            return TransformPaths.GetPath(transform);
         }
     }
 
@@ -732,7 +732,7 @@ namespace Accessibility
 
         private static string GetComponentPath(Transform transform)
         {
-            return TransformPathUtility.GetPath(transform);
+            return TransformPaths.GetPath(transform);
         }
     }
 }

@@ -133,7 +133,7 @@ namespace Accessibility
                 return;
             }
 
-            InventoryNavigator.ClearLeftSlot();
+            KingdomAccessibility.InventoryNavigator.ClearLeftSlot();
             GameObject cardPanel = ReadField<GameObject>(CardPanelField, widget, StringTable.CardPanelFieldName());
             if (cardPanel == null)
             {
@@ -168,7 +168,7 @@ namespace Accessibility
         {
             activeWidgetId = 0;
             problemAnnounced = false;
-            InventoryNavigator.FocusInventoryWithNavigation();
+            KingdomAccessibility.InventoryNavigator.FocusInventoryWithNavigation();
         }
 
         /// <summary>
@@ -467,7 +467,7 @@ namespace Accessibility
             bool active = poster.gameObject.activeInHierarchy;
             bool usable = IsUsable(selectable);
             ModLog.LogNotice(string.Format(StringTable.PosterStateLogFormat(), eventName, active, usable, GetPath(poster.transform)));
-            InventoryNavigator.FocusInventoryItems();
+            KingdomAccessibility.InventoryNavigator.FocusInventoryItems();
         }
 
         private static string Localize(string key)

@@ -55,7 +55,7 @@ internal static class InnAnnouncer
                          Singleton<GameTypeMgr>.Instance.CurrentGameType == GameType.KINGDOM;
         // The valley intro applies only outside kingdom games, so both flags are never true
         // together.
-        bool isValleyIntro = !isKingdom && GameTypeMgr.ActiveBiome == Biome.BiomeType.VALLEY_INTRO;
+        bool isValleyIntro = !isKingdom && GameTypeMgr.ActiveBiome == Assets.Code.Map.Generation.Biome.BiomeType.VALLEY_INTRO;
         // The biome caption is only looked up when it will be spoken, which avoids the
         // localization lookup and its warnings elsewhere.
         string nativeBiomeSummary = isValleyIntro ? GetNativeBiomeSummary() : string.Empty;

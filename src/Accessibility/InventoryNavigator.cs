@@ -67,7 +67,7 @@ namespace Accessibility
         {
             // When the shared navigation takes focus, our own row focus and filter announcement
             // are skipped.
-            if (InventoryNavigation.TryFocusInventory(inventory))
+            if (AccessibilityAnnouncements.InventoryNavigation.TryFocusInventory(inventory))
             {
                 return;
             }
@@ -89,7 +89,7 @@ namespace Accessibility
         {
             // Called before the suppression check so the navigation recovery still sees every
             // change, including ones raised by our own moves.
-            bool recoveryContinues = InventoryNavigation.TryAnnounceInventoryFocus(inventory);
+            bool recoveryContinues = AccessibilityAnnouncements.InventoryNavigation.TryAnnounceInventoryFocus(inventory);
             if (suppressInventoryChanged || !IsActiveInventory(inventory, false, false))
             {
                 return;
@@ -197,7 +197,7 @@ namespace Accessibility
                 AnnounceFilter(characterSheet, StringTable.CachedText1511());
                 // Focus is only forced back to the first row when another inventory owns
                 // navigation; otherwise the current selection is left in place after the move.
-                if (!InventoryNavigation.IsFocusedInventory(characterSheet))
+                if (!AccessibilityAnnouncements.InventoryNavigation.IsFocusedInventory(characterSheet))
                 {
                     FocusRow(characterSheet, StringTable.CachedText1511(), true, true);
                 }
@@ -555,7 +555,7 @@ namespace Accessibility
 
         private static string DescribeTransform(Transform transform)
         {
-            return TransformPathUtility.GetPath(transform);
+            return TransformPaths.GetPath(transform);
         }
     }
 }

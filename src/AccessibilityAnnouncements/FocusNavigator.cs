@@ -27,6 +27,8 @@ using SR = Dd2Accessibility.Services.ScreenReaderService;
 
 using Loc = Dd2Accessibility.Localization.Loc;
 
+using s = AccessibilityAnnouncements.NativeTextMarker;
+
 using System.Collections.Generic;
 
 using System;
@@ -492,7 +494,7 @@ namespace AccessibilityAnnouncements
             // The label wrapper starts with the first sprite name, which matches spriteIndex reset
             // to 0 below.
             if (! TryAddWrapper (spriteLabel.gameObject,
-                                 S.a,
+                                 ElementKind.Navigable,
                                  SpriteNames [0],
                                  out spriteWrapper)) {
                 return false;
@@ -518,7 +520,7 @@ namespace AccessibilityAnnouncements
 
                 if (child == null ||
                     ! TryAddWrapper (child.gameObject,
-                                     S.A,
+                                     ElementKind.SlotContent,
                                      String.Empty,
                                      out _)) {
                     continue;
@@ -531,7 +533,7 @@ namespace AccessibilityAnnouncements
         }
 
         private static bool TryAddWrapper (GameObject target,
-                                           S kind,
+                                           ElementKind kind,
                                            string text,
                                            out s wrapper)
         {
@@ -589,7 +591,7 @@ namespace AccessibilityAnnouncements
                 return false;
             }
 
-            wrapper.A (kind,
+            wrapper.Configure (kind,
                        text,
                        ownsSelectable);
 
@@ -837,7 +839,7 @@ namespace AccessibilityAnnouncements
             }
 
             string text =
-                r.A (target.gameObject);
+                ElementTextResolver.GetElementSpeech (target.gameObject);
 
             if (String.IsNullOrWhiteSpace (text)) {
                 ReportFailure (StringTable.aKj () +
@@ -1125,7 +1127,7 @@ namespace AccessibilityAnnouncements
             string spriteName =
                 SpriteNames [spriteIndex];
 
-            spriteWrapper.A (spriteName);
+            spriteWrapper.SetNativeText (spriteName);
 
             ModLog.LogLabeled (StringTable.Text528 (),
                                String.Format (StringTable.aKM (),

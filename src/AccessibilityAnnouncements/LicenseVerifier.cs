@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using App.Text;
+using Dd2Accessibility.Licensing;
 using Diagnostics;
 using Newtonsoft.Json;
 

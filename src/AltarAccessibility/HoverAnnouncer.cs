@@ -271,7 +271,7 @@ namespace AltarAccessibility
             return true;
         }
 
-        private static string[] BuildSkillDetails(string skillId, uint actorGuid)
+        internal static string[] BuildSkillDetails(string skillId, uint actorGuid)
         {
             if (string.IsNullOrEmpty(skillId))
             {

@@ -7,6 +7,7 @@ using App.Text;
 using BepInEx;
 using Diagnostics;
 using Dd2Accessibility.Input;
+using Dd2Accessibility.Licensing;
 using Dd2Accessibility.Localization;
 using Dd2Accessibility.Patches;
 using Dd2Accessibility.Services;
@@ -60,7 +61,7 @@ namespace Dd2Accessibility
 
             // A thrown exception while loading the licence is logged and spoken here. It is not
             // treated as an unauthorized licence, so it gets its own message key.
-            ModLicenseStatus license;
+            LicenseValidationResult license;
             try
             {
                 license = LicenseLoader.LoadLicense();
@@ -97,9 +98,9 @@ namespace Dd2Accessibility
         {
             FocusAnnouncer.Initialize();
             BattleEventAnnouncer.Subscribe();
-            HoverAnnouncer.Subscribe();
+            AltarAccessibility.HoverAnnouncer.Subscribe();
             ActorSelectionReader.Start();
-            CombatActorHpStateCache.Initialize();
+            CombatEventAnnouncer.RegisterListeners();
             InnRestAnnouncer.SubscribeListeners();
             UpgradeScreenReader.Activate();
             HospitalEventAnnouncer.Register();
@@ -232,9 +233,9 @@ namespace Dd2Accessibility
             InnUpgradeNavigation.ResetNavigation();
             UpgradeScreenReader.Deactivate();
             InnRestAnnouncer.UnsubscribeListeners();
-            CombatActorHpStateCache.Shutdown();
+            CombatEventAnnouncer.UnregisterListeners();
             ActorSelectionReader.Stop();
-            HoverAnnouncer.Unsubscribe();
+            AltarAccessibility.HoverAnnouncer.Unsubscribe();
             BattleEventAnnouncer.Unsubscribe();
             BackspaceEscapeBinding.ReleaseTrackedAction();
             SubmitKeyBinding.ReleaseTrackedAction();
@@ -271,11 +272,11 @@ namespace Dd2Accessibility
             SessionGuard.Latch();
         }
 
-        private static void AnnounceLicenseFailure(ModLicenseStatus license)
+        private static void AnnounceLicenseFailure(LicenseValidationResult license)
         {
             // The machine-code path applies only to a MachineChanged decision with a non-blank
             // code. Every other failure speaks its own MessageKey.
-            if (license.Decision == ModLicenseDecisionState.MachineChanged &&
+            if (license.Decision == LicenseMode.MachineChanged &&
                 !string.IsNullOrWhiteSpace(license.MachineCode))
             {
                 // The normal message is spoken only when the machine code actually reached the

@@ -220,7 +220,7 @@ namespace KingdomAccessibility
             }
 
             string pairLabel = Loc.Get(StringTable.vu(), firstName, secondName);
-            string message = StoryChoiceRelationshipSpeechContent.BuildResult(new StoryChoiceRelationshipResultItem(pairLabel, evt.m_LeaningChange, leaning, leaningMax));
+            string message = StoryChoiceRelationshipSpeechContent.BuildResult(new[] { new StoryChoiceRelationshipResultItem(pairLabel, evt.m_LeaningChange, leaning, leaningMax) });
             // The key includes the new leaning, so the same change applied twice still gives a
             // second announcement when the leaning moves.
             Announce(StringTable.vV() + firstGuid + StringTable.Text676() + secondGuid + StringTable.Text676() + evt.m_LeaningChange + StringTable.Text676() + leaning + StringTable.Text676() + leaningMax, message);

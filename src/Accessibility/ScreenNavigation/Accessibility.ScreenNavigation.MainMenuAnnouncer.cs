@@ -21,6 +21,8 @@ using KingdomAccessibility;
 
 namespace Accessibility.ScreenNavigation
 {
+    using i = ModOptionsAnnouncementProfile;
+
     /// <summary>
     /// Tracks a main-menu lock taken while a mod screen widget is open and undoes it when that
     /// screen changes. All state is static, so only one lock episode is tracked at a time.

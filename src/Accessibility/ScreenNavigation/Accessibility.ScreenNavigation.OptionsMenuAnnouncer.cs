@@ -18,6 +18,8 @@ using UnityEngine.UI;
 
 namespace Accessibility.ScreenNavigation
 {
+    using L = LabelKind;
+
     internal static class OptionsSpeechHelper
     {
         public static string GetOptionSpeech(GameObject currentObject)

@@ -1,5 +1,7 @@
 namespace Accessibility.ScreenNavigation
 {
+    using T = OptionRouteAction;
+
     internal static class BoolChoiceResolver
     {
         /// <summary>

@@ -33,7 +33,7 @@ namespace Accessibility.ScreenNavigation
         /// One throttle is shared by every call, so repeat suppression spans all screens and is
         /// keyed on both the element's instance id and the label text.
         /// </summary>
-        private static readonly SpeechThrottle Throttle = new SpeechThrottle();
+        private static readonly AnnouncementQueue Throttle = new AnnouncementQueue();
 
         /// <summary>
         /// The order matters. Hover, character sheet and loadout announcers run before the scope
@@ -53,7 +53,7 @@ namespace Accessibility.ScreenNavigation
             bool inScope = IsInActiveScope(target);
             ModLog.LogNotice(string.Format(StringTable.CachedText2818(), inScope, path));
 
-            if (HoverAnnouncer.AnnounceObjectHover(target)) {
+            if (AltarAccessibility.HoverAnnouncer.AnnounceObjectHover(target)) {
                 return;
             }
             if (CharacterSheetNarrator.TryAnnounceGameObject(target)) {
@@ -87,12 +87,26 @@ namespace Accessibility.ScreenNavigation
             int instanceId = target.GetInstanceID();
             // A refocus of the same element with the same label is suppressed. A changed label on
             // the same element may be spoken again.
-            if (!Throttle.ShouldSpeak(instanceId, label)) {
+            if (!Throttle.ShouldAnnounce(instanceId, label)) {
                 ModLog.LogNotice(StringTable.CachedText2820() + path + StringTable.CachedText251() + label + StringTable.CachedText252());
                 return;
             }
             ModLog.LogNotice(StringTable.CachedText2821() + path + StringTable.CachedText251() + label + StringTable.CachedText252());
             Dd2Accessibility.Services.ScreenReaderService.Say(label);
+        }
+
+        /// <summary>
+        /// Speaks the label of the element that has focus now, on request, so the repeat throttle
+        /// is not consulted. False when nothing is selected or the element has no label.
+        /// </summary>
+        public static bool AnnounceFocus() {
+            GameObject selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
+            string label = ElementLabelResolver.GetLabel(selected);
+            if (string.IsNullOrWhiteSpace(label)) {
+                return false;
+            }
+            Dd2Accessibility.Services.ScreenReaderService.Say(label);
+            return true;
         }
 
         /// <summary>
@@ -156,7 +170,7 @@ namespace Accessibility.ScreenNavigation
                 || SellingHelper.IsSellableItemObject(target)
                 || ActorDescriber.IsPlayerInventoryItem(target)
                 || AltarSpeechText.IsAltarUiElement(target)
-                || AltarElementSpeech.IsAltarElement(target)
+                || AcademicViewElementText.IsWithinView(target)
                 || HunterHireScreenReader.IsWithinHunterPoster(target)
                 || UserReportScreenNavigator.IsDescribable(target)
                 || MapActorSpeech.CanDescribeActorHeader(target)
@@ -388,7 +402,7 @@ namespace Accessibility.ScreenNavigation
             if (!string.IsNullOrWhiteSpace(text)) {
                 return text;
             }
-            text = ScreenTextReader.ReadText(target);
+            text = AccessibilityAnnouncements.ElementTextResolver.GetElementSpeech(target);
             if (!string.IsNullOrWhiteSpace(text)) {
                 return text;
             }
@@ -472,7 +486,7 @@ namespace Accessibility.ScreenNavigation
             if (!string.IsNullOrWhiteSpace(text)) {
                 return text;
             }
-            text = AltarElementSpeech.DescribeAltarElement(target);
+            text = AcademicViewElementText.GetElementText(target);
             if (!string.IsNullOrWhiteSpace(text)) {
                 return text;
             }

@@ -12,6 +12,8 @@ using UnityEngine.UI;
 
 namespace Accessibility.ScreenNavigation
 {
+    using r = OptionsMenuTabKind;
+
     internal static class OptionsMenuAnnouncer4
     {
         /// <summary>

@@ -1,5 +1,7 @@
 namespace Accessibility.ScreenNavigation
 {
+    using r = OptionsMenuTabKind;
+
     internal static class SelectionStateResolver
     {
         /// <summary>

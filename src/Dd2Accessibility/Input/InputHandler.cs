@@ -1074,6 +1074,11 @@ namespace Dd2Accessibility.Input
                 return true;
             }
 
+            if (PatchNotesAccessibility.TryHandleKeyEvent(currentEvent))
+            {
+                return true;
+            }
+
             return false;
         }
 
@@ -1405,7 +1410,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            SkillSelection.NavigateOptions(SkillSelectionDirection.Previous);
+            SkillSelection.NavigateOptions(CreditsSpeechSelectionMove.Previous);
         }
 
         private static void OnCombatSkillDetailNextPerformed(InputAction.CallbackContext context)
@@ -1421,7 +1426,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            SkillSelection.NavigateOptions(SkillSelectionDirection.Next);
+            SkillSelection.NavigateOptions(CreditsSpeechSelectionMove.Next);
         }
 
         private static void OnSpeechHistoryNextPerformed(InputAction.CallbackContext context)
@@ -1464,7 +1469,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            MinimapReflectionPatch.TryReportMinimap(MinimapBrowseDirection.Left);
+            MinimapReflectionPatch.TryReportMinimap(MinimapCommand.First);
         }
 
         private static void OnMinimapRightPerformed(InputAction.CallbackContext context)
@@ -1474,7 +1479,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            MinimapReflectionPatch.TryReportMinimap(MinimapBrowseDirection.Right);
+            MinimapReflectionPatch.TryReportMinimap(MinimapCommand.Second);
         }
 
         private static void OnMinimapUpPerformed(InputAction.CallbackContext context)
@@ -1484,7 +1489,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            MinimapReflectionPatch.TryReportMinimap(MinimapBrowseDirection.Up);
+            MinimapReflectionPatch.TryReportMinimap(MinimapCommand.Third);
         }
 
         private static void OnMinimapDownPerformed(InputAction.CallbackContext context)
@@ -1494,7 +1499,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            MinimapReflectionPatch.TryReportMinimap(MinimapBrowseDirection.Down);
+            MinimapReflectionPatch.TryReportMinimap(MinimapCommand.Fourth);
         }
 
         private static void OnDebugScenarioSelectorPerformed(InputAction.CallbackContext context)
@@ -1521,7 +1526,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (DebugCheatMenu.HandleNavigationCommand(DebugMenuCommand.Confirm))
+            if (DebugCheatMenu.HandleNavigationCommand(NavigationCommand.Confirm))
             {
                 ModLog.LogLabeled(Mod.DebugMenuLogLabel, Mod.DebugMenuConfirmMessage);
             }
@@ -1534,7 +1539,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (DebugCheatMenu.HandleNavigationCommand(DebugMenuCommand.Back))
+            if (DebugCheatMenu.HandleNavigationCommand(NavigationCommand.Cancel))
             {
                 ModLog.LogLabeled(Mod.DebugMenuLogLabel, Mod.DebugMenuBackMessage);
             }
@@ -1547,7 +1552,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (DebugCheatMenu.HandleNavigationCommand(DebugMenuCommand.Previous))
+            if (DebugCheatMenu.HandleNavigationCommand(NavigationCommand.Previous))
             {
                 ModLog.LogLabeled(Mod.DebugMenuLogLabel, Mod.DebugMenuPreviousMessage);
             }
@@ -1560,7 +1565,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (DebugCheatMenu.HandleNavigationCommand(DebugMenuCommand.Next))
+            if (DebugCheatMenu.HandleNavigationCommand(NavigationCommand.Next))
             {
                 ModLog.LogLabeled(Mod.DebugMenuLogLabel, Mod.DebugMenuNextMessage);
             }
@@ -1591,7 +1596,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            ProfileSummaryReader.MoveSelection(ProfileSummaryDirection.Previous);
+            ProfileSummaryReader.MoveSelection(C.A);
         }
 
         /// <summary>
@@ -1605,7 +1610,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (ProfileSummaryReader.MoveSelection(ProfileSummaryDirection.Previous))
+            if (ProfileSummaryReader.MoveSelection(C.A))
             {
                 return;
             }
@@ -1620,7 +1625,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            ProfileSummaryReader.MoveSelection(ProfileSummaryDirection.Next);
+            ProfileSummaryReader.MoveSelection(C.a);
         }
 
         private static void OnPauseMenuKeyboardDownPerformed(InputAction.CallbackContext context)
@@ -1630,7 +1635,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (ProfileSummaryReader.MoveSelection(ProfileSummaryDirection.Next))
+            if (ProfileSummaryReader.MoveSelection(C.a))
             {
                 return;
             }
@@ -1661,12 +1666,12 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutDirection.Up, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(H.Up, true))
             {
                 return;
             }
 
-            CharacterSheetFocus.FocusItemInSheet(CharacterSheetDirection.Up, true);
+            CharacterSheetFocus.FocusItemInSheet(NavigationDirection.Up, true);
         }
 
         private static void OnCharacterSheetLeftPerformed(InputAction.CallbackContext context)
@@ -1676,12 +1681,12 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutDirection.Left, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(H.Left, true))
             {
                 return;
             }
 
-            CharacterSheetFocus.FocusItemInSheet(CharacterSheetDirection.Left, true);
+            CharacterSheetFocus.FocusItemInSheet(NavigationDirection.Left, true);
         }
 
         private static void OnCharacterSheetDownPerformed(InputAction.CallbackContext context)
@@ -1691,12 +1696,12 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutDirection.Down, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(H.Down, true))
             {
                 return;
             }
 
-            CharacterSheetFocus.FocusItemInSheet(CharacterSheetDirection.Down, true);
+            CharacterSheetFocus.FocusItemInSheet(NavigationDirection.Down, true);
         }
 
         private static void OnCharacterSheetRightPerformed(InputAction.CallbackContext context)
@@ -1706,12 +1711,12 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutDirection.Right, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(H.Right, true))
             {
                 return;
             }
 
-            CharacterSheetFocus.FocusItemInSheet(CharacterSheetDirection.Right, true);
+            CharacterSheetFocus.FocusItemInSheet(NavigationDirection.Right, true);
         }
 
         private static void OnCharacterSheetPreviousTabPerformed(InputAction.CallbackContext context)
@@ -1721,7 +1726,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            CharacterSheetTabCycler.TryCycleTab(CharacterSheetTabDirection.Previous);
+            CharacterSheetTabCycler.TryCycleTab(TabCycleDirection.Previous);
         }
 
         private static void OnCharacterSheetNextTabPerformed(InputAction.CallbackContext context)
@@ -1738,7 +1743,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            CharacterSheetTabCycler.TryCycleTab(CharacterSheetTabDirection.Next);
+            CharacterSheetTabCycler.TryCycleTab(TabCycleDirection.Next);
         }
 
         private static void OnCharacterSheetMoreInfoPerformed(InputAction.CallbackContext context)
@@ -1755,7 +1760,7 @@ namespace Dd2Accessibility.Input
         {
             if (context.performed)
             {
-                AltViewAnnouncer.TryRunActionForKind(KingdomMapDirection.Up, ToDelegateValues(context));
+                AltViewAnnouncer.TryRunActionForKind(CursorBinding.CycleUp, ToDelegateValues(context));
             }
         }
 
@@ -1763,7 +1768,7 @@ namespace Dd2Accessibility.Input
         {
             if (context.performed)
             {
-                AltViewAnnouncer.TryRunActionForKind(KingdomMapDirection.Down, ToDelegateValues(context));
+                AltViewAnnouncer.TryRunActionForKind(CursorBinding.Reset, ToDelegateValues(context));
             }
         }
 
@@ -1778,7 +1783,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            AltViewAnnouncer.TryRunActionForKind(KingdomMapDirection.Left, ToDelegateValues(context));
+            AltViewAnnouncer.TryRunActionForKind(CursorBinding.CycleDown, ToDelegateValues(context));
         }
 
         private static void OnKingdomMapKeyboardCursorRightWorkaroundPerformed(InputAction.CallbackContext context)
@@ -1788,7 +1793,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            AltViewAnnouncer.TryRunActionForKind(KingdomMapDirection.Right, ToDelegateValues(context));
+            AltViewAnnouncer.TryRunActionForKind(CursorBinding.ActorList, ToDelegateValues(context));
         }
 
         /// <summary>
@@ -1840,22 +1845,22 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (UpgradeScreenReader.InvokeUpgradeAction(UpgradeScreenDirection.Previous))
+            if (UpgradeScreenReader.InvokeUpgradeAction(HeroStepDirection.Forward))
             {
                 return;
             }
 
-            if (InnUpgradeNavigation.TryNavigate(InnUpgradeDirection.Previous))
+            if (InnUpgradeNavigation.TryNavigate(l.FIRST))
             {
                 return;
             }
 
-            if (global::Accessibility.InventoryNavigator.MoveSelection(InventoryFilterDirection.Previous))
+            if (global::Accessibility.InventoryNavigator.MoveSelection(NavigationDirection.Left))
             {
                 return;
             }
 
-            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(InventoryFilterDirection.Previous);
+            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(a.a);
         }
 
         private static void OnInnInventoryNextFilterPerformed(InputAction.CallbackContext context)
@@ -1870,22 +1875,22 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (UpgradeScreenReader.InvokeUpgradeAction(UpgradeScreenDirection.Next))
+            if (UpgradeScreenReader.InvokeUpgradeAction(HeroStepDirection.Backward))
             {
                 return;
             }
 
-            if (InnUpgradeNavigation.TryNavigate(InnUpgradeDirection.Next))
+            if (InnUpgradeNavigation.TryNavigate(l.SECOND))
             {
                 return;
             }
 
-            if (global::Accessibility.InventoryNavigator.MoveSelection(InventoryFilterDirection.Next))
+            if (global::Accessibility.InventoryNavigator.MoveSelection(NavigationDirection.Right))
             {
                 return;
             }
 
-            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(InventoryFilterDirection.Next);
+            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(a.b);
         }
 
         private static void OnStageCoachPreviousTabPerformed(InputAction.CallbackContext context)
@@ -1895,7 +1900,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            StageCoachFocusHelper.ChangeTab(StageCoachTabDirection.Previous);
+            StageCoachFocusHelper.ChangeTab(TabDirection.Previous);
         }
 
         private static void OnStageCoachNextTabPerformed(InputAction.CallbackContext context)
@@ -1905,7 +1910,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            StageCoachFocusHelper.ChangeTab(StageCoachTabDirection.Next);
+            StageCoachFocusHelper.ChangeTab(TabDirection.Next);
         }
 
         private static void OnHospitalPreviousTabPerformed(InputAction.CallbackContext context)
@@ -1915,7 +1920,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            HospitalScreenControl.TryStepFocus(HospitalFocusDirection.Previous);
+            HospitalScreenControl.TryStepFocus(CandidateMoveDirection.Previous);
         }
 
         private static void OnHospitalNextTabPerformed(InputAction.CallbackContext context)
@@ -1925,7 +1930,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            HospitalScreenControl.TryStepFocus(HospitalFocusDirection.Next);
+            HospitalScreenControl.TryStepFocus(CandidateMoveDirection.Next);
         }
 
         private static void OnHeroSelectFirstFocusPerformed(InputAction.CallbackContext context)
@@ -1959,7 +1964,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (HospitalScreenControl.TryInvokeSelection(HospitalSelectionDirection.Previous))
+            if (HospitalScreenControl.TryInvokeSelection(OperationTargetKind.Remove))
             {
                 return;
             }
@@ -1974,7 +1979,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (CharacterSheetPageNavigation.TrySwitchPage(CharacterSheetPageDirection.Previous))
+            if (CharacterSheetPageNavigation.TrySwitchPage(PageDirection.Previous))
             {
                 return;
             }
@@ -1993,7 +1998,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (HospitalScreenControl.TryInvokeSelection(HospitalSelectionDirection.Next))
+            if (HospitalScreenControl.TryInvokeSelection(OperationTargetKind.Change))
             {
                 return;
             }
@@ -2008,7 +2013,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (CharacterSheetPageNavigation.TrySwitchPage(CharacterSheetPageDirection.Next))
+            if (CharacterSheetPageNavigation.TrySwitchPage(PageDirection.Next))
             {
                 return;
             }

@@ -22,5 +22,27 @@ namespace Dd2Accessibility.Localization
         /// </summary>
         public const string CreditsChunkAnnounced = "CreditsChunkAnnounced";
         public const string CreditsNoLines = "CreditsNoLines";
+        // -- Speech history --------------------------------------------------
+        public const string NoMessageHistory = "NoMessageHistory";
+
+        public static class Debug
+        {
+            /// <summary>Log label of the debug mode toggle.</summary>
+            public const string OutputLabel = "Debug.OutputLabel";
+        }
+
+        public static class Mod
+        {
+            public const string DebugModeEnabled = "Mod.DebugModeEnabled";
+            public const string DebugModeDisabled = "Mod.DebugModeDisabled";
+        }
+
+        public static class Hotkey
+        {
+            /// <summary>Logged when the speech history hotkey steps back.</summary>
+            public const string SpeechHistoryPreviousEvent = "Hotkey.SpeechHistoryPreviousEvent";
+            /// <summary>Logged when the speech history hotkey steps forward.</summary>
+            public const string SpeechHistoryNextEvent = "Hotkey.SpeechHistoryNextEvent";
+        }
     }
 }

@@ -21,7 +21,7 @@ internal static class AcademicViewPatches
             {
                 // Exceptions are caught and logged so a failed announcement never breaks
                 // populating the screen.
-                AcademicViewAnnouncer.AnnounceAcademicViewActor(__instance, actorGuid, transitionToActor);
+                AcademicViewAnnouncer.Announce(__instance, actorGuid, transitionToActor);
             }
             catch (Exception exception)
             {
@@ -37,7 +37,7 @@ internal static class AcademicViewPatches
         {
             // Clears tracking so the same character is announced again the next time the screen
             // opens.
-            AcademicViewAnnouncer.ClearAcademicViewTracking();
+            AcademicViewAnnouncer.ResetDuplicateSuppression();
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Dd2Accessibility.Patches
                 // game's pop-text handling.
                 try
                 {
-                    CombatResultAccessibility.HandleSkillActivated(skillPresentationData);
+                    CombatEventAnnouncer.OnSkillPerformed(skillPresentationData);
                 }
                 catch (Exception e)
                 {
@@ -37,7 +37,7 @@ namespace Dd2Accessibility.Patches
             /// </summary>
             private static void Prefix()
             {
-                CombatResultAccessibility.BeginSuppressedCombatCleanup();
+                CombatEventAnnouncer.EnterBattleEndCleanup();
             }
 
             /// <summary>
@@ -46,7 +46,7 @@ namespace Dd2Accessibility.Patches
             /// </summary>
             private static Exception Finalizer(Exception __exception)
             {
-                CombatResultAccessibility.EndSuppressedCombatCleanup();
+                CombatEventAnnouncer.ExitBattleEndCleanup();
                 return __exception;
             }
         }

@@ -34,7 +34,7 @@ namespace Dd2Accessibility.Patches
             /// </summary>
             private static void Prefix(TorchCompletionWidgetBhv __instance)
             {
-                global::AccessibilityAnnouncements.TorchCompletionAccessibility.BeginTorchCompletionRewardSelection(
+                global::AccessibilityAnnouncements.TorchCompletionAccessibility.AnnounceTorchCompletion(
                     __instance
                 );
             }
@@ -48,7 +48,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix(TorchCompletionWidgetBhv __instance)
             {
-                global::AccessibilityAnnouncements.TorchCompletionAccessibility.OpenTorchCompletion(
+                global::AccessibilityAnnouncements.TorchCompletionAccessibility.ReadTorchCompletion(
                     __instance
                 );
             }
@@ -62,7 +62,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix(UninteractableRewardItemBhv __instance)
             {
-                global::AccessibilityAnnouncements.TorchCompletionAccessibility.HandleTorchCompletionRewardSelected(
+                global::AccessibilityAnnouncements.TorchCompletionAccessibility.AnnounceFocusedRewardItem(
                     __instance
                 );
             }

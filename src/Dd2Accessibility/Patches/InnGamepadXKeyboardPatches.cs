@@ -61,7 +61,7 @@ namespace Dd2Accessibility.Patches
                 InnInputDriver.SetEndRunTarget(__instance);
                 // Focus moves to the score only after opening finishes, when the screen's widgets
                 // exist.
-                InventoryNavigator.FocusEndRunScore(__instance);
+                KingdomAccessibility.InventoryNavigator.FocusEndRunScore(__instance);
             }
         }
     }

@@ -53,7 +53,7 @@ namespace Dd2Accessibility.Patches
             /// </summary>
             private static void Prefix(InnStoreUiBhv __instance)
             {
-                InventoryNavigator.HandleStorePopEscape(__instance);
+                InventoryNavigator.OnStoreClosed(__instance);
             }
         }
 

@@ -4,6 +4,7 @@ using Assets.Code.UI.Dragging;
 using Accessibility;
 using AccessibilityAnnouncements;
 using HarmonyLib;
+using InventoryNavigation = AccessibilityAnnouncements.InventoryNavigation;
 
 namespace Dd2Accessibility.Patches;
 

@@ -6,16 +6,16 @@ namespace Dd2Accessibility.UI
     /// </summary>
     public static class HeroSelectFocusAnnouncementState
     {
-        private static readonly global::Accessibility.L Tracker = new global::Accessibility.L();
+        private static readonly global::Accessibility.AnnouncementQueue Tracker = new global::Accessibility.AnnouncementQueue();
 
         public static bool ShouldAnnounce(int focusId, string text)
         {
-            return Tracker.A(focusId, text);
+            return Tracker.ShouldAnnounce(focusId, text);
         }
 
         public static void Reset()
         {
-            Tracker.A();
+            Tracker.Reset();
         }
     }
 }

@@ -6,6 +6,13 @@ namespace Dd2Accessibility.UI
 {
     public static class MinimapSpeechContent
     {
+        /// <summary>Game localization keys read by the minimap speech.</summary>
+        public static class Locale
+        {
+            /// <summary>The game's comma separator, also used between hero select control labels.</summary>
+            public const string NameValueSeparatorKey = "comma_seperator";
+        }
+
         /// <summary>
         /// Falls back step by step: both parts, then label only, then node only, then the
         /// unavailable message. Text that sanitizes to whitespace counts as missing.

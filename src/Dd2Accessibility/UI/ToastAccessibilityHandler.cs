@@ -14,7 +14,7 @@ namespace Dd2Accessibility.UI
     /// </summary>
     public static class ToastAccessibilityHandler
     {
-        private static readonly ToastSpeechThrottle ToastThrottle = new ToastSpeechThrottle();
+        private static readonly RepeatedTextFilter ToastThrottle = new RepeatedTextFilter();
 
         public static void HandleTutorialToastText(GameObject toastObject)
         {
@@ -47,7 +47,7 @@ namespace Dd2Accessibility.UI
 
             // The throttle is keyed by the Unity instance id together with the text.
             int toastId = toastObject == null ? 0 : toastObject.GetInstanceID();
-            if (!ToastThrottle.ShouldSpeak(toastId, toastText))
+            if (!ToastThrottle.TryAccept(toastId, toastText))
             {
                 ModLog.LogNotice(StringTable.ajK() + eventName + StringTable.ajk() + toastText);
                 return;

@@ -1,0 +1,76 @@
+using Accessibility.ScreenNavigation;
+using AccessibilityAnnouncements;
+using AltarAccessibility;
+using Assets.Code.UI.Screens;
+using Assets.Code.UI.Widgets;
+using HarmonyLib;
+using KingdomAccessibility;
+
+namespace Dd2Accessibility.Patches
+{
+    /// <summary>
+    /// Tells the screen readers that follow one screen's life when any game screen has finished
+    /// opening or closing. Each handler checks for itself whether the screen is one of its own (by
+    /// the widget it carries or the screen it recorded), so every screen is passed to all of them.
+    /// </summary>
+    internal static class UiScreenBhvPatches
+    {
+        [HarmonyPatch(typeof(UiScreenBhv), "OnFinishedOpening")]
+        internal static class UiScreenOnFinishedOpeningPatch
+        {
+            private static void Postfix(UiScreenBhv __instance)
+            {
+                ModScreenAccessibility.OnScreenOpened(__instance);
+                PatchNotesAccessibility.OnScreenOpened(__instance);
+                CreditsScreenHook.OnScreenOpened(__instance);
+                KingdomMapAnnouncer.Announce(__instance);
+
+                // These two take the widget itself, so only screens that carry one are passed on.
+                DebugTooltipTestScreenWidgetBhv tooltipTest = __instance.GetComponentInChildren<DebugTooltipTestScreenWidgetBhv>(true);
+                if (tooltipTest != null)
+                {
+                    FocusNavigator.BindWidget(tooltipTest);
+                }
+
+                TokenGlossaryWidgetBhv glossary = __instance.GetComponentInChildren<TokenGlossaryWidgetBhv>(true);
+                if (glossary != null)
+                {
+                    GlossaryFocusController.FocusGlossary(glossary);
+                }
+            }
+        }
+
+        [HarmonyPatch(typeof(UiScreenBhv), "OnFinishedClosing")]
+        internal static class UiScreenOnFinishedClosingPatch
+        {
+            /// <summary>
+            /// Runs before the screen finishes closing, so the tooltip test navigator can put back
+            /// navigation while the screen's selectables still exist.
+            /// </summary>
+            private static void Prefix(UiScreenBhv __instance)
+            {
+                FocusNavigator.EnterScreen(__instance);
+            }
+
+            /// <summary>
+            /// The mod screen state is dropped before the main menu takes focus back, so the main
+            /// menu button that gets focus is read as a main menu button.
+            /// </summary>
+            private static void Postfix(UiScreenBhv __instance)
+            {
+                ModScreenAccessibility.OnScreenClosed(__instance);
+                PatchNotesAccessibility.OnScreenClosed(__instance);
+                CreditsScreenHook.OnScreenClosed(__instance);
+                FocusNavigator.ExitScreen(__instance, true);
+
+                TokenGlossaryWidgetBhv glossary = __instance.GetComponentInChildren<TokenGlossaryWidgetBhv>(true);
+                if (glossary != null)
+                {
+                    GlossaryFocusController.ReleaseGlossary(glossary);
+                }
+
+                MainMenuAnnouncer.OnScreenChanged(__instance);
+            }
+        }
+    }
+}
