@@ -1145,7 +1145,8 @@ namespace Dd2Accessibility.Input
 
         /// <summary>
         /// Every button action built here goes through SuppressWhenEscapeModifierHeld, so a
-        /// keyboard press with Shift, Ctrl or Alt held never reaches the handler. Only performed is
+        /// keyboard press with a Shift, Ctrl or Alt that its binding does not name never reaches
+        /// the handler. Only performed is
         /// subscribed, so handlers never see started or canceled phases from these actions.
         /// </summary>
         private static InputAction CreateButtonAction(string actionName, string primaryBinding, Action<InputAction.CallbackContext> handler, params string[] additionalBindings)
@@ -1181,7 +1182,7 @@ namespace Dd2Accessibility.Input
         /// <summary>
         /// Only keyboard presses are filtered. A gamepad or other device with a modifier physically
         /// held on the keyboard still passes through. Any Shift, Ctrl or Alt key, left or right,
-        /// counts as a modifier.
+        /// counts as a modifier, unless the action's own binding names it (as in Shift+F2).
         /// </summary>
         private static bool ShouldSuppressWhenEscapeModifierHeld(InputAction.CallbackContext context)
         {
@@ -1196,17 +1197,35 @@ namespace Dd2Accessibility.Input
                     return false;
                 }
 
-                if (keyboard.leftShiftKey.isPressed || keyboard.rightShiftKey.isPressed)
+                if ((keyboard.leftShiftKey.isPressed || keyboard.rightShiftKey.isPressed) && !IsModifierInBinding(context, "Shift+"))
                 {
                     return true;
                 }
 
-                if (keyboard.leftCtrlKey.isPressed || keyboard.rightCtrlKey.isPressed)
+                if ((keyboard.leftCtrlKey.isPressed || keyboard.rightCtrlKey.isPressed) && !IsModifierInBinding(context, "Ctrl+"))
                 {
                     return true;
                 }
 
-                if (keyboard.leftAltKey.isPressed || keyboard.rightAltKey.isPressed)
+                if ((keyboard.leftAltKey.isPressed || keyboard.rightAltKey.isPressed) && !IsModifierInBinding(context, "Alt+"))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        private static bool IsModifierInBinding(InputAction.CallbackContext context, string modifier)
+        {
+            if (context.action == null)
+            {
+                return false;
+            }
+
+            foreach (InputBinding binding in context.action.bindings)
+            {
+                if (binding.path != null && binding.path.IndexOf(modifier, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     return true;
                 }
