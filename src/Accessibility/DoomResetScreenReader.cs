@@ -173,8 +173,9 @@ namespace Accessibility
         }
 
         /// <summary>
-        /// Returns true once to consume the selection caused by SelectButton, so the button is not
-        /// read right after the full announcement.
+        /// Returns true for every selection speech raised inside SelectButton's selection call (the
+        /// button's OnSelect and both selection patches), so the button is not read along with the
+        /// full announcement. SelectButton drops the flag once the call returns.
         /// </summary>
         public static bool TryCompleteSelection(GameObject activeObject)
         {
@@ -184,7 +185,6 @@ namespace Accessibility
                 return false;
             }
 
-            suppressNextSelectionSpeech = false;
             ModLog.LogNotice(Dd2Keys.DoomResetSelectionSpeechSuppressedLog);
             return true;
         }

@@ -238,7 +238,9 @@ namespace AccessibilityAnnouncements
 
             // The returned count must equal the number of selectables. Any shortfall is treated as
             // a failure and everything is rolled back, so navigation is never left half rewritten.
-            int direction = SelectableNavigation.ApplyExplicitNavigation(storeSelectables, s_StoreNavigationBackup, Loc.StoreNavigationContext + reason, false);
+            // Forced, since the helper otherwise links only for keyboard and mouse, and this store
+            // bridge runs only for a gamepad (checked above).
+            int direction = SelectableNavigation.ApplyExplicitNavigation(storeSelectables, s_StoreNavigationBackup, Loc.StoreNavigationContext + reason, true);
             if (direction != storeSelectables.Count)
             {
                 Restore(Loc.StoreNavigationFailed + reason);

@@ -176,28 +176,18 @@ namespace AltarAccessibility
                 return handled;
             }
 
+            // The same key press has already reached the menu through its hotkey actions
+            // (InitializeDebugScenarioHotkeys), so here the key is only consumed; acting on it
+            // again would move or confirm twice per press.
             switch (keyEvent.keyCode)
             {
                 case KeyCode.UpArrow:
                 case KeyCode.LeftArrow:
-                    HandleNavigationCommand(NavigationCommand.Previous);
-                    keyEvent.Use();
-                    handled = true;
-                    break;
                 case KeyCode.DownArrow:
                 case KeyCode.RightArrow:
-                    HandleNavigationCommand(NavigationCommand.Next);
-                    keyEvent.Use();
-                    handled = true;
-                    break;
                 case KeyCode.Return:
                 case KeyCode.KeypadEnter:
-                    HandleNavigationCommand(NavigationCommand.Confirm);
-                    keyEvent.Use();
-                    handled = true;
-                    break;
                 case KeyCode.Escape:
-                    HandleNavigationCommand(NavigationCommand.Cancel);
                     keyEvent.Use();
                     handled = true;
                     break;

@@ -31,6 +31,8 @@ namespace AltarAccessibility
                 return true;
             if (InnAnnouncer.TryAnnounceInnState())
                 return true;
+            if (AltarSubScreenAnnouncer.TryAnnounce())
+                return true;
             if (FocusSpeaker.AnnounceFocus())
                 return true;
             if (HeroSelectContextHelp.AnnounceContextHelp())

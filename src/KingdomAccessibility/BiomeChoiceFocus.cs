@@ -28,8 +28,9 @@ namespace KingdomAccessibility
             }
 
             // The choices are linked left to right in collection order before selection, so the
-            // gamepad moves only among the interactable cards.
-            SelectableNavigation.SetHorizontalExplicitNavigation(choices, "inn_route_choice_navigation", false);
+            // gamepad moves only among the interactable cards. The link is forced, because only a
+            // gamepad reaches this point and the unforced call links for the keyboard alone.
+            SelectableNavigation.SetHorizontalExplicitNavigation(choices, "inn_route_choice_navigation", true);
             // Choices are collected from BiomeChoiceBhv objects, so this lookup is expected to
             // succeed. The check still stops the method before anything is selected.
             BiomeChoiceBhv first = choices[0].GetComponent<BiomeChoiceBhv>();

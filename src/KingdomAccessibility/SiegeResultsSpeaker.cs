@@ -173,8 +173,10 @@ namespace KingdomAccessibility
             Append(parts, seen, GetButton(TakeAllButtonField, widget, "m_takeAll"));
             Append(parts, seen, GetButton(ContinueButtonField, widget, "m_continue"));
 
-            // DefaultAnnouncement is passed as the fallback text used when parts end up empty.
-            return KingdomMapCellSpeechContent.Build(parts, DefaultAnnouncement());
+            // The parts are joined with the default separator; DefaultAnnouncement is the fallback
+            // text used when parts end up empty.
+            string announcement = KingdomMapCellSpeechContent.Build(parts, null);
+            return string.IsNullOrWhiteSpace(announcement) ? DefaultAnnouncement() : announcement;
         }
 
         private static void FocusFirstAction(SiegeResultsWidgetBhv widget)

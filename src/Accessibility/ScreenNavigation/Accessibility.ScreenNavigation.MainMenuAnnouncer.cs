@@ -475,19 +475,15 @@ namespace Accessibility.ScreenNavigation
             }
 
             // The first item of a batch to be announced speaks the whole batch. The other items in
-            // it return here without speaking.
+            // it return here without speaking. Each item's mapping is removed when that item is
+            // presented, before any speech is built, so no stale entry is left for it.
+            batchesByItem.Remove(item);
             if (scope.Announced)
             {
                 return;
             }
 
             scope.Announced = true;
-            for (int i = 0; i < scope.Items.Count; i++)
-            {
-                // Mappings are removed before speaking, so a failure while building the speech
-                // still leaves no stale entries.
-                batchesByItem.Remove(scope.Items[i]);
-            }
 
             string speech = BuildBatchSpeech(scope);
             if (string.IsNullOrWhiteSpace(speech))

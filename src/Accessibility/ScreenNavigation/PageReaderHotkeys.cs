@@ -23,9 +23,14 @@ namespace Accessibility.ScreenNavigation
         private static int screenInstanceId;
         private static string screenName;
 
+        /// <summary>
+        /// Chords with Shift belong to other hotkeys (Shift+F2 is the previous speech history
+        /// entry, Ctrl+Shift+Page Up/Down switch sub-screens), so the reader takes its keys only
+        /// without Shift.
+        /// </summary>
         public static bool HandleKeyDown(UnityEngine.Event keyEvent)
         {
-            if (keyEvent == null || keyEvent.type != UnityEngine.EventType.KeyDown)
+            if (keyEvent == null || keyEvent.type != UnityEngine.EventType.KeyDown || keyEvent.shift)
             {
                 return false;
             }

@@ -1079,6 +1079,11 @@ namespace Dd2Accessibility.Input
                 return true;
             }
 
+            if (PageReaderHotkeys.HandleKeyDown(currentEvent))
+            {
+                return true;
+            }
+
             return false;
         }
 

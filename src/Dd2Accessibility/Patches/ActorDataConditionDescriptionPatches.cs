@@ -449,7 +449,8 @@ internal static class ActorDataConditionDescriptionPatches
             string tag = condition.ConditionString;
             string tagLocalizationKey = "tag_" + tag;
             string nativeTagText = Singleton<Assets.Code.Locale.Localization>.Instance.TryGetString(tagLocalizationKey, showMissingKeyWarning: false);
-            if (!string.IsNullOrEmpty(nativeTagText)
+            // A lookup that echoes the key back counts as no text, as everywhere else in the add-on.
+            if ((!string.IsNullOrEmpty(nativeTagText) && nativeTagText != tagLocalizationKey)
                 || __result.IndexOf(tagLocalizationKey, StringComparison.Ordinal) < 0)
             {
                 return;

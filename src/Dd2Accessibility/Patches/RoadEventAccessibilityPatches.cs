@@ -87,12 +87,14 @@ namespace Dd2Accessibility.Patches
         internal static class BarkTextRenderedPatch
         {
             /// <summary>
-            /// Runs for every UiDisplayTextBhv change, not only remark text; the router must ignore
+            /// Runs for every UiDisplayTextBhv change, not only remark text; the bark router and the
+            /// tutorial archive reader (which acts only on its description key) must ignore
             /// unrelated ones.
             /// </summary>
             private static void Postfix(UiDisplayTextBhv __instance, IReadDataContextValue value)
             {
                 BarkSpeechRouter.OnDisplayTextChanged(__instance, value);
+                Dd2Accessibility.UI.TutorialArchiveAccessibilityHandler.HandleTutorialArchiveDataContextChanged(__instance.DataContext, value?.Key);
             }
         }
 

@@ -1,6 +1,7 @@
 using Accessibility.ScreenNavigation;
 using AccessibilityAnnouncements;
 using AltarAccessibility;
+using Assets.Code.UI.Events;
 using Assets.Code.UI.Screens;
 using Assets.Code.UI.Widgets;
 using HarmonyLib;
@@ -37,6 +38,21 @@ namespace Dd2Accessibility.Patches
                 {
                     GlossaryFocusController.FocusGlossary(glossary);
                 }
+
+                // The profile summary and the problem report are screens of their own: each is
+                // read only while its object is the top screen.
+                ProfileSummaryWidgetBhv summary = __instance.GetComponent<ProfileSummaryWidgetBhv>();
+                if (summary != null)
+                {
+                    ProfileSummaryReader.ShowSummary(summary);
+                }
+
+                UserReportingUiBhv report = __instance.GetComponent<UserReportingUiBhv>();
+                if (report != null)
+                {
+                    UserReportScreenNavigator.BindReport(report);
+                    UserReportScreenNavigator.HandleFormEnabled(report.UserReportForm);
+                }
             }
         }
 
@@ -45,16 +61,23 @@ namespace Dd2Accessibility.Patches
         {
             /// <summary>
             /// Runs before the screen finishes closing, so the tooltip test navigator can put back
-            /// navigation while the screen's selectables still exist.
+            /// navigation while the screen's selectables still exist, and the profile summary is
+            /// dropped before its panel goes away.
             /// </summary>
             private static void Prefix(UiScreenBhv __instance)
             {
                 FocusNavigator.EnterScreen(__instance);
+                ProfileSummaryWidgetBhv summary = __instance.GetComponent<ProfileSummaryWidgetBhv>();
+                if (summary != null)
+                {
+                    ProfileSummaryReader.HideSummary(summary);
+                }
             }
 
             /// <summary>
             /// The mod screen state is dropped before the main menu takes focus back, so the main
-            /// menu button that gets focus is read as a main menu button.
+            /// menu button that gets focus is read as a main menu button. A closed problem report
+            /// hands focus back to the screen now on top.
             /// </summary>
             private static void Postfix(UiScreenBhv __instance)
             {
@@ -70,6 +93,11 @@ namespace Dd2Accessibility.Patches
                 }
 
                 MainMenuAnnouncer.OnScreenChanged(__instance);
+                UserReportingUiBhv report = __instance.GetComponent<UserReportingUiBhv>();
+                if (report != null)
+                {
+                    UserReportScreenNavigator.RestoreFocus(report);
+                }
             }
         }
     }

@@ -105,9 +105,12 @@ namespace Assets.Code.Actor
             return includeValue && actorInstance != null ? text + " " + actorInstance.GetClampedStatValue(actorStatType) : text;
         }
 
+        /// <summary>
+        /// The class's name: the localized text under the class id, or the id itself when there is none.
+        /// </summary>
         public static string GetClassName(string classId)
         {
-            return classId;
+            return Singleton<Localization>.HasInstance() ? Singleton<Localization>.Instance.GetString(classId) : classId;
         }
 
         public static string GetClassName(ActorInstance actorInstance)

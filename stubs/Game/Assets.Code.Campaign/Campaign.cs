@@ -95,6 +95,7 @@ namespace Assets.Code.Campaign
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void TogglePathSelectionPanel()
         {
+            m_pathPanelOpen = !m_pathPanelOpen;
         }
     }
 }

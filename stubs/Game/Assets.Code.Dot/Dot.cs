@@ -7,6 +7,8 @@ namespace Assets.Code.Dot
     /// </summary>
     public enum ResultType
     {
+        /// <summary>A result of any kind but a spawn (the add-on tells only spawns apart).</summary>
+        Other,
         SpawnActorResult
     }
 

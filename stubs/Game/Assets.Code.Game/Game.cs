@@ -225,6 +225,7 @@ namespace Assets.Code.Game
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ToggleBiomeGoalPanel()
         {
+            IsBiomePanelActive = !IsBiomePanelActive;
         }
     }
 }

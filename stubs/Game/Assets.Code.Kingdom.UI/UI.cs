@@ -64,11 +64,17 @@ namespace Assets.Code.Kingdom.UI
         private Button m_btNewSave;
         private Button m_btDeleteSave;
 
+        /// <summary>
+        /// Switches the menu's own buttons; screens shown inside the menu keep theirs.
+        /// </summary>
         public void SetMainMenuSelectablesEnabled(bool enabled)
         {
-            foreach (Selectable selectable in GetComponentsInChildren<Selectable>(true))
+            foreach (Button button in new[] { m_loadSaveBtn, m_btNewSave, m_btDeleteSave })
             {
-                selectable.interactable = enabled;
+                if (button != null)
+                {
+                    button.interactable = enabled;
+                }
             }
         }
 

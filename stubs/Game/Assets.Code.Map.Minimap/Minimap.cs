@@ -46,12 +46,14 @@ namespace Assets.Code.Map.Minimap
         public void ShowMinimap()
         {
             gameObject.SetActive(true);
+            IsShowing = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void HideMinimap()
         {
             gameObject.SetActive(false);
+            IsShowing = false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

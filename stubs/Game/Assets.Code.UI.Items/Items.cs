@@ -218,6 +218,11 @@ namespace Assets.Code.UI.Items
 
         public void SelectFirstItem()
         {
+            PlayerInventoryItemBhv first = GetComponentInChildren<PlayerInventoryItemBhv>();
+            if (first != null)
+            {
+                EventSystem.current?.SetSelectedGameObject(first.gameObject);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -269,9 +274,17 @@ namespace Assets.Code.UI.Items
         {
         }
 
+        /// <summary>
+        /// Targets this slot with the staged item and tries to apply it.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnSubmit()
         {
+            if (m_restPhaseBhv != null)
+            {
+                m_restPhaseBhv.SetTarget(this);
+                m_restPhaseBhv.AttemptApplyItem();
+            }
         }
     }
 }

@@ -170,6 +170,14 @@ namespace Assets.Code.UI.Managers
             ScreenStackBhv.ScreenOrderItem top = ScreenStackBhv.Instance.GetTopMostScreenInstance();
             if (top == null)
             {
+                // With no screen to close, the press goes to the combat skill bar, which cancels a
+                // target selection.
+                SkillSelectionBhv skillSelection = UnityEngine.Object.FindObjectOfType<SkillSelectionBhv>();
+                if (skillSelection != null && skillSelection.CurrentInputState == SkillSelectionBhv.InputState.TARGET_SELECTION)
+                {
+                    skillSelection.CancelTargetSelection();
+                }
+
                 return false;
             }
 

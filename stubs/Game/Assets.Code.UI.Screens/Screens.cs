@@ -266,8 +266,15 @@ namespace Assets.Code.UI.Screens
             return m_skillsSelectedForUpgrade.Contains(skillId);
         }
 
+        /// <summary>
+        /// A performed press opens or closes the class list.
+        /// </summary>
         private void ReceiveInput(string actionName, InputActionDelegateValues values)
         {
+            if (values.m_performed)
+            {
+                m_isClassSelectExpanded = !m_isClassSelectExpanded;
+            }
         }
 
         private bool GetClassSelectExpanded()

@@ -427,15 +427,19 @@ namespace Assets.Code.UI.Widgets
         private TMP_Text m_generalText;
         private string[] m_pageChunks = new string[0];
         private int m_currentPageIndex;
-        public bool m_canGoToPreviousPage;
 
         public bool GetCanGoToPreviousPage()
         {
-            return m_canGoToPreviousPage;
+            return m_currentPageIndex > 0;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void TryPreviousPage()
         {
+            if (m_currentPageIndex > 0)
+            {
+                m_currentPageIndex--;
+            }
         }
     }
 
@@ -510,12 +514,12 @@ namespace Assets.Code.UI.Widgets
         }
 
         /// <summary>
-        /// Uses the staged item on the targets; tells whether there was something to apply.
+        /// Uses the staged item once every target is picked; tells whether it was applied.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AttemptApplyItem()
         {
-            bool applied = m_stagingItem != null && m_targets.Count > 0;
+            bool applied = m_stagingItem != null && m_targets.Count >= m_maxTargets;
             if (applied)
             {
                 m_stagingItem = null;
@@ -551,6 +555,10 @@ namespace Assets.Code.UI.Widgets
 
         public void SelectFirstScoreLabel()
         {
+            if (scoreLabels.Count > 0)
+            {
+                UnityEngine.EventSystems.EventSystem.current?.SetSelectedGameObject(scoreLabels[0]);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

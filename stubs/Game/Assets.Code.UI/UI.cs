@@ -185,8 +185,14 @@ namespace Assets.Code.UI
     /// </summary>
     public class BattleInfoUiBhv : MonoBehaviour
     {
+        /// <summary>
+        /// The last button input the screen received.
+        /// </summary>
+        public InputActionDelegateValues LastButtonInput { get; private set; }
+
         private void HandleButtonInput(string actionName, InputActionDelegateValues values)
         {
+            LastButtonInput = values;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -753,8 +759,16 @@ namespace Assets.Code.UI
 
         public InputState CurrentInputState { get; set; }
 
+        /// <summary>
+        /// Selects the bar's first active skill button.
+        /// </summary>
         public void OnControllerSkillReselect()
         {
+            SkillButtonBhv button = GetComponentInChildren<SkillButtonBhv>();
+            if (button != null)
+            {
+                EventSystem.current?.SetSelectedGameObject(button.gameObject);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -762,9 +776,16 @@ namespace Assets.Code.UI
         {
         }
 
+        /// <summary>
+        /// Leaves target selection for skill selection.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CancelTargetSelection()
         {
+            if (CurrentInputState == InputState.TARGET_SELECTION)
+            {
+                CurrentInputState = InputState.SKILL_SELECTION;
+            }
         }
     }
 
@@ -836,9 +857,17 @@ namespace Assets.Code.UI
         {
         }
 
+        /// <summary>
+        /// Fills the toast's item slots (its LootToastItemBhv children) with the items, in order.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ShowLootToast(List<ItemInstance> lootItems, bool isTrashed)
         {
+            LootToastItemBhv[] slots = GetComponentsInChildren<LootToastItemBhv>(true);
+            for (int i = 0; i < lootItems.Count && i < slots.Length; i++)
+            {
+                slots[i].SetItem(lootItems[i], isTrashed);
+            }
         }
     }
 

@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Code.Actor;
+using Assets.Code.Actor.Actor;
+using Assets.Code.Actor.Events;
+using Assets.Code.Combat;
+using Assets.Code.Combat.Events;
+using Assets.Code.Combat.Presentation;
+using Assets.Code.Combat.Queries;
+using Assets.Code.Events;
+using Assets.Code.Game;
+using Assets.Code.Inputs;
+using Assets.Code.Library;
+using Assets.Code.Skill;
+using Assets.Code.Source;
+using Assets.Code.Token;
+using Assets.Code.Token.Events;
+using Assets.Code.UI;
+using Assets.Code.UI.Canvases;
+using Assets.Code.Utils;
+using Dd2Accessibility.Localization;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using K = Dd2Accessibility.Localization.Loc.Keys;
+
+namespace Dd2Accessibility.Tests
+{
+    /// <summary>
+    /// Jobs 53-58: battle events, combat hover and skill details, combat actor hotkeys, academic
+    /// view, combat keyboard parity and combat pop-text (jobs 67-72 in the AltarSheet part).
+    /// </summary>
+    [Collection("Plugin")]
+    public sealed partial class CombatAltarAndSheetJobsTests
+    {
+        private static CombatSheetScene Combat(InputSystemBhv.InputDevice device = InputSystemBhv.InputDevice.KEYBOARD)
+        {
+            CombatSheetScene scene = new CombatSheetScene(GameModeType.COMBAT, device);
+            scene.Actor(1, "Crusader");
+            scene.Actor(2, "Cultist");
+            return scene;
+        }
+
+        [Fact]
+        public void BattleEventsNameTheTurnTheSkillTheTargetAndThePassOnce()
+        {
+            using CombatSheetScene scene = Combat();
+
+            EventBattleBegin.Trigger(null, 0, default);
+            EventBattleStartRound.Trigger(2);
+            int opening = ScreenReader.Spoken.Count;
+            EventBattleStateChanged.Trigger(1, BattleState.IN_TURN_SELECT);
+            EventBattleStateChanged.Trigger(1, BattleState.IN_TURN_SELECT);
+            EventSkillSelectionChanged.Trigger(1, true, false, "smite");
+            EventSkillTargetSelected.Trigger(1, "smite", 2);
+            EventBattlePass.Trigger(2);
+            EventBattleStateChanged.Trigger(9, BattleState.IN_TURN_SELECT);
+
+            Assert.Equal(2, opening);
+            Assert.Equal(new[]
+            {
+                Loc.Get(K.SKILL_TOOLTIP_SPEECH, "Crusader"),
+                Loc.Get(K.SKILL_TOOLTIP_FOCUS_SPEECH, "Crusader", "smite"),
+                Loc.Get(K.SKILL_TOOLTIP_TRIPLE_SPEECH, "Crusader", "Cultist", "smite"),
+                Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Cultist"),
+                Loc.Get(K.SKILL_TOOLTIP_SPEECH, Loc.Get(K.SKILL_TOOLTIP_FALLBACK))
+            }, ScreenReader.Spoken.Skip(2));
+        }
+
+        [Fact]
+        public void BattleEventRulesUserFocusResultAndRepeats()
+        {
+            using CombatSheetScene scene = Combat();
+            EventBattleBegin.Trigger(null, 1, default);
+            ScreenReader.Clear();
+
+            EventSkillSelectionChanged.Trigger(1, true, true, "smite");
+            EventSkillSelectionChanged.Trigger(1, false, true, "bash");
+            EventBattlePass.Trigger(1);
+            EventSkillSelectionChanged.Trigger(1, true, true, "smite");
+            EventBattleResult.Trigger(new BattleResult { IsBattleSequenceComplete = false });
+            EventBattleResult.Trigger(null);
+            EventSkillSelectionChanged.Trigger(1, true, true, "smite");
+            EventBattleResult.Trigger(new BattleResult { IsBattleSequenceComplete = true });
+
+            // A, B, A speaks all three; a result clears the last key; only a completed battle speaks.
+            Assert.Equal(5, ScreenReader.Spoken.Count);
+            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_SKILL_SPEECH, "smite"), ScreenReader.Spoken[0]);
+            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Crusader"), ScreenReader.Spoken[1]);
+            Assert.Equal(new[] { ScreenReader.Spoken[0], ScreenReader.Spoken[0] }, ScreenReader.Spoken.Skip(2).Take(2));
+        }
+
+        [Fact]
+        public void SkillHoverSpeaksTheNameAndCtrlShiftXZStepThroughItsDetails()
+        {
+            using CombatSheetScene scene = Combat();
+            Library<string, ActorDataSkill> skills = new Library<string, ActorDataSkill>();
+            skills.Add("smite", new ActorDataSkill { Id = "smite", IsMoveSkill = true, m_ResultStrings = { "Deals 5 damage", "Stuns" } });
+            SingletonMonoBehaviour<Library<string, ActorDataSkill>>.Instance = skills;
+            scene.OnDispose(() => SingletonMonoBehaviour<Library<string, ActorDataSkill>>.Instance = null);
+            SkillButtonBhv button = scene.Make<SkillButtonBhv>("smite button");
+            button.ActorGuid = 1;
+            button.SkillId = "smite";
+            button.Selected = true;
+            scene.Events.SetSelectedGameObject(button.gameObject);
+
+            EventSkillSelectionHoverChanged.Trigger(1, true, "smite", SourceType.COMBAT);
+            Assert.Equal(new[] { "smite" }, ScreenReader.Spoken);
+            // Past the name: the validity line (a hidden text here) and the top bar line.
+            Keyboard.Press("Ctrl+Shift+X");
+            Keyboard.Press("Ctrl+Shift+X");
+            ScreenReader.Clear();
+            Keyboard.Press("Ctrl+Shift+X");
+            Keyboard.Press("Ctrl+Shift+X");
+            Keyboard.Press("Ctrl+Shift+X");
+            Keyboard.Press("Ctrl+Shift+Z");
+            Assert.Equal(new[] { "Deals 5 damage", "Stuns", "Stuns", "Deals 5 damage" }, ScreenReader.Spoken);
+
+            // Focus on another skill leaves the keys unhandled; an unhover ends the details.
+            ScreenReader.Clear();
+            button.SkillId = "bash";
+            Keyboard.Press("Ctrl+Shift+X");
+            button.SkillId = "smite";
+            EventSkillSelectionHoverChanged.Trigger(1, false, "smite", SourceType.COMBAT);
+            Keyboard.Press("Ctrl+Shift+X");
+            Assert.Empty(ScreenReader.Spoken);
+        }
+
+        [Fact]
+        public void HoverRulesSourceAcademicViewRepeatsAndFocusedActor()
+        {
+            using CombatSheetScene scene = Combat();
+            CombatUiBhv.Instance = scene.Make<CombatUiBhv>("combat ui");
+            scene.OnDispose(() => CombatUiBhv.Instance = null);
+            ActorBhv crusader = scene.Make<ActorBhv>("crusader");
+            crusader.ActorInstance = scene.Actors.GetLibraryElement(1);
+            ActorBhv cultist = scene.Make<ActorBhv>("cultist");
+            cultist.ActorInstance = scene.Actors.GetLibraryElement(2);
+
+            EventSkillSelectionHoverChanged.Trigger(1, true, "smite", SourceType.DRIVING);
+            CombatUiBhv.Instance.IsAcademicViewActive = true;
+            EventSkillSelectionHoverChanged.Trigger(1, true, "smite", SourceType.COMBAT);
+            Assert.Empty(ScreenReader.Spoken);
+
+            // Actor hovers speak once per actor (the rank text is a hidden game text here).
+            EventActorSelectionHoverChanged.Trigger(crusader, true);
+            EventActorSelectionHoverChanged.Trigger(crusader, true);
+            EventActorSelectionHoverChanged.Trigger(cultist, true);
+            Assert.Equal(2, ScreenReader.Spoken.Count);
+            // Focus on the crusader's panel is read through the same repeat check (the focus path);
+            // while it holds focus, a pointer hover on another actor is ignored.
+            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("crusader panel");
+            panel.ActorGuid = 1;
+            panel.gameObject.AddComponent<Button>();
+            scene.Events.SetSelectedGameObject(panel.gameObject);
+            Assert.Equal(3, ScreenReader.Spoken.Count);
+            EventActorSelectionHoverChanged.Trigger(crusader, true);
+            EventActorSelectionHoverChanged.Trigger(cultist, false);
+            EventActorSelectionHoverChanged.Trigger(cultist, true);
+            Assert.Equal(3, ScreenReader.Spoken.Count);
+        }
+
+        [Fact]
+        public void CombatHotkeysNameTheNextActorTheFocusedActorAndTheActingHero()
+        {
+            using CombatSheetScene scene = Combat();
+            ActorInstance crusader = scene.Actors.GetLibraryElement(1);
+            crusader.DisplayedHp = 30.6f;
+            crusader.DisplayedHpMax = 40f;
+            crusader.m_isStressEnabled = true;
+            crusader.Stress = 12f;
+            crusader.StressMax = 200f;
+            CombatBhv.Instance = scene.Make<CombatBhv>("combat");
+            CombatBhv.Instance.m_currentActor = crusader;
+            scene.OnDispose(() => CombatBhv.Instance = null);
+            uint[] order = { 1, 2 };
+            Action<QueryTurnOrder> turnOrder = query => query.m_RemainingTurnOrder.AddRange(order);
+            EventManager.AddListener(turnOrder);
+            scene.OnDispose(() => EventManager.RemoveListener(turnOrder));
+
+            Keyboard.Press("Ctrl+Shift+N");
+            Keyboard.Press("Ctrl+Shift+S");
+            Assert.Equal(new[]
+            {
+                Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Cultist"),
+                Loc.Get(K.SKILL_TOOLTIP_FOCUS_VALUE_SLOT_SPEECH, "Crusader", 30, 40, 12, 200)
+            }, ScreenReader.Spoken);
+
+            // Ctrl+Shift+M needs an actor panel in focus; its summary is a hidden template here.
+            ScreenReader.Clear();
+            Keyboard.Press("Ctrl+Shift+M");
+            Assert.Empty(ScreenReader.Spoken);
+            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("cultist panel");
+            panel.ActorGuid = 2;
+            panel.gameObject.AddComponent<Button>();
+            scene.Events.SetSelectedGameObject(panel.gameObject);
+            ScreenReader.Clear();
+            Keyboard.Press("Ctrl+Shift+M");
+            Assert.Single(ScreenReader.Spoken);
+
+            // One actor left: the next-actor key says there is none; a screen on top turns the keys off.
+            order = new uint[] { 1 };
+            ScreenReader.Clear();
+            Keyboard.Press("Ctrl+Shift+N");
+            Assert.Single(ScreenReader.Spoken);
+            Assert.NotEqual(Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Crusader"), ScreenReader.Spoken[0]);
+            scene.Push(scene.Make<Button>("pause"));
+            ScreenReader.Clear();
+            Keyboard.Press("Ctrl+Shift+N");
+            Keyboard.Press("Ctrl+Shift+M");
+            Assert.Empty(ScreenReader.Spoken);
+        }
+
+        [Fact]
+        public void AcademicViewPopulateSpeaksOnceAndSetInactiveClearsItsTracking()
+        {
+            using CombatSheetScene scene = Combat();
+            AcademicViewUiBhv view = scene.Make<AcademicViewUiBhv>("academic view");
+
+            // The heading needs the game's rank format, a hidden key: the view reads its fallback line.
+            view.Populate(2, false);
+            view.Populate(99, true);
+            view.SetInactive();
+
+            Assert.Equal(2, ScreenReader.Spoken.Count);
+        }
+
+        [Fact]
+        public void CombatParityReselectsForTheControllerHandlesBackAndHoldsRetreat()
+        {
+            using CombatSheetScene scene = Combat(InputSystemBhv.InputDevice.GAMEPAD);
+            SkillSelectionBhv bar = scene.Make<SkillSelectionBhv>("skill bar");
+            SkillButtonBhv first = scene.Make<SkillButtonBhv>("first skill", bar);
+            scene.Make<SkillButtonBhv>("second skill", bar);
+            EventCombatPresentationStateChanged waiting = new EventCombatPresentationStateChanged { m_ToState = CombatPresentationState.WaitingForPlayerInput };
+
+            bar.CurrentInputState = SkillSelectionBhv.InputState.SKILL_SELECTION;
+            bar.HandleEventCombatPresentationStateChanged(waiting);
+            Assert.Null(scene.Selected);
+            bar.CurrentInputState = SkillSelectionBhv.InputState.None;
+            bar.HandleEventCombatPresentationStateChanged(waiting);
+            Assert.Same(first.gameObject, scene.Selected);
+
+            // Back that cancels a target selection counts as handled only on keyboard and mouse.
+            bar.CurrentInputState = SkillSelectionBhv.InputState.TARGET_SELECTION;
+            Assert.False(scene.CommonUi.GoBack(true));
+            InputSystemBhv.Instance.ActiveInputDevice = InputSystemBhv.InputDevice.KEYBOARD;
+            bar.CurrentInputState = SkillSelectionBhv.InputState.TARGET_SELECTION;
+            Assert.True(scene.CommonUi.GoBack(true));
+            Assert.Equal(SkillSelectionBhv.InputState.SKILL_SELECTION, bar.CurrentInputState);
+            Assert.False(scene.CommonUi.GoBack(true));
+
+            // Ctrl+Shift+G holds the battle info's cancel and lets it go with the key.
+            BattleInfoUiBhv info = scene.Make<BattleInfoUiBhv>("battle info");
+            Keyboard.Press("Ctrl+Shift+G");
+            Assert.False(info.LastButtonInput.m_canceled);
+            info.AddInitListeners();
+            Keyboard.Press("Ctrl+Shift+G");
+            Assert.True(info.LastButtonInput.m_canceled);
+            info.RemoveListeners();
+            Assert.Empty(ScreenReader.Spoken);
+        }
+
+        [Fact]
+        public void SkillResultsAreOneMessageAndPopTextNamesTokensAndStress()
+        {
+            using CombatSheetScene scene = Combat();
+            scene.Text("yokaibit_instance_block", "Block");
+            ActorBhv cultist = scene.Make<ActorBhv>("cultist");
+            cultist.ActorInstance = scene.Actors.GetLibraryElement(2);
+            EventTokenAdded.Trigger(2, 0, true, "marked");
+
+            PopTextManager.OnSkillActivated(new SkillPresentationData
+            {
+                PerformerGuid = 1,
+                SkillId = "smite",
+                SkillResults = new List<ActorResult>
+                {
+                    new ActorResult { m_TargetActorGuid = 2, IsDamaging = true, HealthDamage = 7f, IsCrit = true, IsKill = true },
+                    new ActorResult { m_TargetActorGuid = 3, IsDodge = true },
+                    new ActorResult { m_TargetActorGuid = 1, IsMiss = true }
+                }
+            });
+            EventCombatActorDeath.Trigger(cultist, "cultist");
+            EventTokenAdded.Trigger(1, 1, true, "block");
+            EventStressDamage.Trigger(1, 10.5f);
+            EventTokenAdded.Trigger(1, 1, true, " ");
+
+            Assert.Equal(new[]
+            {
+                Loc.Get("AccessibilityPopTextTokenAdded", "Cultist", "marked"),
+                "Cultist takes 7 damage (critical). Cultist dies. target dodged. Crusader missed with smite",
+                Loc.Get("AccessibilityPopTextTokenAdded", "Crusader", "Block"),
+                Loc.Get("AccessibilityPopTextStressDamage", "Crusader", "10.5")
+            }, ScreenReader.Spoken);
+        }
+
+        [Fact]
+        public void PopTextRulesConsumedRemovalRepeatsBattleEndAndMode()
+        {
+            using CombatSheetScene scene = Combat();
+            Library<string, TokenDefinition> tokens = new Library<string, TokenDefinition>();
+            TokenDefinition riposte = new TokenDefinition { m_Id = "riposte", ShowName = true, m_ShowConsumePopText = true };
+            tokens.Add("riposte", riposte);
+            SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance = tokens;
+            scene.OnDispose(() => SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance = null);
+            ActorInstance crusader = scene.Actors.GetLibraryElement(1);
+
+            EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "riposte");
+            EventTokenRemoved.Trigger(crusader, false, SourceType.COMBAT, 0, null, riposte);
+            EventStressHeal.Trigger(1, SourceType.COMBAT, 4f);
+            EventStressHeal.Trigger(1, SourceType.COMBAT, 4f);
+            Assert.Equal(new[]
+            {
+                Loc.Get("AccessibilityPopTextTokenConsumed", "Crusader", "riposte"),
+                Loc.Get("AccessibilityPopTextStressHeal", "Crusader", "4")
+            }, ScreenReader.Spoken);
+
+            // The battle-end cleanup drops the pending suppression, so the next removal is spoken;
+            // outside combat nothing is.
+            ScreenReader.Clear();
+            EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "riposte");
+            crusader.OnBattleEnd();
+            EventTokenRemoved.Trigger(crusader, false, SourceType.COMBAT, 0, null, riposte);
+            GameModeMgr.CurrentMode = GameModeType.INN;
+            EventStressDamage.Trigger(1, 3f);
+            Assert.Equal(new[]
+            {
+                Loc.Get("AccessibilityPopTextTokenConsumed", "Crusader", "riposte"),
+                Loc.Get("AccessibilityPopTextTokenRemoved", "Crusader", "riposte")
+            }, ScreenReader.Spoken);
+        }
+    }
+}
