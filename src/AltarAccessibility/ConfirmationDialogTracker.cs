@@ -359,13 +359,13 @@ namespace AltarAccessibility
             return candidateTransform == rootTransform || candidateTransform.IsChildOf(rootTransform);
         }
 
+        /// <summary>
+        /// The arrow keys are left out: they already reach HandleNavigation through the dialog's
+        /// arrow hotkeys, and handling them here as well would move focus twice per press.
+        /// </summary>
         private static bool IsDirectionalKey(KeyCode key)
         {
-            return key == KeyCode.UpArrow ||
-                   key == KeyCode.DownArrow ||
-                   key == KeyCode.LeftArrow ||
-                   key == KeyCode.RightArrow ||
-                   key == KeyCode.W ||
+            return key == KeyCode.W ||
                    key == KeyCode.A ||
                    key == KeyCode.S ||
                    key == KeyCode.D;

@@ -37,7 +37,7 @@ namespace Dd2Accessibility.Tests
         private static CombatSheetScene Combat(InputSystemBhv.InputDevice device = InputSystemBhv.InputDevice.KEYBOARD)
         {
             CombatSheetScene scene = new CombatSheetScene(GameModeType.COMBAT, device);
-            scene.Actor(1, "Crusader");
+            scene.Actor(1, "Paladin");
             scene.Actor(2, "Cultist");
             return scene;
         }
@@ -60,9 +60,9 @@ namespace Dd2Accessibility.Tests
             Assert.Equal(2, opening);
             Assert.Equal(new[]
             {
-                Loc.Get(K.SKILL_TOOLTIP_SPEECH, "Crusader"),
-                Loc.Get(K.SKILL_TOOLTIP_FOCUS_SPEECH, "Crusader", "smite"),
-                Loc.Get(K.SKILL_TOOLTIP_TRIPLE_SPEECH, "Crusader", "Cultist", "smite"),
+                Loc.Get(K.SKILL_TOOLTIP_SPEECH, "Paladin"),
+                Loc.Get(K.SKILL_TOOLTIP_FOCUS_SPEECH, "Paladin", "smite"),
+                Loc.Get(K.SKILL_TOOLTIP_TRIPLE_SPEECH, "Paladin", "Cultist", "smite"),
                 Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Cultist"),
                 Loc.Get(K.SKILL_TOOLTIP_SPEECH, Loc.Get(K.SKILL_TOOLTIP_FALLBACK))
             }, ScreenReader.Spoken.Skip(2));
@@ -87,7 +87,7 @@ namespace Dd2Accessibility.Tests
             // A, B, A speaks all three; a result clears the last key; only a completed battle speaks.
             Assert.Equal(5, ScreenReader.Spoken.Count);
             Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_SKILL_SPEECH, "smite"), ScreenReader.Spoken[0]);
-            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Crusader"), ScreenReader.Spoken[1]);
+            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Paladin"), ScreenReader.Spoken[1]);
             Assert.Equal(new[] { ScreenReader.Spoken[0], ScreenReader.Spoken[0] }, ScreenReader.Spoken.Skip(2).Take(2));
         }
 
@@ -133,8 +133,8 @@ namespace Dd2Accessibility.Tests
             using CombatSheetScene scene = Combat();
             CombatUiBhv.Instance = scene.Make<CombatUiBhv>("combat ui");
             scene.OnDispose(() => CombatUiBhv.Instance = null);
-            ActorBhv crusader = scene.Make<ActorBhv>("crusader");
-            crusader.ActorInstance = scene.Actors.GetLibraryElement(1);
+            ActorBhv paladin = scene.Make<ActorBhv>("paladin");
+            paladin.ActorInstance = scene.Actors.GetLibraryElement(1);
             ActorBhv cultist = scene.Make<ActorBhv>("cultist");
             cultist.ActorInstance = scene.Actors.GetLibraryElement(2);
 
@@ -144,18 +144,18 @@ namespace Dd2Accessibility.Tests
             Assert.Empty(ScreenReader.Spoken);
 
             // Actor hovers speak once per actor (the rank text is a hidden game text here).
-            EventActorSelectionHoverChanged.Trigger(crusader, true);
-            EventActorSelectionHoverChanged.Trigger(crusader, true);
+            EventActorSelectionHoverChanged.Trigger(paladin, true);
+            EventActorSelectionHoverChanged.Trigger(paladin, true);
             EventActorSelectionHoverChanged.Trigger(cultist, true);
             Assert.Equal(2, ScreenReader.Spoken.Count);
-            // Focus on the crusader's panel is read through the same repeat check (the focus path);
+            // Focus on the paladin's panel is read through the same repeat check (the focus path);
             // while it holds focus, a pointer hover on another actor is ignored.
-            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("crusader panel");
+            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("paladin panel");
             panel.ActorGuid = 1;
             panel.gameObject.AddComponent<Button>();
             scene.Events.SetSelectedGameObject(panel.gameObject);
             Assert.Equal(3, ScreenReader.Spoken.Count);
-            EventActorSelectionHoverChanged.Trigger(crusader, true);
+            EventActorSelectionHoverChanged.Trigger(paladin, true);
             EventActorSelectionHoverChanged.Trigger(cultist, false);
             EventActorSelectionHoverChanged.Trigger(cultist, true);
             Assert.Equal(3, ScreenReader.Spoken.Count);
@@ -165,14 +165,14 @@ namespace Dd2Accessibility.Tests
         public void CombatHotkeysNameTheNextActorTheFocusedActorAndTheActingHero()
         {
             using CombatSheetScene scene = Combat();
-            ActorInstance crusader = scene.Actors.GetLibraryElement(1);
-            crusader.DisplayedHp = 30.6f;
-            crusader.DisplayedHpMax = 40f;
-            crusader.m_isStressEnabled = true;
-            crusader.Stress = 12f;
-            crusader.StressMax = 200f;
+            ActorInstance paladin = scene.Actors.GetLibraryElement(1);
+            paladin.DisplayedHp = 30.6f;
+            paladin.DisplayedHpMax = 40f;
+            paladin.m_isStressEnabled = true;
+            paladin.Stress = 12f;
+            paladin.StressMax = 200f;
             CombatBhv.Instance = scene.Make<CombatBhv>("combat");
-            CombatBhv.Instance.m_currentActor = crusader;
+            CombatBhv.Instance.m_currentActor = paladin;
             scene.OnDispose(() => CombatBhv.Instance = null);
             uint[] order = { 1, 2 };
             Action<QueryTurnOrder> turnOrder = query => query.m_RemainingTurnOrder.AddRange(order);
@@ -184,7 +184,7 @@ namespace Dd2Accessibility.Tests
             Assert.Equal(new[]
             {
                 Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Cultist"),
-                Loc.Get(K.SKILL_TOOLTIP_FOCUS_VALUE_SLOT_SPEECH, "Crusader", 30, 40, 12, 200)
+                Loc.Get(K.SKILL_TOOLTIP_FOCUS_VALUE_SLOT_SPEECH, "Paladin", 30, 40, 12, 200)
             }, ScreenReader.Spoken);
 
             // Ctrl+Shift+M needs an actor panel in focus; its summary is a hidden template here.
@@ -204,7 +204,7 @@ namespace Dd2Accessibility.Tests
             ScreenReader.Clear();
             Keyboard.Press("Ctrl+Shift+N");
             Assert.Single(ScreenReader.Spoken);
-            Assert.NotEqual(Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Crusader"), ScreenReader.Spoken[0]);
+            Assert.NotEqual(Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Paladin"), ScreenReader.Spoken[0]);
             scene.Push(scene.Make<Button>("pause"));
             ScreenReader.Clear();
             Keyboard.Press("Ctrl+Shift+N");
@@ -290,9 +290,9 @@ namespace Dd2Accessibility.Tests
             Assert.Equal(new[]
             {
                 Loc.Get("AccessibilityPopTextTokenAdded", "Cultist", "marked"),
-                "Cultist takes 7 damage (critical). Cultist dies. target dodged. Crusader missed with smite",
-                Loc.Get("AccessibilityPopTextTokenAdded", "Crusader", "Block"),
-                Loc.Get("AccessibilityPopTextStressDamage", "Crusader", "10.5")
+                "Cultist takes 7 damage (critical). Cultist dies. target dodged. Paladin missed with smite",
+                Loc.Get("AccessibilityPopTextTokenAdded", "Paladin", "Block"),
+                Loc.Get("AccessibilityPopTextStressDamage", "Paladin", "10.5")
             }, ScreenReader.Spoken);
         }
 
@@ -305,30 +305,30 @@ namespace Dd2Accessibility.Tests
             tokens.Add("riposte", riposte);
             SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance = tokens;
             scene.OnDispose(() => SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance = null);
-            ActorInstance crusader = scene.Actors.GetLibraryElement(1);
+            ActorInstance paladin = scene.Actors.GetLibraryElement(1);
 
             EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "riposte");
-            EventTokenRemoved.Trigger(crusader, false, SourceType.COMBAT, 0, null, riposte);
+            EventTokenRemoved.Trigger(paladin, false, SourceType.COMBAT, 0, null, riposte);
             EventStressHeal.Trigger(1, SourceType.COMBAT, 4f);
             EventStressHeal.Trigger(1, SourceType.COMBAT, 4f);
             Assert.Equal(new[]
             {
-                Loc.Get("AccessibilityPopTextTokenConsumed", "Crusader", "riposte"),
-                Loc.Get("AccessibilityPopTextStressHeal", "Crusader", "4")
+                Loc.Get("AccessibilityPopTextTokenConsumed", "Paladin", "riposte"),
+                Loc.Get("AccessibilityPopTextStressHeal", "Paladin", "4")
             }, ScreenReader.Spoken);
 
             // The battle-end cleanup drops the pending suppression, so the next removal is spoken;
             // outside combat nothing is.
             ScreenReader.Clear();
             EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "riposte");
-            crusader.OnBattleEnd();
-            EventTokenRemoved.Trigger(crusader, false, SourceType.COMBAT, 0, null, riposte);
+            paladin.OnBattleEnd();
+            EventTokenRemoved.Trigger(paladin, false, SourceType.COMBAT, 0, null, riposte);
             GameModeMgr.CurrentMode = GameModeType.INN;
             EventStressDamage.Trigger(1, 3f);
             Assert.Equal(new[]
             {
-                Loc.Get("AccessibilityPopTextTokenConsumed", "Crusader", "riposte"),
-                Loc.Get("AccessibilityPopTextTokenRemoved", "Crusader", "riposte")
+                Loc.Get("AccessibilityPopTextTokenConsumed", "Paladin", "riposte"),
+                Loc.Get("AccessibilityPopTextTokenRemoved", "Paladin", "riposte")
             }, ScreenReader.Spoken);
         }
     }

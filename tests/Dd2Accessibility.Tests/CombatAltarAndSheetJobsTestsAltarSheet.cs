@@ -112,7 +112,7 @@ namespace Dd2Accessibility.Tests
             CharacterSheetTabBhv statsTab = scene.Labelled<CharacterSheetTabBhv>("Stats", sheet);
             CombatInventoryItemBhv salve = scene.Labelled<CombatInventoryItemBhv>("Healing salve", panel);
             CombatInventoryItemBhv empty = scene.Make<CombatInventoryItemBhv>("empty slot", panel);
-            CharacterSheetRelationshipActorUiBhv dismas = scene.Labelled<CharacterSheetRelationshipActorUiBhv>("Dismas", sheet);
+            CharacterSheetRelationshipActorUiBhv ann = scene.Labelled<CharacterSheetRelationshipActorUiBhv>("Ann", sheet);
 
             sheet.OnScreenOpenStart();
             statsTab.Select();
@@ -120,10 +120,10 @@ namespace Dd2Accessibility.Tests
             salve.OnSelect(null);
             empty.OnSelect(null);
             salve.OnSelect(null);
-            dismas.OnSelect(null);
+            ann.OnSelect(null);
             sheet.ActiveTab = CharacterSheetUiBhv.Tab.Relationships;
-            dismas.OnSelect(null);
-            Assert.Equal(new[] { "Stats", "Healing salve", "Healing salve", "Dismas" }, ScreenReader.Spoken);
+            ann.OnSelect(null);
+            Assert.Equal(new[] { "Stats", "Healing salve", "Healing salve", "Ann" }, ScreenReader.Spoken);
 
             // Ctrl+Shift+S is the sheet's (its data context sits in a hidden field: a fallback line).
             ScreenReader.Clear();

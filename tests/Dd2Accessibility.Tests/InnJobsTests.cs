@@ -19,20 +19,12 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Dd2Accessibility.Tests
 {
     [Collection("Plugin")]
     public sealed class InnJobsTests
     {
-        private readonly ITestOutputHelper _out;
-
-        public InnJobsTests(ITestOutputHelper output)
-        {
-            _out = output;
-        }
-
         [Fact]
         public void ArrowWithNothingFocusedFocusesTheInventoryAndTheRestSlotReadsHeroAndStagedItem()
         {
@@ -50,8 +42,7 @@ namespace Dd2Accessibility.Tests
             Keyboard.Press("downArrow");
             Keyboard.Press("downArrow");
 
-            Log();
-            Assert.Equal(new[] { "Salve, quantity 2", "Tonic, quantity 3", "Highwayman: Salve, targeted" }, ScreenReader.Spoken);
+            Assert.Equal(new[] { "Salve, quantity 2", "Tonic, quantity 3", "Duelist: Salve, targeted" }, ScreenReader.Spoken);
             Assert.Equal(slot.gameObject, scene.Selected);
         }
 
@@ -79,7 +70,6 @@ namespace Dd2Accessibility.Tests
 
             first.OnSubmit();
 
-            Log();
             Assert.Equal(free.gameObject, scene.Selected);
             Assert.True(widget.IsTargetted(first));
             Assert.Equal(new[] { Localization.Loc.Get("inn.inventory.emptySlot") }, ScreenReader.Spoken);
@@ -163,7 +153,6 @@ namespace Dd2Accessibility.Tests
 
             storage.OnScreenOpenCompleted();
 
-            Log();
             Assert.Equal(torch.gameObject, scene.Selected);
             Assert.Equal(rope.Selectable, torch.Selectable.navigation.selectOnDown);
             Assert.Equal(inventory.ItemContainerBhv.GetElement(0).Selectable, rope.Selectable.navigation.selectOnDown);
@@ -246,17 +235,6 @@ namespace Dd2Accessibility.Tests
             ScreenReader.Clear();
             Keyboard.Press("Ctrl+Shift+Home");
             Assert.Empty(ScreenReader.Spoken);
-        }
-
-        private static Button Upgrade(InnJobsScene scene, Component screen, string id, int gold)
-        {
-            Assets.Code.UI.Inn.InnUpgradeButtonBhv upgrade = scene.Make<Assets.Code.UI.Inn.InnUpgradeButtonBhv>(id, screen);
-            upgrade.InnUpgradeDefinition = new InnUpgradeDefinition { m_Id = id, CostDefinition = new Assets.Code.Cost.CostDefinition { m_itemQty = gold, ItemId = "gold" } };
-            Button button = upgrade.gameObject.AddComponent<Button>();
-            Navigation navigation = button.navigation;
-            navigation.mode = Navigation.Mode.Vertical;
-            button.navigation = navigation;
-            return button;
         }
 
         [Fact]
@@ -360,7 +338,6 @@ namespace Dd2Accessibility.Tests
             results.OnFinishedOpening();
             results.OnFinishedOpening();
 
-            Log();
             Assert.Single(ScreenReader.Spoken);
             Assert.StartsWith("Travelogue", ScreenReader.Spoken[0]);
             Assert.Contains("The road was long.Gold won", ScreenReader.Spoken[0]);
@@ -411,20 +388,20 @@ namespace Dd2Accessibility.Tests
             SubScreenRelationshipMatrixBhv matrix = scene.Push<SubScreenRelationshipMatrixBhv>("matrix");
             matrix.m_screenName = "Relationships";
             matrix.ActiveActorGuid = 8;
-            Button dismas = MatrixRow(scene, matrix, 7);
-            Button reynauld = MatrixRow(scene, matrix, 8);
+            Button ann = MatrixRow(scene, matrix, 7);
+            Button ben = MatrixRow(scene, matrix, 8);
 
             matrix.OnScreenPushed();
             matrix.ActiveActorGuid = 7;
             matrix.SwitchToHero();
 
-            Assert.Equal(reynauld.gameObject, scene.Selected);
+            Assert.Equal(ben.gameObject, scene.Selected);
             Assert.Equal("Relationships", ScreenReader.Spoken[0]);
-            Assert.StartsWith("Reynauld", ScreenReader.Spoken[1]);
-            Assert.EndsWith("Leper", ScreenReader.Spoken[1]);
+            Assert.StartsWith("Ben", ScreenReader.Spoken[1]);
+            Assert.EndsWith("Warden", ScreenReader.Spoken[1]);
             scene.Events.SetSelectedGameObject(null);
             matrix.SwitchToHero();
-            Assert.Equal(dismas.gameObject, scene.Selected);
+            Assert.Equal(ann.gameObject, scene.Selected);
 
             ScreenReader.Clear();
             scene.Events.SetSelectedGameObject(null);
@@ -456,6 +433,17 @@ namespace Dd2Accessibility.Tests
             InputSystemBhv.Instance.ActiveInputDevice = InputSystemBhv.InputDevice.GAMEPAD;
             endRun.OnFinishedOpening();
             Assert.Null(scene.Selected);
+        }
+
+        private static Button Upgrade(InnJobsScene scene, Component screen, string id, int gold)
+        {
+            Assets.Code.UI.Inn.InnUpgradeButtonBhv upgrade = scene.Make<Assets.Code.UI.Inn.InnUpgradeButtonBhv>(id, screen);
+            upgrade.InnUpgradeDefinition = new InnUpgradeDefinition { m_Id = id, CostDefinition = new Assets.Code.Cost.CostDefinition { m_itemQty = gold, ItemId = "gold" } };
+            Button button = upgrade.gameObject.AddComponent<Button>();
+            Navigation navigation = button.navigation;
+            navigation.mode = Navigation.Mode.Vertical;
+            button.navigation = navigation;
+            return button;
         }
 
         private static Button MatrixRow(InnJobsScene scene, Component matrix, uint guid)
@@ -506,14 +494,6 @@ namespace Dd2Accessibility.Tests
             slot.HasItem = true;
             Traverse.Create(slot).Field("m_restPhaseBhv").SetValue(widget);
             return slot;
-        }
-
-        private void Log()
-        {
-            foreach (string text in ScreenReader.Spoken)
-            {
-                _out.WriteLine("[" + text.Replace("\0", "<0>") + "]");
-            }
         }
     }
 }

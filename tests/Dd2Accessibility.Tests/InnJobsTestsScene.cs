@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using Assets.Code.Actor;
 using Assets.Code.Game;
+using Assets.Code.Inn;
 using Assets.Code.Inn.Presentation;
 using Assets.Code.Inputs;
-using Assets.Code.Inn;
 using Assets.Code.Item;
 using Assets.Code.Library;
 using Assets.Code.Player;
@@ -39,8 +39,8 @@ namespace Dd2Accessibility.Tests
             InnPresentationBhv.Instance = Inn = Make("inn").AddComponent<InnPresentationBhv>();
             GameTypeMgr.Instance = new GameTypeMgr { PlayerInventory = new PlayerItemInventory { InventoryLimit = 8 } };
             SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = Heroes = new Library<uint, ActorInstance>();
-            Heroes.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Dismas", ActorDataClass = new ActorDataClass { Id = "Highwayman" } });
-            Heroes.Add(8, new ActorInstance { ActorGuid = 8, ActorName = "Reynauld", ActorDataClass = new ActorDataClass { Id = "Leper" } });
+            Heroes.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Ann", ActorDataClass = new ActorDataClass { Id = "Duelist" } });
+            Heroes.Add(8, new ActorInstance { ActorGuid = 8, ActorName = "Ben", ActorDataClass = new ActorDataClass { Id = "Warden" } });
         }
 
         public Library<uint, ActorInstance> Heroes { get; }
@@ -86,7 +86,8 @@ namespace Dd2Accessibility.Tests
         }
 
         /// <summary>
-        /// The player's inventory screen on top of the stack, one item (with a button) per definition.
+        /// The player's inventory screen on top of the stack, one item (with a button) per definition;
+        /// the first holds 2, the next 3, and so on.
         /// </summary>
         public InventoryUiBhv Inventory(params ItemDefinition[] items)
         {
@@ -103,9 +104,9 @@ namespace Dd2Accessibility.Tests
             return ui;
         }
 
-        public PlayerInventoryItemBhv AddItem(PlayerInventoryItemContainerBhv container, ItemDefinition definition, int qty, int index, Component parent = null)
+        public PlayerInventoryItemBhv AddItem(PlayerInventoryItemContainerBhv container, ItemDefinition definition, int qty, int index)
         {
-            PlayerInventoryItemBhv item = Make<PlayerInventoryItemBhv>(definition.m_id, parent ?? container);
+            PlayerInventoryItemBhv item = Make<PlayerInventoryItemBhv>(definition.m_id, container);
             item.Item = new ItemInstance(definition, qty, 0, false);
             item.ItemIndex = index;
             item.ItemContainer = container;

@@ -36,13 +36,13 @@ namespace Dd2Accessibility.Tests
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
             GameTypeMgr.Instance = new GameTypeMgr { CurrentGameType = GameType.KINGDOM };
             HeroSelectBhv heroSelect = scene.Make<HeroSelectBhv>("hero select");
-            scene.Text("hero_hellion", "Hellion");
-            scene.Text("hero_runaway", "Runaway");
-            scene.Text("hero_jester", "Jester");
-            HeroSelectActorUIBhv hellion = Hero(scene, heroSelect, 1, "hero_hellion", false);
-            HeroSelectActorUIBhv runaway = Hero(scene, heroSelect, 2, "hero_runaway", false);
-            HeroSelectActorUIBhv jester = Hero(scene, heroSelect, 3, "hero_jester", false);
-            HeroSelectActorUIBhv rosterJester = Hero(scene, heroSelect, 3, "hero_jester", true);
+            scene.Text("hero_raider", "Raider");
+            scene.Text("hero_wanderer", "Wanderer");
+            scene.Text("hero_minstrel", "Minstrel");
+            HeroSelectActorUIBhv raider = Hero(scene, heroSelect, 1, "hero_raider", false);
+            HeroSelectActorUIBhv wanderer = Hero(scene, heroSelect, 2, "hero_wanderer", false);
+            HeroSelectActorUIBhv minstrel = Hero(scene, heroSelect, 3, "hero_minstrel", false);
+            HeroSelectActorUIBhv rosterMinstrel = Hero(scene, heroSelect, 3, "hero_minstrel", true);
             HeroSelectActorUIBhv emptySlot = Hero(scene, heroSelect, 0, null, true);
             HeroSelectActorUIBhv lost = Hero(scene, heroSelect, 9, null, false);
             lost.ActorInstance = null;
@@ -52,17 +52,17 @@ namespace Dd2Accessibility.Tests
             KingdomAndHeroSelectJobsScene.Set(heroSelect, "m_BackButton", back);
             heroSelect.OnGameModeEnterStart(GameModeType.HERO_SELECT);
 
-            hellion.OnSelect();
-            hellion.OnSelect();
-            runaway.OnSelect();
-            jester.OnSelect();
-            rosterJester.OnSelect();
+            raider.OnSelect();
+            raider.OnSelect();
+            wanderer.OnSelect();
+            minstrel.OnSelect();
+            rosterMinstrel.OnSelect();
             emptySlot.OnSelect();
             lost.OnSelect();
-            hellion.OnSelect();
+            raider.OnSelect();
             scene.Events.SetSelectedGameObject(back.gameObject);
 
-            Assert.Equal(new[] { "Hellion, selected", "Runaway, preferred", "Jester", "Roster: Jester", "Empty roster slot", "Hellion, selected", "Back" }, ScreenReader.Spoken);
+            Assert.Equal(new[] { "Raider, selected", "Wanderer, preferred", "Minstrel", "Roster: Minstrel", "Empty roster slot", "Raider, selected", "Back" }, ScreenReader.Spoken);
 
             ScreenReader.Clear();
             EventRosterConfirmParty.Trigger();
@@ -131,7 +131,7 @@ namespace Dd2Accessibility.Tests
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
             HeroSelectBhv heroSelect = scene.Make<HeroSelectBhv>("hero select");
-            ActorInstance spawned = scene.Actor(5, "Dismas");
+            ActorInstance spawned = scene.Actor(5, "Ann");
             spawned.ActorDataPath = new ActorDataPath { Id = "path_b" };
             heroSelect.m_spawnedActorGuid = 5;
             HeroSelectActorUIBhv hero = Hero(scene, heroSelect, 5, null, false);
@@ -159,8 +159,8 @@ namespace Dd2Accessibility.Tests
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
             GameTypeMgr.Instance = new GameTypeMgr { CurrentGameType = GameType.KINGDOM };
             HeroSelectBhv heroSelect = scene.Make<HeroSelectBhv>("hero select");
-            HeroSelectActorUIBhv hero = Hero(scene, heroSelect, 5, "hero_hellion", false);
-            HeroSelectActorUIBhv slot = Hero(scene, heroSelect, 6, "hero_jester", true);
+            HeroSelectActorUIBhv hero = Hero(scene, heroSelect, 5, "hero_raider", false);
+            HeroSelectActorUIBhv slot = Hero(scene, heroSelect, 6, "hero_minstrel", true);
             heroSelect.m_kingdomRosterPreferredActorGuids.Add(5);
 
             scene.Events.SetSelectedGameObject(hero.gameObject);
@@ -256,7 +256,7 @@ namespace Dd2Accessibility.Tests
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             BossSelectWidgetBhv widget = scene.Make<BossSelectWidgetBhv>("boss select");
-            SelectBossOptionBhv court = BossOption(scene, widget, "The Crimson Court", true);
+            SelectBossOptionBhv court = BossOption(scene, widget, "The Scarlet Court", true);
             SelectBossOptionBhv shroud = BossOption(scene, widget, "The Shroud", false);
             SelectBossOptionBhv blank = BossOption(scene, widget, " ", true);
 
@@ -268,7 +268,7 @@ namespace Dd2Accessibility.Tests
             court.OnSelected();
             blank.OnSelected();
             court.OnSelected();
-            Assert.Equal(new[] { "The Crimson Court", "The Crimson Court" }, ScreenReader.Spoken);
+            Assert.Equal(new[] { "The Scarlet Court", "The Scarlet Court" }, ScreenReader.Spoken);
 
             // A locked option is read through its own format (a hidden string), and the confirm
             // names the last option read (also a hidden format here).

@@ -52,7 +52,7 @@ namespace Dd2Accessibility.Tests
         {
             using RoadJobsScene scene = new RoadJobsScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
             scene.Text("infernal_torch_boss_completion_title", "Valley cleared");
-            scene.Text("boss_a.name", "Crimson Knight");
+            scene.Text("boss_a.name", "Scarlet Knight");
             scene.Text("boss_b.name", "Hollow Queen");
             Library<string, BossDefinition> bosses = new Library<string, BossDefinition>();
             bosses.Add("boss_a", new BossDefinition { m_Id = "boss_a", m_SelectBiomeType = BiomeType.VALLEY });
@@ -97,9 +97,9 @@ namespace Dd2Accessibility.Tests
                 new[]
                 {
                     "Valley cleared. 3 flames, 1 tasks",
-                    "Crimson Knight: Red flame",
+                    "Scarlet Knight: Red flame",
                     "Hollow Queen: Blue flame",
-                    "Burns red Crimson Knight: complete Hollow Queen: missing"
+                    "Burns red Scarlet Knight: complete Hollow Queen: missing"
                 },
                 ScreenReader.Spoken);
             Assert.Equal(reward.gameObject, scene.Selected);
@@ -171,7 +171,7 @@ namespace Dd2Accessibility.Tests
             RoadJobsScene.Set(gameUi, "m_biomePlayerGoals", new List<GameObject> { scene.Make("goal 1", gameUi), hiddenGoal });
             RoadJobsScene.Set(gameUi, "m_biomeContainer", biome);
             RosterManager roster = new RosterManager();
-            roster.m_partyActors = new List<ActorInstance> { new ActorInstance { ActorName = "Dismas", RunGoal = new RunGoalDefinition { m_Id = "Slay the beast", m_Score = 3 } } };
+            roster.m_partyActors = new List<ActorInstance> { new ActorInstance { ActorName = "Ann", RunGoal = new RunGoalDefinition { m_Id = "Slay the beast", m_Score = 3 } } };
             GameTypeMgr.Instance = new GameTypeMgr { BiomeManager = new BiomeManager { CurrentBiomeModifier = new BiomeModifierDefinition() }, RosterManager = roster };
             InputAction overview = new InputAction("BiomeOverview");
             overview.AddBinding("<Keyboard>/b");
@@ -237,11 +237,11 @@ namespace Dd2Accessibility.Tests
             scene.CommonUi.IsHospitalActive = true;
             scene.CommonUi.m_activeHospitalInstance = hospital;
             Library<uint, ActorInstance> actors = new Library<uint, ActorInstance>();
-            actors.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Dismas", ActorDataClass = new ActorDataClass { Id = "Highwayman" } });
-            actors.Add(8, new ActorInstance { ActorGuid = 8, ActorName = "Reynauld" });
+            actors.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Ann", ActorDataClass = new ActorDataClass { Id = "Duelist" } });
+            actors.Add(8, new ActorInstance { ActorGuid = 8, ActorName = "Ben" });
             Library<string, QuirkDefinition> quirks = new Library<string, QuirkDefinition>();
-            quirks.Add("Tetanus", new QuirkDefinition { Id = "Tetanus" });
-            quirks.Add("Cynic", new QuirkDefinition { Id = "Cynic" });
+            quirks.Add("Fever", new QuirkDefinition { Id = "Fever" });
+            quirks.Add("Skeptic", new QuirkDefinition { Id = "Skeptic" });
             SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = actors;
             SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance = quirks;
             scene.OnDispose(() =>
@@ -254,15 +254,15 @@ namespace Dd2Accessibility.Tests
             EventHospitalHealActor.Trigger(7, false);
             EventHospitalHealActor.Trigger(7, false);
             EventHospitalHealActor.Trigger(8, true);
-            EventHospitalDiseaseTreated.Trigger(7, "Tetanus");
+            EventHospitalDiseaseTreated.Trigger(7, "Fever");
             EventHospitalDiseaseTreated.Trigger(7, "Unknown");
-            EventHospitalQuirkTreated.Trigger(7, true, "Cynic");
-            EventHospitalQuirkTreated.Trigger(7, false, "Cynic");
+            EventHospitalQuirkTreated.Trigger(7, true, "Skeptic");
+            EventHospitalQuirkTreated.Trigger(7, false, "Skeptic");
             scene.CommonUi.IsHospitalActive = false;
             EventHospitalHealActor.Trigger(7, true);
 
             Assert.Equal(
-                new[] { "Sanitarium", "Highwayman healed.", "Reynauld healed.", "Highwayman: Tetanus treated.", "Highwayman: Cynic locked.", "Highwayman: Cynic treated." },
+                new[] { "Sanitarium", "Duelist healed.", "Ben healed.", "Duelist: Fever treated.", "Duelist: Skeptic locked.", "Duelist: Skeptic treated." },
                 ScreenReader.Spoken);
         }
 
@@ -275,7 +275,7 @@ namespace Dd2Accessibility.Tests
             DataContextBhv data = scene.Make<DataContextBhv>("data", torch);
             data.SetValue(new DataContextValue { Key = "torch_count", CurrentDataType = DataContextValue.DataType.INT, IntValue = 2 });
             data.SetValue(new DataContextValue { Key = "torch_count_required", StringValue = "3" });
-            data.SetValue(new DataContextValue { Key = "town_name", StringValue = "Hamlet" });
+            data.SetValue(new DataContextValue { Key = "town_name", StringValue = "Village" });
             data.SetValue(new DataContextValue { Key = "next_town_name", StringValue = " " });
             RoadJobsScene.Set(torch, "m_dataContext", data);
             RoadJobsScene.Set(torch, "m_uiHoverState", hover);
@@ -291,7 +291,7 @@ namespace Dd2Accessibility.Tests
             hover.HandleInputHotKey("ShowTorch", performed);
 
             Assert.Equal(
-                new[] { "3 torches needed, 2 held. Current town: Hamlet.", "Torch count unavailable.", "Torch count unavailable." },
+                new[] { "3 torches needed, 2 held. Current town: Village.", "Torch count unavailable.", "Torch count unavailable." },
                 ScreenReader.Spoken);
         }
 

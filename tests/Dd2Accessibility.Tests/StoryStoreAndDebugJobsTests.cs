@@ -70,7 +70,7 @@ namespace Dd2Accessibility.Tests
             ScreenReader.Clear();
 
             StoryChoiceButtonBhv first = Make<StoryChoiceButtonBhv>("Choice A", screen);
-            SetField(first, "m_DataContextBhv", Context(first, ("actor_name", "Dismas"), ("quirk_name", "Brave"), ("bark_text", "<b>Onward</b>")));
+            SetField(first, "m_DataContextBhv", Context(first, ("actor_name", "Ann"), ("quirk_name", "Brave"), ("bark_text", "<b>Onward</b>")));
             StoryChoiceButtonBhv second = Make<StoryChoiceButtonBhv>("Choice B", screen);
             SetField(second, "m_DataContextBhv", Context(second, ("actor_name", "")));
             InputSystemBhv.Instance = Make<InputSystemBhv>("Input");
@@ -79,7 +79,7 @@ namespace Dd2Accessibility.Tests
             second.OnEnter();
 
             string choice = Assert.Single(ScreenReader.Spoken);
-            Assert.Matches("^Dismas.+Brave.+Onward$", choice);
+            Assert.Matches("^Ann.+Brave.+Onward$", choice);
             ScreenReader.Clear();
 
             StoryChoicePreviewBarBhv bar = Make<StoryChoicePreviewBarBhv>("Preview", screen);
@@ -105,7 +105,7 @@ namespace Dd2Accessibility.Tests
             GameModeMgr.CurrentMode = GameModeType.COMBAT;
             Singleton<GameTypeMgr>.Instance = new GameTypeMgr { IsGameTypeStarted = true, CurrentGameType = GameType.EXPEDITION };
             Library<uint, ActorInstance> actors = new Library<uint, ActorInstance>();
-            actors.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Audrey" });
+            actors.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Cora" });
             SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = actors;
             try
             {
@@ -122,7 +122,7 @@ namespace Dd2Accessibility.Tests
                 display.OnChange(text);
                 display.OnChange(text);
 
-                Assert.Equal(new[] { "Audrey: Keep moving!" }, ScreenReader.Spoken);
+                Assert.Equal(new[] { "Cora: Keep moving!" }, ScreenReader.Spoken);
             }
             finally
             {

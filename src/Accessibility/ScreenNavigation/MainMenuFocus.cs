@@ -369,11 +369,12 @@ namespace Accessibility.ScreenNavigation
             }
 
             // Links only the usable candidates in a loop, so the gamepad cannot move onto hidden
-            // or disabled buttons.
+            // or disabled buttons. Forced, because the helper links on its own only for keyboard
+            // and mouse, and this point is reached only with the gamepad.
             SelectableNavigation.SetCircularNavigation(
                 candidates,
                 Strings.MenuAccessibility.NavigationReasonPrefix + reason,
-                false);
+                true);
 
             if (moveFocus)
             {

@@ -1240,9 +1240,9 @@ namespace Dd2Accessibility.Input
         }
 
         /// <summary>
-        /// This is true only for a keyboard press with Alt held and neither Shift nor Ctrl.
-        /// Alt+Shift or Alt+Ctrl fall through to the normal path, where the suppression check then
-        /// drops them.
+        /// This is true only for a keyboard press with Alt held and no Shift or Ctrl beyond those
+        /// the action's own binding names (as in Ctrl+Shift+S). An extra Shift or Ctrl falls
+        /// through to the normal path, where the suppression check then drops it.
         /// </summary>
         private static bool IsEscapeModifierHeldWithoutWindowsKey(InputAction.CallbackContext context)
         {
@@ -1258,8 +1258,8 @@ namespace Dd2Accessibility.Input
             }
 
             bool modifier = current.leftAltKey.isPressed || current.rightAltKey.isPressed;
-            bool shift = current.leftShiftKey.isPressed || current.rightShiftKey.isPressed;
-            bool ctrl = current.leftCtrlKey.isPressed || current.rightCtrlKey.isPressed;
+            bool shift = (current.leftShiftKey.isPressed || current.rightShiftKey.isPressed) && !IsModifierInBinding(context, "Shift+");
+            bool ctrl = (current.leftCtrlKey.isPressed || current.rightCtrlKey.isPressed) && !IsModifierInBinding(context, "Ctrl+");
             return modifier && !shift && !ctrl;
         }
 

@@ -44,8 +44,13 @@ namespace Dd2Accessibility.UI
         private static string EnsureSentenceBoundary(string text)
         {
             // These endings are localization key constants used as literal text, not looked-up
-            // strings.
-            if (text.EndsWith(".") || text.EndsWith(Loc.Keys.UI_INLINE_SENTENCE_END_SPACE) ||
+            // strings. A bare full stop still needs the space before the next part.
+            if (text.EndsWith("."))
+            {
+                return text + " ";
+            }
+
+            if (text.EndsWith(Loc.Keys.UI_INLINE_SENTENCE_END_SPACE) ||
                 text.EndsWith("。") || text.EndsWith(Loc.Keys.UI_INLINE_SENTENCE_END_JP_SPACE) ||
                 text.EndsWith(Loc.Keys.UI_INLINE_SENTENCE_END_CJK_SPACE) ||
                 text.EndsWith(Loc.Keys.UI_INLINE_SENTENCE_END_FULLWIDTH))
