@@ -32,13 +32,14 @@ namespace Dd2Accessibility.UI
         }
 
         /// <summary>
-        /// Only the change from hidden to shown is spoken, so a repeated show is not read twice.
+        /// Only the change from hidden to shown is spoken, through the button-prompt reader, so a
+        /// repeated show is not read twice.
         /// </summary>
         public static void HandleSkipPromptVisibilityChanged(bool isVisible)
         {
             if (isVisible && !skipPromptVisible)
             {
-                ScreenReaderService.Say(Loc.Get("cinematic.skip_prompt"));
+                PromptAccessibilityHandler.HandleReadablePrompt(Loc.Get("cinematic.skip_prompt"), null);
             }
 
             skipPromptVisible = isVisible;
