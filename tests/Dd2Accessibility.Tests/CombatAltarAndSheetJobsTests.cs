@@ -37,8 +37,8 @@ namespace Dd2Accessibility.Tests
         private static CombatSheetScene Combat(InputSystemBhv.InputDevice device = InputSystemBhv.InputDevice.KEYBOARD)
         {
             CombatSheetScene scene = new CombatSheetScene(GameModeType.COMBAT, device);
-            scene.Actor(1, "Paladin");
-            scene.Actor(2, "Cultist");
+            scene.Actor(1, null, "Paladin");
+            scene.Actor(2, null, "Cultist");
             return scene;
         }
 

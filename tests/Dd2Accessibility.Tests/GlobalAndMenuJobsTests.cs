@@ -71,7 +71,7 @@ namespace Dd2Accessibility.Tests
         {
             using (var scene = new MenuScene())
             {
-                Button outside = scene.Button("loose button", "Credits", scene.Make<Button>("elsewhere"));
+                Button outside = scene.Button("loose button", scene.Make<Button>("elsewhere"), "Credits");
                 scene.Select(outside);
 
                 // The focus speaker leaves a control outside every screen unread; the help key reads it.
@@ -117,9 +117,6 @@ namespace Dd2Accessibility.Tests
         {
             using (var scene = new MenuScene(GameModeType.ALTAR_OF_HOPE))
             {
-                CommonUiBhv.Instance = scene.Make<CommonUiBhv>("common ui");
-                scene.OnDispose(() => CommonUiBhv.Instance = null);
-
                 // With no altar screen both the held embark (started) and the embark tap (performed)
                 // give their failure cue; while typing, only the held one is tried.
                 Keyboard.Press("Ctrl+Shift+G");
@@ -195,10 +192,10 @@ namespace Dd2Accessibility.Tests
             using (var scene = new MenuScene())
             {
                 UiScreenBhv screen = scene.Screen<UiScreenBhv>("settings");
-                Button first = scene.Button("first", "Continue", screen);
-                Button second = scene.Button("second", "Quit", screen);
-                Button blank = scene.Button("blank", " ", screen);
-                Button covered = scene.Button("covered", "Back", scene.Make<Button>("screen below"));
+                Button first = scene.Button("first", screen, "Continue");
+                Button second = scene.Button("second", screen, "Quit");
+                Button blank = scene.Button("blank", screen, " ");
+                Button covered = scene.Button("covered", scene.Make<Button>("screen below"), "Back");
 
                 scene.Events.SetSelectedGameObject(first.gameObject);
                 scene.Events.SetSelectedGameObject(second.gameObject);
@@ -217,13 +214,13 @@ namespace Dd2Accessibility.Tests
             {
                 InputSystemBhv.Instance.ActiveInputDevice = InputSystemBhv.InputDevice.Gamepad;
                 MainMenuUiScreenBhv menu = scene.Make<MainMenuUiScreenBhv>("main menu");
-                Button campaign = scene.Button("CampaignButton", "Campaign", menu);
-                Button newGame = scene.Button("NewGameButton", "New Game", menu);
-                Button credits = scene.Button("CreditsButton", "Credits", menu);
-                Button options = scene.Button("OptionsButton", "Options", menu);
+                Button campaign = scene.Button("CampaignButton", menu, "Campaign");
+                Button newGame = scene.Button("NewGameButton", menu, "New Game");
+                Button credits = scene.Button("CreditsButton", menu, "Credits");
+                Button options = scene.Button("OptionsButton", menu, "Options");
                 credits.interactable = false;
-                MenuScene.Set(menu, "m_menuObjects", new List<Selectable> { newGame, credits, options });
-                MenuScene.Set(menu, "m_campaignMenuButton", campaign.gameObject);
+                TestScene.Set(menu, "m_menuObjects", new List<Selectable> { newGame, credits, options });
+                TestScene.Set(menu, "m_campaignMenuButton", campaign.gameObject);
                 scene.OnDispose(menu.Hide);
 
                 // The friends list object is missing: reported once, and the rest still works.
@@ -247,14 +244,14 @@ namespace Dd2Accessibility.Tests
             using (var scene = new MenuScene())
             {
                 OptionsMenuUiBhv menu = scene.Screen<OptionsMenuUiBhv>("options");
-                Button gameTab = scene.Button("game tab", "Game", menu);
-                Button controlsTab = scene.Button("controls tab", "Controls", menu);
+                Button gameTab = scene.Button("game tab", menu, "Game");
+                Button controlsTab = scene.Button("controls tab", menu, "Controls");
                 GameObject controlsPage = scene.Make("controls page", menu);
                 Toggle invert = scene.Make<Toggle>("toggle", scene.Make("Invert camera", controlsPage.transform).transform);
                 TMP_InputField speed = scene.Make<TMP_InputField>("field", scene.Make("Cursor speed", controlsPage.transform).transform);
                 Toggle vibration = scene.Make<Toggle>("toggle", scene.Make("Vibration", controlsPage.transform).transform);
-                MenuScene.Set(menu, "m_controlsContainer", controlsPage.transform);
-                MenuScene.Set(menu, "m_tabs", new List<OptionsMenuUiBhv.OptionsTab>
+                TestScene.Set(menu, "m_controlsContainer", controlsPage.transform);
+                TestScene.Set(menu, "m_tabs", new List<OptionsMenuUiBhv.OptionsTab>
                 {
                     new OptionsMenuUiBhv.OptionsTab { m_button = gameTab, m_page = scene.Make("game page", menu), m_group = OptionsValue.OptionGroup.Game },
                     new OptionsMenuUiBhv.OptionsTab { m_button = controlsTab, m_page = controlsPage, m_firstSelected = speed.gameObject, m_group = OptionsValue.OptionGroup.Controls }
@@ -305,11 +302,11 @@ namespace Dd2Accessibility.Tests
                 // Backspace cancels the reassignment; any other key is taken; the history key stays
                 // quiet while a binding row has focus.
                 var rebind = new InputActionRebindingExtensions.RebindingOperation().Start();
-                MenuScene.Set(map, "m_currentRebindingOperation", rebind);
+                TestScene.Set(map, "m_currentRebindingOperation", rebind);
                 map.OnInputActionSelected(0);
                 Keyboard.Press("Backspace");
                 var taken = new InputActionRebindingExtensions.RebindingOperation().Start();
-                MenuScene.Set(map, "m_currentRebindingOperation", taken);
+                TestScene.Set(map, "m_currentRebindingOperation", taken);
                 map.OnInputActionSelected(0);
                 ScreenReader.Clear();
                 Keyboard.Press("Shift+F2");
@@ -326,10 +323,10 @@ namespace Dd2Accessibility.Tests
             using (var scene = new MenuScene())
             {
                 ConfirmationDialogBhv dialog = scene.Screen<ConfirmationDialogBhv>("dialog");
-                Button yes = scene.Button("yes", "Yes", dialog);
-                Button no = scene.Button("no", "No", dialog);
-                MenuScene.Set(dialog, "m_confirmButton", yes.gameObject);
-                MenuScene.Set(dialog, "m_declineButton", no.gameObject);
+                Button yes = scene.Button("yes", dialog, "Yes");
+                Button no = scene.Button("no", dialog, "No");
+                TestScene.Set(dialog, "m_confirmButton", yes.gameObject);
+                TestScene.Set(dialog, "m_declineButton", no.gameObject);
 
                 dialog.Init("Quit to menu", "Progress is saved.", "Quit", "Stay");
                 dialog.OnScreenOpenStart();
@@ -362,11 +359,11 @@ namespace Dd2Accessibility.Tests
             {
                 ProfileCreationWidgetBhv widget = scene.Screen<ProfileCreationWidgetBhv>("profile");
                 TMP_InputField name = scene.Make<TMP_InputField>("name", widget);
-                Button edit = scene.Button("edit", "Edit name", widget);
+                Button edit = scene.Button("edit", widget, "Edit name");
                 int clicks = 0;
                 edit.onClick.AddListener(() => clicks++);
-                MenuScene.Set(widget, "m_profileNameInput", name);
-                MenuScene.Set(widget, "m_editNameButton", edit);
+                TestScene.Set(widget, "m_profileNameInput", name);
+                TestScene.Set(widget, "m_editNameButton", edit);
 
                 widget.Init();
                 widget.IsInputtingText = true;
@@ -410,12 +407,12 @@ namespace Dd2Accessibility.Tests
             using (var scene = new MenuScene())
             {
                 PauseMenuUiControllerBhv pause = scene.Screen<PauseMenuUiControllerBhv>("pause");
-                Button resume = scene.Button("resume", "Resume", pause);
-                Button options = scene.Button("options", "Options", pause);
-                Button unlabelled = scene.Button("unlabelled", string.Empty, pause);
-                Button quit = scene.Button("quit", "Quit", pause);
-                MenuScene.Set(pause, "m_orderedSelectableNavigationList", new Selectable[] { resume, options, unlabelled, quit });
-                MenuScene.Set(pause.GetComponent<UiScreenBhv>(), "m_firstSelectedGameObject", resume.gameObject);
+                Button resume = scene.Button("resume", pause, "Resume");
+                Button options = scene.Button("options", pause, "Options");
+                Button unlabelled = scene.Button("unlabelled", pause, string.Empty);
+                Button quit = scene.Button("quit", pause, "Quit");
+                TestScene.Set(pause, "m_orderedSelectableNavigationList", new Selectable[] { resume, options, unlabelled, quit });
+                TestScene.Set(pause.GetComponent<UiScreenBhv>(), "m_firstSelectedGameObject", resume.gameObject);
 
                 pause.OnScreenOpenStart();
                 Keyboard.Press("downArrow");
@@ -426,7 +423,7 @@ namespace Dd2Accessibility.Tests
 
                 // A first entry that cannot be read: the menu is only said to have changed.
                 ScreenReader.Clear();
-                MenuScene.Set(pause.GetComponent<UiScreenBhv>(), "m_firstSelectedGameObject", unlabelled.gameObject);
+                TestScene.Set(pause.GetComponent<UiScreenBhv>(), "m_firstSelectedGameObject", unlabelled.gameObject);
                 pause.OnScreenOpenStart();
                 pause.OnScreenCloseStart();
                 Keyboard.Press("downArrow");
@@ -440,13 +437,13 @@ namespace Dd2Accessibility.Tests
             using (var scene = new MenuScene())
             {
                 PauseMenuUiControllerBhv pause = scene.Screen<PauseMenuUiControllerBhv>("pause");
-                Button resume = scene.Button("resume", "Resume", pause);
-                MenuScene.Set(pause, "m_orderedSelectableNavigationList", new Selectable[] { resume, scene.Button("quit", "Quit", pause) });
-                MenuScene.Set(pause.GetComponent<UiScreenBhv>(), "m_firstSelectedGameObject", resume.gameObject);
+                Button resume = scene.Button("resume", pause, "Resume");
+                TestScene.Set(pause, "m_orderedSelectableNavigationList", new Selectable[] { resume, scene.Button("quit", pause, "Quit") });
+                TestScene.Set(pause.GetComponent<UiScreenBhv>(), "m_firstSelectedGameObject", resume.gameObject);
                 pause.OnScreenOpenStart();
                 ProfileSummaryWidgetBhv summary = scene.Screen<ProfileSummaryWidgetBhv>("profile summary");
                 GameObjectPoolBhv pool = scene.Make<GameObjectPoolBhv>("achievements", summary);
-                MenuScene.Set(summary, "m_achievementsPool", pool);
+                TestScene.Set(summary, "m_achievementsPool", pool);
                 foreach (string key in new[] { "ui_profile_expedition", "ui_profile_blight_karn_victory", "ui_profile_hope_karn", "menu_creationb_troph" })
                 {
                     scene.Text(key, " ");
@@ -487,11 +484,11 @@ namespace Dd2Accessibility.Tests
             {
                 MainMenuControllerBhv.Instance = scene.Make<MainMenuControllerBhv>("main menu controller");
                 scene.OnDispose(() => MainMenuControllerBhv.Instance = null);
-                Button play = scene.Button("play", "Play", MainMenuControllerBhv.Instance);
+                Button play = scene.Button("play", MainMenuControllerBhv.Instance, "Play");
                 MainMenuUiScreenBhv menu = scene.Make<MainMenuUiScreenBhv>("main menu");
-                Button campaign = scene.Button("CampaignButton", "Campaign", menu);
-                MenuScene.Set(menu, "m_campaignMenuButton", campaign.gameObject);
-                MenuScene.Set(menu, "m_friendsListButton", scene.Button("friends", "Friends", menu).gameObject);
+                Button campaign = scene.Button("CampaignButton", menu, "Campaign");
+                TestScene.Set(menu, "m_campaignMenuButton", campaign.gameObject);
+                TestScene.Set(menu, "m_friendsListButton", scene.Button("friends", menu, "Friends").gameObject);
                 menu.Show();
                 scene.OnDispose(menu.Hide);
                 scene.Text(Loc.Mods.ModOptionsVanilla, "Mod options");
@@ -539,7 +536,7 @@ namespace Dd2Accessibility.Tests
                     scene.Text(key, "[" + key + "]");
                 }
 
-                scene.Select(scene.Button("report button", "Report a problem", scene.Screen<UiScreenBhv>("options")));
+                scene.Select(scene.Button("report button", scene.Screen<UiScreenBhv>("options"), "Report a problem"));
                 UserReportingUiBhv report = scene.Screen<UserReportingUiBhv>("report");
                 UserReportScreenWidgetBhv form = scene.Make<UserReportScreenWidgetBhv>("form", report);
                 report.UserReportForm = form;

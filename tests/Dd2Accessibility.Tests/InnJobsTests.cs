@@ -33,7 +33,7 @@ namespace Dd2Accessibility.Tests
             scene.AddItem(inventory.ItemContainerBhv, InnJobsScene.Item("Dust"), 0, 2);
             RestWidgetBhv widget = scene.Make<RestWidgetBhv>("rest widget");
             RestItemSlotBhv slot = Slot(scene, widget, "slot");
-            slot.m_targetActor = scene.Heroes.GetLibraryElement(7);
+            slot.m_targetActor = scene.Actors.GetLibraryElement(7);
             widget.m_stagingItem = inventory.ItemContainerBhv.GetElement(0);
             widget.m_targets.Add(slot);
             slot.Initialize(0);
@@ -165,7 +165,7 @@ namespace Dd2Accessibility.Tests
             rope.OnSubmit();
             Assert.Equal(spoken + 1, ScreenReader.Spoken.Count);
 
-            scene.Stack.m_screens.RemoveAt(scene.Stack.m_screens.Count - 1);
+            scene.Pop(storage);
             storage.OnScreenCloseCompleted();
             Assert.Equal(inventory.ItemContainerBhv.GetElement(0).gameObject, scene.Selected);
             Assert.Equal("Salve, quantity 2", ScreenReader.Spoken.Last());
@@ -204,10 +204,9 @@ namespace Dd2Accessibility.Tests
         public void UpgradeScreenFocusesTheFirstUpgradeReadsItsCostAndTheBuyKeyGivesTheCue()
         {
             using InnJobsScene scene = new InnJobsScene();
-            Assets.Code.Locale.Localization localization = new Assets.Code.Locale.Localization();
-            localization.m_localizedStrings["cellar"] = new List<string> { "Wine cellar" };
-            localization.m_localizedStrings["stables"] = new List<string> { "Stables" };
-            Assets.Code.Utils.Singleton<Assets.Code.Locale.Localization>.Instance = localization;
+            Assets.Code.Locale.Localization.Instance = scene.Texts;
+            scene.Text("cellar", "Wine cellar");
+            scene.Text("stables", "Stables");
             InnBhv.Instance = new InnBhv { m_innInstance = new InnInstance() };
             Assets.Code.UI.Inn.SubScreenInnUpgradeBhv screen = scene.Push<Assets.Code.UI.Inn.SubScreenInnUpgradeBhv>("upgrades");
             screen.ScreenState = UiScreenState.OPENED;
@@ -326,13 +325,13 @@ namespace Dd2Accessibility.Tests
         {
             using InnJobsScene scene = new InnJobsScene();
             SubScreenBiomeResultsBhv results = scene.Make<SubScreenBiomeResultsBhv>("results");
-            Label(scene, results, "Travelogue");
-            Label(scene, results, "Hidden").gameObject.SetActive(false);
+            scene.Label("Travelogue", results);
+            scene.Label("Hidden", results).gameObject.SetActive(false);
             Assets.Code.UI.RunLog.LogEntryBhv entry = scene.Make<Assets.Code.UI.RunLog.LogEntryBhv>("entry", results);
             entry.gameObject.AddComponent<Assets.Code.Data.DataContextBhv>();
-            Label(scene, entry, "The road was long.");
-            Label(scene, entry, "Travelogue");
-            Label(scene, results, "Gold won");
+            scene.Label("The road was long.", entry);
+            scene.Label("Travelogue", entry);
+            scene.Label("Gold won", results);
 
             results.OnScreenPushed(new UiScreenPushParams());
             results.OnFinishedOpening();
@@ -361,7 +360,7 @@ namespace Dd2Accessibility.Tests
             hire.SelectHero(1);
             Assert.Equal(2, ScreenReader.Spoken.Count);
             Assert.Equal(Navigation.Mode.None, salve.navigation.mode);
-            scene.Stack.m_screens.RemoveAt(1);
+            scene.Pop(hire);
             hire.OnScreenCloseStart();
             Assert.Equal(salve.gameObject, scene.Selected);
             Assert.Equal("Salve, quantity 2", ScreenReader.Spoken.Last());
@@ -456,18 +455,11 @@ namespace Dd2Accessibility.Tests
         private static Button Card(InnJobsScene scene, Component screen, string route, string mutator, string goal, string reward)
         {
             BiomeChoiceBhv card = scene.Make<BiomeChoiceBhv>(route, screen);
-            Label(scene, card, route).name = "biome_name";
-            Label(scene, card, mutator).name = "biome_buff";
-            Label(scene, card, goal).name = "biome_purpose";
-            Label(scene, card, reward).name = "rewardText";
+            scene.Label(route, card).name = "biome_name";
+            scene.Label(mutator, card).name = "biome_buff";
+            scene.Label(goal, card).name = "biome_purpose";
+            scene.Label(reward, card).name = "rewardText";
             return card.gameObject.AddComponent<Button>();
-        }
-
-        private static TMPro.TextMeshProUGUI Label(InnJobsScene scene, Component parent, string text)
-        {
-            TMPro.TextMeshProUGUI label = scene.Make<TMPro.TextMeshProUGUI>(text, parent);
-            label.text = text;
-            return label;
         }
 
         private static Selectable Skill(InnJobsScene scene, Component screen, string id, int index)

@@ -1,89 +1,38 @@
-using System;
-using System.Collections.Generic;
-using Assets.Code.Actor;
 using Assets.Code.Game;
 using Assets.Code.Inn;
 using Assets.Code.Inn.Presentation;
-using Assets.Code.Inputs;
 using Assets.Code.Item;
-using Assets.Code.Library;
 using Assets.Code.Player;
 using Assets.Code.UI.Items;
-using Assets.Code.UI.Managers;
 using Assets.Code.UI.Screens;
-using Assets.Code.Utils;
-using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using GameTexts = Assets.Code.Locale.Localization;
 
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// The inn as the inn jobs' tests see it: inn mode, keyboard input, an EventSystem and the game's
-    /// singletons, with helpers that build screens and inventory items. Dispose undoes all of it.
+    /// The shared scene as the inn jobs' tests see it: inn mode, the inn's presentation, a player
+    /// inventory and two heroes, but no game localization (a test that needs it puts
+    /// <see cref="TestScene.Texts"/> in place), with helpers that build inventory items.
     /// </summary>
-    internal sealed class InnJobsScene : IDisposable
+    internal sealed class InnJobsScene : TestScene
     {
-        private readonly List<GameObject> _made = new List<GameObject>();
-        private readonly GameModeType _mode = GameModeMgr.CurrentMode;
-
         public InnJobsScene()
+            : base(GameModeType.INN)
         {
-            ScreenReader.Clear();
-            GameModeMgr.CurrentMode = GameModeType.INN;
-            Events = Make("events").AddComponent<EventSystem>();
-            InputSystemBhv.Instance = Make("input").AddComponent<InputSystemBhv>();
-            InputSystemBhv.Instance.ActiveInputDevice = InputSystemBhv.InputDevice.KEYBOARD;
-            CommonUiBhv.Instance = CommonUi = Make("common ui").AddComponent<CommonUiBhv>();
-            ScreenStackBhv.Instance = Stack = Make("screen stack").AddComponent<ScreenStackBhv>();
-            InnPresentationBhv.Instance = Inn = Make("inn").AddComponent<InnPresentationBhv>();
+            GameTexts.Instance = null;
+            InnPresentationBhv.Instance = Inn = Make<InnPresentationBhv>("inn");
             GameTypeMgr.Instance = new GameTypeMgr { PlayerInventory = new PlayerItemInventory { InventoryLimit = 8 } };
-            SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = Heroes = new Library<uint, ActorInstance>();
-            Heroes.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Ann", ActorDataClass = new ActorDataClass { Id = "Duelist" } });
-            Heroes.Add(8, new ActorInstance { ActorGuid = 8, ActorName = "Ben", ActorDataClass = new ActorDataClass { Id = "Warden" } });
+            Actor(7, "Ann", "Duelist");
+            Actor(8, "Ben", "Warden");
+            OnDispose(() =>
+            {
+                InnPresentationBhv.Instance = null;
+                InnBhv.Instance = null;
+            });
         }
-
-        public Library<uint, ActorInstance> Heroes { get; }
-
-        public EventSystem Events { get; }
-
-        public CommonUiBhv CommonUi { get; }
-
-        public ScreenStackBhv Stack { get; }
 
         public InnPresentationBhv Inn { get; }
-
-        public GameObject Selected => Events.currentSelectedGameObject;
-
-        public GameObject Make(string name, Component parent = null)
-        {
-            GameObject made = new GameObject(name);
-            if (parent != null)
-            {
-                made.transform.SetParent(parent.transform);
-            }
-            else
-            {
-                _made.Add(made);
-            }
-
-            return made;
-        }
-
-        public T Make<T>(string name, Component parent = null) where T : Component
-        {
-            return Make(name, parent).AddComponent<T>();
-        }
-
-        /// <summary>
-        /// Puts a screen on top of the stack.
-        /// </summary>
-        public T Push<T>(string name) where T : Component
-        {
-            T screen = Make<T>(name);
-            Stack.m_screens.Add(new ScreenStackBhv.ScreenOrderItem { m_screenObj = screen.gameObject });
-            return screen;
-        }
 
         /// <summary>
         /// The player's inventory screen on top of the stack, one item (with a button) per definition;
@@ -119,26 +68,6 @@ namespace Dd2Accessibility.Tests
         public static ItemDefinition Item(string id)
         {
             return new ItemDefinition { m_id = id, m_usedInInn = true, m_canDiscard = true };
-        }
-
-        public void Dispose()
-        {
-            Events.SetSelectedGameObject(null);
-            foreach (GameObject made in _made)
-            {
-                UnityEngine.Object.Destroy(made);
-            }
-
-            InputSystemBhv.Instance = null;
-            CommonUiBhv.Instance = null;
-            ScreenStackBhv.Instance = null;
-            InnPresentationBhv.Instance = null;
-            GameTypeMgr.Instance = null;
-            SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = null;
-            InnBhv.Instance = null;
-            Singleton<Assets.Code.Locale.Localization>.Instance = null;
-            GameModeMgr.CurrentMode = _mode;
-            ScreenReader.Clear();
         }
     }
 }

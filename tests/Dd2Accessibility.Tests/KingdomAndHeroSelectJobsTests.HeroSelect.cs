@@ -49,7 +49,7 @@ namespace Dd2Accessibility.Tests
             heroSelect.m_selectedActorGuids.Add(1);
             heroSelect.m_kingdomRosterPreferredActorGuids.Add(2);
             Button back = scene.Button("back", heroSelect);
-            KingdomAndHeroSelectJobsScene.Set(heroSelect, "m_BackButton", back);
+            TestScene.Set(heroSelect, "m_BackButton", back);
             heroSelect.OnGameModeEnterStart(GameModeType.HERO_SELECT);
 
             raider.OnSelect();
@@ -214,7 +214,7 @@ namespace Dd2Accessibility.Tests
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             UiScreenBhv screen = scene.Make<UiScreenBhv>("loadout screen");
-            scene.Stack.m_screens.Add(new ScreenStackBhv.ScreenOrderItem { m_screenObj = screen.gameObject });
+            scene.Push(screen);
             SkillLoadoutWidgetBhv widget = scene.Make<SkillLoadoutWidgetBhv>("loadouts", screen);
             scene.Label("Skill loadouts", widget);
             LoadoutSelectBhv brawlers = LoadoutRow(scene, widget, "Brawlers");
@@ -300,7 +300,7 @@ namespace Dd2Accessibility.Tests
             GameObject entourage = scene.Make("entourage button", embark);
             DataContextBhv requirement = entourage.AddComponent<DataContextBhv>();
             requirement.SetValue(new DataContextValue { Key = "lead_requirement_failed", StringValue = "A leader must be chosen" });
-            KingdomAndHeroSelectJobsScene.Set(embark, "m_ActiveEntourageButton", entourage);
+            TestScene.Set(embark, "m_ActiveEntourageButton", entourage);
 
             embark.Init();
             Assert.Equal(new[] { "A leader must be chosen" }, ScreenReader.Spoken);
@@ -345,9 +345,9 @@ namespace Dd2Accessibility.Tests
             EmbarkRelationshipBtnBhv settled = Relationship(scene, embark, 1, 3, "rel_rivals");
             settled.m_isApplied = true;
             EmbarkRelationshipBtnBhv open = Relationship(scene, embark, 1, 2, null);
-            KingdomAndHeroSelectJobsScene.Set(embark, "_connections", new List<EmbarkRelationshipBtnBhv> { settled, open });
-            KingdomAndHeroSelectJobsScene.Set(embark, "selectedDetails", scene.Button("accept", embark).gameObject);
-            KingdomAndHeroSelectJobsScene.Set(embark, "_context", scene.Button("proceed", embark).gameObject);
+            TestScene.Set(embark, "_connections", new List<EmbarkRelationshipBtnBhv> { settled, open });
+            TestScene.Set(embark, "selectedDetails", scene.Button("accept", embark).gameObject);
+            TestScene.Set(embark, "_context", scene.Button("proceed", embark).gameObject);
             embark.Init();
 
             embark.OnIntroFinished();
@@ -365,7 +365,7 @@ namespace Dd2Accessibility.Tests
             EmbarkRelationshipBtnBhv button = scene.Make<EmbarkRelationshipBtnBhv>("relationship " + first + second, embark);
             button.gameObject.AddComponent<Button>();
             AffinityRelationshipDefinition definition = relationship == null ? null : new AffinityRelationshipDefinition { m_Id = relationship };
-            KingdomAndHeroSelectJobsScene.Set(button, "_connection", new AffinityConnection { ActorGuids = new List<uint> { first, second }, m_currentRelationship = definition });
+            TestScene.Set(button, "_connection", new AffinityConnection { ActorGuids = new List<uint> { first, second }, m_currentRelationship = definition });
             return button;
         }
 

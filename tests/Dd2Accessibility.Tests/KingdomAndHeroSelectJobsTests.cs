@@ -89,7 +89,7 @@ namespace Dd2Accessibility.Tests
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             KingdomMainMenuUIBhv menu = scene.Make<KingdomMainMenuUIBhv>("kingdom main menu");
             Button menuButton = scene.Button("new kingdom", menu, "New kingdom");
-            KingdomAndHeroSelectJobsScene.Set(menu, "m_btNewSave", menuButton);
+            TestScene.Set(menu, "m_btNewSave", menuButton);
             KingdomSaveSelectUIBhv saves = scene.Make<KingdomSaveSelectUIBhv>("save select", menu);
             KingdomSaveItemBhv alpha = SaveItem(scene, saves, "Alpha", "save_a");
             KingdomSaveItemBhv beta = SaveItem(scene, saves, "Beta", "save_b");
@@ -190,16 +190,16 @@ namespace Dd2Accessibility.Tests
             scene.Text("kingdom.siege.delay", "in {0} days");
             GameObject water = scene.Make("water escalation", map.Ui);
             scene.Label("The tide rises", water.transform);
-            KingdomAndHeroSelectJobsScene.Set(map.Ui, "m_MapWaterGangEscalationGroupObj", water);
+            TestScene.Set(map.Ui, "m_MapWaterGangEscalationGroupObj", water);
             KingdomMapEventsSidebarBhv sidebar = scene.Make<KingdomMapEventsSidebarBhv>("sidebar", map.Ui);
-            KingdomAndHeroSelectJobsScene.Set(map.Ui, "m_KingdomMapEventsSidebar", sidebar);
-            KingdomAndHeroSelectJobsScene.Set(sidebar, "m_SiegeEventTextTooltip", Tooltip(scene, sidebar, "Two sieges ahead"));
+            TestScene.Set(map.Ui, "m_KingdomMapEventsSidebar", sidebar);
+            TestScene.Set(sidebar, "m_SiegeEventTextTooltip", Tooltip(scene, sidebar, "Two sieges ahead"));
             KingdomSiegeEventObjectBhv siegeEvent = scene.Make<KingdomSiegeEventObjectBhv>("siege event", sidebar);
             siegeEvent.KingdomSiegeInstance = new KingdomSiegeInstance { m_Coordinates = new Vector2Int(0, 0), Delay = 2 };
-            KingdomAndHeroSelectJobsScene.Set(sidebar, "m_SidebarEventGameObjects", new List<GameObject> { siegeEvent.gameObject });
+            TestScene.Set(sidebar, "m_SidebarEventGameObjects", new List<GameObject> { siegeEvent.gameObject });
             KingdomMapTimelineBhv timeline = scene.Make<KingdomMapTimelineBhv>("timeline", map.Ui);
-            KingdomAndHeroSelectJobsScene.Set(map.Ui, "m_KingdomMapTimeline", timeline);
-            KingdomAndHeroSelectJobsScene.Set(timeline, "m_DayMarkerGameObjects", new List<GameObject>
+            TestScene.Set(map.Ui, "m_KingdomMapTimeline", timeline);
+            TestScene.Set(timeline, "m_DayMarkerGameObjects", new List<GameObject>
             {
                 Tooltip(scene, timeline, "Day 3: quiet").gameObject,
                 Tooltip(scene, timeline, "Day 4: storm").gameObject
@@ -218,7 +218,7 @@ namespace Dd2Accessibility.Tests
             ScreenReader.Clear();
             timeline.ShowActiveDayTooltip();
             timeline.ShowActiveDayTooltip();
-            KingdomAndHeroSelectJobsScene.Set(timeline, "m_CurrentlySelectedTimelineObjIndex", 1);
+            TestScene.Set(timeline, "m_CurrentlySelectedTimelineObjIndex", 1);
             timeline.ShowNextDayTooltip();
             sidebar.ShowActiveSiegeTooltip();
             sidebar.ShowNextSiegeTooltip();
@@ -252,10 +252,10 @@ namespace Dd2Accessibility.Tests
             map.Inn(new Vector2Int(0, 0), "Ashford");
             scene.Text("kingdom.cell.status.separator", ", ");
             KingdomMapTimelineBhv timeline = scene.Make<KingdomMapTimelineBhv>("timeline", map.Ui);
-            KingdomAndHeroSelectJobsScene.Set(map.Ui, "m_KingdomMapTimeline", timeline);
+            TestScene.Set(map.Ui, "m_KingdomMapTimeline", timeline);
             KingdomMapGangEscalationBhv escalation = scene.Make<KingdomMapGangEscalationBhv>("escalation", map.Ui);
-            KingdomAndHeroSelectJobsScene.Set(escalation, "m_GangEscalationTitleText", scene.Label("Brigands grow bold", escalation));
-            KingdomAndHeroSelectJobsScene.Set(escalation, "m_GangEscalationDescriptionText", scene.Label("Raids every second day", escalation));
+            TestScene.Set(escalation, "m_GangEscalationTitleText", scene.Label("Brigands grow bold", escalation));
+            TestScene.Set(escalation, "m_GangEscalationDescriptionText", scene.Label("Raids every second day", escalation));
             map.Open();
 
             // Outside the alt view the tooltip and the arrow keys are left to the game.
@@ -389,7 +389,7 @@ namespace Dd2Accessibility.Tests
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             UiScreenBhv screen = scene.Make<UiScreenBhv>("siege results screen");
             screen.ScreenState = UiScreenState.Active;
-            scene.Stack.m_screens.Add(new ScreenStackBhv.ScreenOrderItem { m_screenObj = screen.gameObject });
+            scene.Push(screen);
             SiegeResultsWidgetBhv widget = scene.Make<SiegeResultsWidgetBhv>("siege results", screen);
             Assets.Code.Data.DataContextBhv data = scene.Make<Assets.Code.Data.DataContextBhv>("data", widget);
             Value(data, "CitySiegeTitle", "Siege of Ashford");
@@ -402,13 +402,13 @@ namespace Dd2Accessibility.Tests
             LootInventoryItemBhv ember = Loot(scene, loot, "ember", 3);
             Loot(scene, loot, "herb", 1);
             Loot(scene, loot, "hidden", 1).gameObject.SetActive(false);
-            KingdomAndHeroSelectJobsScene.Set(widget, "m_uiScreen", screen);
-            KingdomAndHeroSelectJobsScene.Set(widget, "m_dataContext", data);
-            KingdomAndHeroSelectJobsScene.Set(widget, "m_lootItemContainer", loot);
-            KingdomAndHeroSelectJobsScene.Set(widget, "m_takeAll", scene.Button("take all", widget, "Take all"));
+            TestScene.Set(widget, "m_uiScreen", screen);
+            TestScene.Set(widget, "m_dataContext", data);
+            TestScene.Set(widget, "m_lootItemContainer", loot);
+            TestScene.Set(widget, "m_takeAll", scene.Button("take all", widget, "Take all"));
             Button next = scene.Button("continue", widget, "Continue");
             next.interactable = false;
-            KingdomAndHeroSelectJobsScene.Set(widget, "m_continue", next);
+            TestScene.Set(widget, "m_continue", next);
 
             widget.OnScreenOpenCompleted();
 
@@ -433,8 +433,8 @@ namespace Dd2Accessibility.Tests
             UiScreenBhv screen = scene.Make<UiScreenBhv>("siege results screen");
             SiegeResultsWidgetBhv widget = scene.Make<SiegeResultsWidgetBhv>("siege results", screen);
             Button next = scene.Button("continue", widget);
-            KingdomAndHeroSelectJobsScene.Set(widget, "m_uiScreen", screen);
-            KingdomAndHeroSelectJobsScene.Set(widget, "m_continue", next);
+            TestScene.Set(widget, "m_uiScreen", screen);
+            TestScene.Set(widget, "m_continue", next);
 
             scene.Text("CitySiegeResult", "The siege is over");
 
@@ -462,7 +462,7 @@ namespace Dd2Accessibility.Tests
         private static TextTooltipBhv Tooltip(KingdomAndHeroSelectJobsScene scene, Component parent, string text)
         {
             TextTooltipBhv tooltip = scene.Make<TextTooltipBhv>("tooltip " + text, parent);
-            KingdomAndHeroSelectJobsScene.Set(tooltip, "m_TextToDisplay", text);
+            TestScene.Set(tooltip, "m_TextToDisplay", text);
             return tooltip;
         }
 
@@ -514,7 +514,7 @@ namespace Dd2Accessibility.Tests
             scene.Label("Three guests rest here", panel);
             scene.Label("Stale text", panel).gameObject.SetActive(false);
             Button close = scene.Button("close", panel, "Close");
-            KingdomAndHeroSelectJobsScene.Set(panel, "m_btn_close", close);
+            TestScene.Set(panel, "m_btn_close", close);
 
             screen.OnFinishedOpening();
 

@@ -50,7 +50,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void TorchCompletionReadsUnviewedFlamesFocusesTheFirstRewardAndReadsItOnce()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
             scene.Text("infernal_torch_boss_completion_title", "Valley cleared");
             scene.Text("boss_a.name", "Scarlet Knight");
             scene.Text("boss_b.name", "Hollow Queen");
@@ -84,9 +84,9 @@ namespace Dd2Accessibility.Tests
             TorchCompletionWidgetBhv widget = scene.Make<TorchCompletionWidgetBhv>("torch completion");
             GameObject plainFlame = scene.Make("plain flame", widget);
             UninteractableRewardItemBhv reward = scene.Make<UninteractableRewardItemBhv>("red reward", widget);
-            RoadJobsScene.Set(reward, "m_item", red);
-            RoadJobsScene.Set(widget, "m_BossFlames", new List<GameObject> { null, plainFlame, reward.gameObject });
-            RoadJobsScene.Set(widget, "m_TaskRows", new List<GameObject> { scene.Make("task", widget) });
+            TestScene.Set(reward, "m_item", red);
+            TestScene.Set(widget, "m_BossFlames", new List<GameObject> { null, plainFlame, reward.gameObject });
+            TestScene.Set(widget, "m_TaskRows", new List<GameObject> { scene.Make("task", widget) });
 
             widget.OnScreenOpenStart();
             widget.OnScreenOpenCompleted();
@@ -108,7 +108,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void NodeEntryReadsTheFirstVisibleText()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
             EnterNodeScreenWidgetBhv screen = scene.Make<EnterNodeScreenWidgetBhv>("enter node");
             scene.Make<TextMeshProUGUI>("blank", screen).text = " ";
             TextMeshProUGUI hidden = scene.Make<TextMeshProUGUI>("hidden", screen);
@@ -127,11 +127,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void BattleContinueDialogReadsProgressRewardsAndChoicesAndFocusesContinue()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.COMBAT, InputSystemBhv.InputDevice.GAMEPAD);
-            scene.Text("dungeon_loot_claimed_rewards_label", "Claimed");
-            scene.Text("dungeon_loot_upcoming_rewards_label", "Upcoming");
-            scene.Text("battle_advance_confirmation_label", "Press on");
-            scene.Text("battle_advance_decline_label", "Retreat");
+            using TestScene scene = new TestScene(GameModeType.COMBAT, InputSystemBhv.InputDevice.GAMEPAD);
             GameTypeMgr.Instance = new GameTypeMgr { CombatScenarioData = new CombatScenarioData("b1", null, default) { TotalNumberOfBattles = 3 } };
             DungeonConfirmationDialogBhv dialog = DungeonDialog(scene, out GameObject confirm);
 
@@ -154,7 +150,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void RegionOverviewSpeaksOnOpenOnlyAndSaysUnavailableWithoutItsKey()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
             GameUIBhv gameUi = scene.Make<GameUIBhv>("game ui");
             DataContextBhv biome = scene.Make<DataContextBhv>("biome", gameUi);
             biome.SetValue(new DataContextValue { Key = "biome_modifier_description", StringValue = "Fog thickens" });
@@ -164,12 +160,12 @@ namespace Dd2Accessibility.Tests
             rewardItem.gameObject.SetActive(false);
             GameObject hiddenGoal = scene.Make("goal 2", gameUi);
             hiddenGoal.SetActive(false);
-            RoadJobsScene.Set(gameUi, "m_biomeName", biome);
-            RoadJobsScene.Set(gameUi, "m_biomeModifierName", scene.Make<TextMeshProUGUI>("modifier", gameUi));
-            RoadJobsScene.Set(gameUi, "m_biomeRewards", rewards);
-            RoadJobsScene.Set(gameUi, "m_biomeRewardItem", rewardItem);
-            RoadJobsScene.Set(gameUi, "m_biomePlayerGoals", new List<GameObject> { scene.Make("goal 1", gameUi), hiddenGoal });
-            RoadJobsScene.Set(gameUi, "m_biomeContainer", biome);
+            TestScene.Set(gameUi, "m_biomeName", biome);
+            TestScene.Set(gameUi, "m_biomeModifierName", scene.Make<TextMeshProUGUI>("modifier", gameUi));
+            TestScene.Set(gameUi, "m_biomeRewards", rewards);
+            TestScene.Set(gameUi, "m_biomeRewardItem", rewardItem);
+            TestScene.Set(gameUi, "m_biomePlayerGoals", new List<GameObject> { scene.Make("goal 1", gameUi), hiddenGoal });
+            TestScene.Set(gameUi, "m_biomeContainer", biome);
             RosterManager roster = new RosterManager();
             roster.m_partyActors = new List<ActorInstance> { new ActorInstance { ActorName = "Ann", RunGoal = new RunGoalDefinition { m_Id = "Slay the beast", m_Score = 3 } } };
             GameTypeMgr.Instance = new GameTypeMgr { BiomeManager = new BiomeManager { CurrentBiomeModifier = new BiomeModifierDefinition() }, RosterManager = roster };
@@ -190,7 +186,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void MinimapLocksDrivingReadsEachNewNodeAndSaysWhenDrivingCannotBeLocked()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
             scene.Text("node_dungeon", "Crypt");
             scene.Text("node_store_east", "East market");
             NodeType.DUNGEON.m_minimapIconTooltipLocKey = "node_dungeon";
@@ -204,17 +200,17 @@ namespace Dd2Accessibility.Tests
             MinimapMgrBhv minimap = scene.Make<MinimapMgrBhv>("minimap");
             DataContextBhv label = scene.Make<DataContextBhv>("label", minimap);
             label.SetValue(new DataContextValue { Key = "location_data", StringValue = "Sunken valley" });
-            RoadJobsScene.Set(minimap, "m_biomeLabel", label);
-            RoadJobsScene.Set(minimap, "m_currentTooltip", new MinimapIcon { m_nodeType = NodeType.DUNGEON });
+            TestScene.Set(minimap, "m_biomeLabel", label);
+            TestScene.Set(minimap, "m_currentTooltip", new MinimapIcon { m_nodeType = NodeType.DUNGEON });
 
             minimap.ShowMinimap();
             bool canDriveWhileShown = vehicle.m_canDriveDelegates[0]();
-            RoadJobsScene.Set(minimap, "m_currentTooltip", new MinimapIcon { m_nodeType = NodeType.STORE, m_nodeSubType = "east" });
+            TestScene.Set(minimap, "m_currentTooltip", new MinimapIcon { m_nodeType = NodeType.STORE, m_nodeSubType = "east" });
             minimap.MoveToDirection();
             minimap.MoveToDirection();
             MinimapIcon cleared = new MinimapIcon { m_nodeType = NodeType.DUNGEON, m_tooltip = scene.Make<LocalizedTextTooltipBhv>("tooltip") };
             cleared.m_tooltip.Text = "Crypt, cleared";
-            RoadJobsScene.Set(minimap, "m_currentTooltip", cleared);
+            TestScene.Set(minimap, "m_currentTooltip", cleared);
             minimap.MoveToDirection();
             minimap.HideMinimap();
             int delegatesAfterHide = vehicle.m_canDriveDelegates.Count;
@@ -231,24 +227,18 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void HospitalSpeaksItsTitleAndEachTreatmentOnceWhileOpen()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
             HospitalScreenBhv hospital = scene.Make<HospitalScreenBhv>("hospital");
             hospital.m_screenName = "Sanitarium";
             scene.CommonUi.IsHospitalActive = true;
             scene.CommonUi.m_activeHospitalInstance = hospital;
-            Library<uint, ActorInstance> actors = new Library<uint, ActorInstance>();
-            actors.Add(7, new ActorInstance { ActorGuid = 7, ActorName = "Ann", ActorDataClass = new ActorDataClass { Id = "Duelist" } });
-            actors.Add(8, new ActorInstance { ActorGuid = 8, ActorName = "Ben" });
+            scene.Actor(7, "Ann", "Duelist");
+            scene.Actor(8, "Ben");
             Library<string, QuirkDefinition> quirks = new Library<string, QuirkDefinition>();
             quirks.Add("Fever", new QuirkDefinition { Id = "Fever" });
             quirks.Add("Skeptic", new QuirkDefinition { Id = "Skeptic" });
-            SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = actors;
             SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance = quirks;
-            scene.OnDispose(() =>
-            {
-                SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = null;
-                SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance = null;
-            });
+            scene.OnDispose(() => SingletonMonoBehaviour<Library<string, QuirkDefinition>>.Instance = null);
 
             hospital.OnScreenPushed();
             EventHospitalHealActor.Trigger(7, false);
@@ -269,7 +259,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void TorchTooltipKeyReadsTheRegisteredTorchUntilItsListenersGo()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
             StageCoachTorchUiBhv torch = scene.Make<StageCoachTorchUiBhv>("torch");
             UIHoverStateBhv hover = scene.Make<UIHoverStateBhv>("hover", torch);
             DataContextBhv data = scene.Make<DataContextBhv>("data", torch);
@@ -277,8 +267,8 @@ namespace Dd2Accessibility.Tests
             data.SetValue(new DataContextValue { Key = "torch_count_required", StringValue = "3" });
             data.SetValue(new DataContextValue { Key = "town_name", StringValue = "Village" });
             data.SetValue(new DataContextValue { Key = "next_town_name", StringValue = " " });
-            RoadJobsScene.Set(torch, "m_dataContext", data);
-            RoadJobsScene.Set(torch, "m_uiHoverState", hover);
+            TestScene.Set(torch, "m_dataContext", data);
+            TestScene.Set(torch, "m_uiHoverState", hover);
             InputActionDelegateValues performed = new InputActionDelegateValues(true, false, false, 1f, "Keyboard");
 
             torch.AddEventListeners();
@@ -298,7 +288,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void TorchChangesAreSpokenOnlyInsideABattleStall()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.COMBAT, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.COMBAT, InputSystemBhv.InputDevice.KEYBOARD);
             GameTypeMgr.Instance = new GameTypeMgr { IsGameTypeStarted = true, CurrentGameType = GameType.EXPEDITION };
             Harmony harmony = new Harmony("j21.stall");
             scene.OnDispose(() => harmony.UnpatchAll("j21.stall"));
@@ -328,7 +318,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void StageCoachConfigFocusesAnEmptySlotThenThePurchaseButtonThenACompatibleSlot()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.INN, InputSystemBhv.InputDevice.GAMEPAD);
+            using TestScene scene = new TestScene(GameModeType.INN, InputSystemBhv.InputDevice.GAMEPAD);
             scene.CommonUi.m_isStageCoachActiveAndEditable = true;
             ItemSlotType armorSlot = new ItemSlotType("ARMOR");
             ItemSlotType wheelSlot = new ItemSlotType("WHEEL");
@@ -365,7 +355,7 @@ namespace Dd2Accessibility.Tests
             Assert.Equal(emptyWheel, scene.Selected);
         }
 
-        private static GameObject UpgradeSlot(RoadJobsScene scene, Component container, ItemSlotType slot, ItemDefinition equipped)
+        private static GameObject UpgradeSlot(TestScene scene, Component container, ItemSlotType slot, ItemDefinition equipped)
         {
             InventoryItemStageCoachUpgradeBhv item = scene.Make<InventoryItemStageCoachUpgradeBhv>("slot", container);
             item.SlotType = slot;
@@ -377,9 +367,9 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void DrivingInventoryTakesKeyboardFocusBlocksDrivingAndRefocusesAfterAFilterChange()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.KEYBOARD);
             UiScreenBhv screen = scene.Make<UiScreenBhv>("inventory screen");
-            scene.Stack.m_screens.Add(new ScreenStackBhv.ScreenOrderItem { m_screenObj = screen.gameObject });
+            scene.Push(screen);
             InventoryUiBhv inventory = scene.Make<InventoryUiBhv>("inventory", screen);
             inventory.ItemContainerBhv = scene.Make<PlayerInventoryItemContainerBhv>("items", inventory);
             scene.CommonUi.m_activeInventoryInstance = screen;
@@ -404,7 +394,7 @@ namespace Dd2Accessibility.Tests
             Assert.NotEqual(empty.gameObject, scene.Selected);
         }
 
-        private static PlayerInventoryItemBhv InventoryRow(RoadJobsScene scene, InventoryUiBhv inventory, string name, int qty)
+        private static PlayerInventoryItemBhv InventoryRow(TestScene scene, InventoryUiBhv inventory, string name, int qty)
         {
             PlayerInventoryItemBhv item = scene.Make<PlayerInventoryItemBhv>(name, inventory.ItemContainerBhv);
             item.Item = new ItemInstance(new ItemDefinition { m_id = name }, qty, 0, false);
@@ -421,11 +411,11 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void RouteChoicesAndHeroRibbonWithoutTheirHiddenFieldsSpeakOnlyTheArrivalFallback()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.GAMEPAD);
+            using TestScene scene = new TestScene(GameModeType.DRIVING, InputSystemBhv.InputDevice.GAMEPAD);
             TriggerIntersectionBhv intersection = scene.Make<TriggerIntersectionBhv>("intersection");
             RoadIndicatorUIBhv left = scene.Make<RoadIndicatorUIBhv>("left", intersection);
             left.IsHeld = true;
-            RoadJobsScene.Set(intersection, "m_PreviewIcons", new List<RoadIndicatorUIBhv> { left, scene.Make<RoadIndicatorUIBhv>("right", intersection) });
+            TestScene.Set(intersection, "m_PreviewIcons", new List<RoadIndicatorUIBhv> { left, scene.Make<RoadIndicatorUIBhv>("right", intersection) });
             HeroRibbonContainerBhv ribbon = scene.Make<HeroRibbonContainerBhv>("ribbon");
             ribbon.AreRibbonsActive = true;
             InputActionDelegateValues performed = new InputActionDelegateValues(true, false, false, 1f, "Gamepad");
@@ -449,11 +439,11 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void TorchCompletionWithoutTitleOrDescriptionSaysUnavailableAndIgnoresOtherRewards()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
+            using TestScene scene = new TestScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
             TorchCompletionWidgetBhv widget = scene.Make<TorchCompletionWidgetBhv>("torch completion");
             UninteractableRewardItemBhv reward = scene.Make<UninteractableRewardItemBhv>("reward", widget);
-            RoadJobsScene.Set(reward, "m_item", new ItemDefinition { m_id = "Red flame" });
-            RoadJobsScene.Set(widget, "m_BossFlames", new List<GameObject> { reward.gameObject });
+            TestScene.Set(reward, "m_item", new ItemDefinition { m_id = "Red flame" });
+            TestScene.Set(widget, "m_BossFlames", new List<GameObject> { reward.gameObject });
             UninteractableRewardItemBhv elsewhere = scene.Make<UninteractableRewardItemBhv>("elsewhere");
 
             widget.OnScreenOpenStart();
@@ -468,11 +458,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void BattleContinueDialogGuardsSpeakOneNoticeAndLeaveKeyboardFocusAlone()
         {
-            using RoadJobsScene scene = new RoadJobsScene(GameModeType.COMBAT, InputSystemBhv.InputDevice.KEYBOARD);
-            scene.Text("dungeon_loot_claimed_rewards_label", "Claimed");
-            scene.Text("dungeon_loot_upcoming_rewards_label", "Upcoming");
-            scene.Text("battle_advance_confirmation_label", "Press on");
-            scene.Text("battle_advance_decline_label", "Retreat");
+            using TestScene scene = new TestScene(GameModeType.COMBAT, InputSystemBhv.InputDevice.KEYBOARD);
             GameTypeMgr.Instance = new GameTypeMgr { CombatScenarioData = new CombatScenarioData("b1", null, default) { TotalNumberOfBattles = 2 } };
             DungeonConfirmationDialogBhv dialog = DungeonDialog(scene, out _);
             DungeonConfirmationDialogBhv other = scene.Make<DungeonConfirmationDialogBhv>("other dialog");
@@ -490,8 +476,12 @@ namespace Dd2Accessibility.Tests
             Assert.Null(scene.Selected);
         }
 
-        private static DungeonConfirmationDialogBhv DungeonDialog(RoadJobsScene scene, out GameObject confirm)
+        private static DungeonConfirmationDialogBhv DungeonDialog(TestScene scene, out GameObject confirm)
         {
+            scene.Text("dungeon_loot_claimed_rewards_label", "Claimed");
+            scene.Text("dungeon_loot_upcoming_rewards_label", "Upcoming");
+            scene.Text("battle_advance_confirmation_label", "Press on");
+            scene.Text("battle_advance_decline_label", "Retreat");
             UiScreenBhv parent = scene.Make<UiScreenBhv>("dungeon screen");
             DungeonConfirmationDialogBhv dialog = scene.Make<DungeonConfirmationDialogBhv>("dialog", parent);
             TextMeshProUGUI message = scene.Make<TextMeshProUGUI>("message", dialog);
@@ -505,17 +495,17 @@ namespace Dd2Accessibility.Tests
             Reward(scene, claimed, "Bone", 2);
             Reward(scene, upcoming, "Relic", 1);
             confirm = scene.Make<Button>("continue", dialog).gameObject;
-            RoadJobsScene.Set(dialog, "m_messageLbl", message);
-            RoadJobsScene.Set(dialog, "m_titleLbl", title);
-            RoadJobsScene.Set(dialog, "m_claimedLootParent", claimed);
-            RoadJobsScene.Set(dialog, "m_upcomingLootParent", upcoming);
-            RoadJobsScene.Set(dialog, "m_confirmButtonObj", confirm);
-            RoadJobsScene.Set(dialog, "m_cancelButtonObj", scene.Make<Button>("decline", dialog).gameObject);
-            RoadJobsScene.Set(dialog, "m_parentScreen", parent);
+            TestScene.Set(dialog, "m_messageLbl", message);
+            TestScene.Set(dialog, "m_titleLbl", title);
+            TestScene.Set(dialog, "m_claimedLootParent", claimed);
+            TestScene.Set(dialog, "m_upcomingLootParent", upcoming);
+            TestScene.Set(dialog, "m_confirmButtonObj", confirm);
+            TestScene.Set(dialog, "m_cancelButtonObj", scene.Make<Button>("decline", dialog).gameObject);
+            TestScene.Set(dialog, "m_parentScreen", parent);
             return dialog;
         }
 
-        private static UninteractableRewardItemBhv Reward(RoadJobsScene scene, Transform parent, string name, int qty)
+        private static UninteractableRewardItemBhv Reward(TestScene scene, Transform parent, string name, int qty)
         {
             UninteractableRewardItemBhv reward = scene.Make<UninteractableRewardItemBhv>(name, parent);
             reward.Item = new ItemInstance(new ItemDefinition { m_id = name }, qty, 0, false);
