@@ -12,7 +12,7 @@ namespace Start
     {
         private static void Main()
         {
-            GameObject manager = new GameObject("BepInEx_Manager");
+            GameObject manager = new GameObject("Plugins");
             manager.AddComponent<CorePlugin>();
             Application.RunFrame();
             Application.Quit();

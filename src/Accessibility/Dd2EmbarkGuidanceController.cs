@@ -309,7 +309,7 @@ internal static class EmbarkNavigator2
         if (skillButton != null
             && skillButton.GetComponentInParent<EmbarkRelationshipBtnBhv>(true) != null)
         {
-            return WhatTextResolver.GetText(skillButton);
+            return WhatTextResolver.GetSkillTooltipText(skillButton);
         }
 
         EmbarkRelationshipBtnBhv relationshipButton = source.GetComponentInParent<EmbarkRelationshipBtnBhv>(true);
@@ -705,7 +705,7 @@ internal static class EmbarkNavigator2
 
     private static void AnnounceSelectable(Selectable selectable)
     {
-        string description = WhatTextResolver.GetText(
+        string description = WhatTextResolver.GetSkillTooltipText(
             selectable == null ? null : selectable.GetComponent<CharacterSheetSkillButtonBhv>());
         if (!string.IsNullOrWhiteSpace(description))
             ScreenReaderService.Say(description);

@@ -346,7 +346,7 @@ namespace UnityEngine.InputSystem
             }
 
             int eq = spec.IndexOf("duration=", StringComparison.OrdinalIgnoreCase);
-            return eq < 0 ? 0.4f : float.Parse(spec.Substring(eq + 9).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture);
+            return eq < 0 ? 0f : float.Parse(spec.Substring(eq + 9).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>What a phase callback receives.</summary>

@@ -151,10 +151,6 @@ namespace UnityEngine
         private bool activeSelfFlag = true;
         internal bool notifiedActive = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;

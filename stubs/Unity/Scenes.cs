@@ -25,7 +25,7 @@ namespace UnityEngine.SceneManagement
     /// <summary>The active scene and the sceneLoaded event.</summary>
     public static class SceneManager
     {
-        private static Scene active = new Scene("SampleScene");
+        private static Scene active = new Scene("Main");
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 

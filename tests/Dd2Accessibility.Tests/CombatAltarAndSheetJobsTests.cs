@@ -37,8 +37,8 @@ namespace Dd2Accessibility.Tests
         private static CombatSheetScene Combat(InputSystemBhv.InputDevice device = InputSystemBhv.InputDevice.KEYBOARD)
         {
             CombatSheetScene scene = new CombatSheetScene(GameModeType.COMBAT, device);
-            scene.Actor(1, null, "Paladin");
-            scene.Actor(2, null, "Cultist");
+            scene.Actor(1, null, "Knight");
+            scene.Actor(2, null, "Bandit");
             return scene;
         }
 
@@ -52,18 +52,18 @@ namespace Dd2Accessibility.Tests
             int opening = ScreenReader.Spoken.Count;
             EventBattleStateChanged.Trigger(1, BattleState.IN_TURN_SELECT);
             EventBattleStateChanged.Trigger(1, BattleState.IN_TURN_SELECT);
-            EventSkillSelectionChanged.Trigger(1, true, false, "smite");
-            EventSkillTargetSelected.Trigger(1, "smite", 2);
+            EventSkillSelectionChanged.Trigger(1, true, false, "strike");
+            EventSkillTargetSelected.Trigger(1, "strike", 2);
             EventBattlePass.Trigger(2);
             EventBattleStateChanged.Trigger(9, BattleState.IN_TURN_SELECT);
 
             Assert.Equal(2, opening);
             Assert.Equal(new[]
             {
-                Loc.Get(K.SKILL_TOOLTIP_SPEECH, "Paladin"),
-                Loc.Get(K.SKILL_TOOLTIP_FOCUS_SPEECH, "Paladin", "smite"),
-                Loc.Get(K.SKILL_TOOLTIP_TRIPLE_SPEECH, "Paladin", "Cultist", "smite"),
-                Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Cultist"),
+                Loc.Get(K.SKILL_TOOLTIP_SPEECH, "Knight"),
+                Loc.Get(K.SKILL_TOOLTIP_FOCUS_SPEECH, "Knight", "strike"),
+                Loc.Get(K.SKILL_TOOLTIP_TRIPLE_SPEECH, "Knight", "Bandit", "strike"),
+                Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Bandit"),
                 Loc.Get(K.SKILL_TOOLTIP_SPEECH, Loc.Get(K.SKILL_TOOLTIP_FALLBACK))
             }, ScreenReader.Spoken.Skip(2));
         }
@@ -75,19 +75,19 @@ namespace Dd2Accessibility.Tests
             EventBattleBegin.Trigger(null, 1, default);
             ScreenReader.Clear();
 
-            EventSkillSelectionChanged.Trigger(1, true, true, "smite");
+            EventSkillSelectionChanged.Trigger(1, true, true, "strike");
             EventSkillSelectionChanged.Trigger(1, false, true, "bash");
             EventBattlePass.Trigger(1);
-            EventSkillSelectionChanged.Trigger(1, true, true, "smite");
+            EventSkillSelectionChanged.Trigger(1, true, true, "strike");
             EventBattleResult.Trigger(new BattleResult { IsBattleSequenceComplete = false });
             EventBattleResult.Trigger(null);
-            EventSkillSelectionChanged.Trigger(1, true, true, "smite");
+            EventSkillSelectionChanged.Trigger(1, true, true, "strike");
             EventBattleResult.Trigger(new BattleResult { IsBattleSequenceComplete = true });
 
             // A, B, A speaks all three; a result clears the last key; only a completed battle speaks.
             Assert.Equal(5, ScreenReader.Spoken.Count);
-            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_SKILL_SPEECH, "smite"), ScreenReader.Spoken[0]);
-            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Paladin"), ScreenReader.Spoken[1]);
+            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_SKILL_SPEECH, "strike"), ScreenReader.Spoken[0]);
+            Assert.Equal(Loc.Get(K.SKILL_TOOLTIP_NAME_SPEECH, "Knight"), ScreenReader.Spoken[1]);
             Assert.Equal(new[] { ScreenReader.Spoken[0], ScreenReader.Spoken[0] }, ScreenReader.Spoken.Skip(2).Take(2));
         }
 
@@ -96,17 +96,17 @@ namespace Dd2Accessibility.Tests
         {
             using CombatSheetScene scene = Combat();
             Library<string, ActorDataSkill> skills = new Library<string, ActorDataSkill>();
-            skills.Add("smite", new ActorDataSkill { Id = "smite", IsMoveSkill = true, m_ResultStrings = { "Deals 5 damage", "Stuns" } });
+            skills.Add("strike", new ActorDataSkill { Id = "strike", IsMoveSkill = true, m_ResultStrings = { "Deals 5 damage", "Stuns" } });
             SingletonMonoBehaviour<Library<string, ActorDataSkill>>.Instance = skills;
             scene.OnDispose(() => SingletonMonoBehaviour<Library<string, ActorDataSkill>>.Instance = null);
-            SkillButtonBhv button = scene.Make<SkillButtonBhv>("smite button");
+            SkillButtonBhv button = scene.Make<SkillButtonBhv>("strike button");
             button.ActorGuid = 1;
-            button.SkillId = "smite";
+            button.SkillId = "strike";
             button.Selected = true;
             scene.Events.SetSelectedGameObject(button.gameObject);
 
-            EventSkillSelectionHoverChanged.Trigger(1, true, "smite", SourceType.COMBAT);
-            Assert.Equal(new[] { "smite" }, ScreenReader.Spoken);
+            EventSkillSelectionHoverChanged.Trigger(1, true, "strike", SourceType.COMBAT);
+            Assert.Equal(new[] { "strike" }, ScreenReader.Spoken);
             // Past the name: the validity line (a hidden text here) and the top bar line.
             Keyboard.Press("Ctrl+Shift+X");
             Keyboard.Press("Ctrl+Shift+X");
@@ -121,8 +121,8 @@ namespace Dd2Accessibility.Tests
             ScreenReader.Clear();
             button.SkillId = "bash";
             Keyboard.Press("Ctrl+Shift+X");
-            button.SkillId = "smite";
-            EventSkillSelectionHoverChanged.Trigger(1, false, "smite", SourceType.COMBAT);
+            button.SkillId = "strike";
+            EventSkillSelectionHoverChanged.Trigger(1, false, "strike", SourceType.COMBAT);
             Keyboard.Press("Ctrl+Shift+X");
             Assert.Empty(ScreenReader.Spoken);
         }
@@ -133,31 +133,31 @@ namespace Dd2Accessibility.Tests
             using CombatSheetScene scene = Combat();
             CombatUiBhv.Instance = scene.Make<CombatUiBhv>("combat ui");
             scene.OnDispose(() => CombatUiBhv.Instance = null);
-            ActorBhv paladin = scene.Make<ActorBhv>("paladin");
-            paladin.ActorInstance = scene.Actors.GetLibraryElement(1);
-            ActorBhv cultist = scene.Make<ActorBhv>("cultist");
-            cultist.ActorInstance = scene.Actors.GetLibraryElement(2);
+            ActorBhv knight = scene.Make<ActorBhv>("knight");
+            knight.ActorInstance = scene.Actors.GetLibraryElement(1);
+            ActorBhv bandit = scene.Make<ActorBhv>("bandit");
+            bandit.ActorInstance = scene.Actors.GetLibraryElement(2);
 
-            EventSkillSelectionHoverChanged.Trigger(1, true, "smite", SourceType.DRIVING);
+            EventSkillSelectionHoverChanged.Trigger(1, true, "strike", SourceType.DRIVING);
             CombatUiBhv.Instance.IsAcademicViewActive = true;
-            EventSkillSelectionHoverChanged.Trigger(1, true, "smite", SourceType.COMBAT);
+            EventSkillSelectionHoverChanged.Trigger(1, true, "strike", SourceType.COMBAT);
             Assert.Empty(ScreenReader.Spoken);
 
             // Actor hovers speak once per actor (the rank text is a hidden game text here).
-            EventActorSelectionHoverChanged.Trigger(paladin, true);
-            EventActorSelectionHoverChanged.Trigger(paladin, true);
-            EventActorSelectionHoverChanged.Trigger(cultist, true);
+            EventActorSelectionHoverChanged.Trigger(knight, true);
+            EventActorSelectionHoverChanged.Trigger(knight, true);
+            EventActorSelectionHoverChanged.Trigger(bandit, true);
             Assert.Equal(2, ScreenReader.Spoken.Count);
-            // Focus on the paladin's panel is read through the same repeat check (the focus path);
+            // Focus on the knight's panel is read through the same repeat check (the focus path);
             // while it holds focus, a pointer hover on another actor is ignored.
-            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("paladin panel");
+            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("knight panel");
             panel.ActorGuid = 1;
             panel.gameObject.AddComponent<Button>();
             scene.Events.SetSelectedGameObject(panel.gameObject);
             Assert.Equal(3, ScreenReader.Spoken.Count);
-            EventActorSelectionHoverChanged.Trigger(paladin, true);
-            EventActorSelectionHoverChanged.Trigger(cultist, false);
-            EventActorSelectionHoverChanged.Trigger(cultist, true);
+            EventActorSelectionHoverChanged.Trigger(knight, true);
+            EventActorSelectionHoverChanged.Trigger(bandit, false);
+            EventActorSelectionHoverChanged.Trigger(bandit, true);
             Assert.Equal(3, ScreenReader.Spoken.Count);
         }
 
@@ -165,14 +165,14 @@ namespace Dd2Accessibility.Tests
         public void CombatHotkeysNameTheNextActorTheFocusedActorAndTheActingHero()
         {
             using CombatSheetScene scene = Combat();
-            ActorInstance paladin = scene.Actors.GetLibraryElement(1);
-            paladin.DisplayedHp = 30.6f;
-            paladin.DisplayedHpMax = 40f;
-            paladin.m_isStressEnabled = true;
-            paladin.Stress = 12f;
-            paladin.StressMax = 200f;
+            ActorInstance knight = scene.Actors.GetLibraryElement(1);
+            knight.DisplayedHp = 30.6f;
+            knight.DisplayedHpMax = 40f;
+            knight.m_isStressEnabled = true;
+            knight.Stress = 12f;
+            knight.StressMax = 200f;
             CombatBhv.Instance = scene.Make<CombatBhv>("combat");
-            CombatBhv.Instance.m_currentActor = paladin;
+            CombatBhv.Instance.m_currentActor = knight;
             scene.OnDispose(() => CombatBhv.Instance = null);
             uint[] order = { 1, 2 };
             Action<QueryTurnOrder> turnOrder = query => query.m_RemainingTurnOrder.AddRange(order);
@@ -183,15 +183,15 @@ namespace Dd2Accessibility.Tests
             Keyboard.Press("Ctrl+Shift+S");
             Assert.Equal(new[]
             {
-                Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Cultist"),
-                Loc.Get(K.SKILL_TOOLTIP_FOCUS_VALUE_SLOT_SPEECH, "Paladin", 30, 40, 12, 200)
+                Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Bandit"),
+                Loc.Get(K.SKILL_TOOLTIP_FOCUS_VALUE_SLOT_SPEECH, "Knight", 30, 40, 12, 200)
             }, ScreenReader.Spoken);
 
             // Ctrl+Shift+M needs an actor panel in focus; its summary is a hidden template here.
             ScreenReader.Clear();
             Keyboard.Press("Ctrl+Shift+M");
             Assert.Empty(ScreenReader.Spoken);
-            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("cultist panel");
+            ActorInfoUiBhv panel = scene.Make<ActorInfoUiBhv>("bandit panel");
             panel.ActorGuid = 2;
             panel.gameObject.AddComponent<Button>();
             scene.Events.SetSelectedGameObject(panel.gameObject);
@@ -204,7 +204,7 @@ namespace Dd2Accessibility.Tests
             ScreenReader.Clear();
             Keyboard.Press("Ctrl+Shift+N");
             Assert.Single(ScreenReader.Spoken);
-            Assert.NotEqual(Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Paladin"), ScreenReader.Spoken[0]);
+            Assert.NotEqual(Loc.Get(K.SKILL_TOOLTIP_PROP_SPEECH, "Knight"), ScreenReader.Spoken[0]);
             scene.Push(scene.Make<Button>("pause"));
             ScreenReader.Clear();
             Keyboard.Press("Ctrl+Shift+N");
@@ -267,14 +267,14 @@ namespace Dd2Accessibility.Tests
         {
             using CombatSheetScene scene = Combat();
             scene.Text("yokaibit_instance_block", "Block");
-            ActorBhv cultist = scene.Make<ActorBhv>("cultist");
-            cultist.ActorInstance = scene.Actors.GetLibraryElement(2);
+            ActorBhv bandit = scene.Make<ActorBhv>("bandit");
+            bandit.ActorInstance = scene.Actors.GetLibraryElement(2);
             EventTokenAdded.Trigger(2, 0, true, "marked");
 
             PopTextManager.OnSkillActivated(new SkillPresentationData
             {
                 PerformerGuid = 1,
-                SkillId = "smite",
+                SkillId = "strike",
                 SkillResults = new List<ActorResult>
                 {
                     new ActorResult { m_TargetActorGuid = 2, IsDamaging = true, HealthDamage = 7f, IsCrit = true, IsKill = true },
@@ -282,17 +282,17 @@ namespace Dd2Accessibility.Tests
                     new ActorResult { m_TargetActorGuid = 1, IsMiss = true }
                 }
             });
-            EventCombatActorDeath.Trigger(cultist, "cultist");
+            EventCombatActorDeath.Trigger(bandit, "bandit");
             EventTokenAdded.Trigger(1, 1, true, "block");
             EventStressDamage.Trigger(1, 10.5f);
             EventTokenAdded.Trigger(1, 1, true, " ");
 
             Assert.Equal(new[]
             {
-                Loc.Get("AccessibilityPopTextTokenAdded", "Cultist", "marked"),
-                "Cultist takes 7 damage (critical). Cultist dies. target dodged. Paladin missed with smite",
-                Loc.Get("AccessibilityPopTextTokenAdded", "Paladin", "Block"),
-                Loc.Get("AccessibilityPopTextStressDamage", "Paladin", "10.5")
+                Loc.Get("AccessibilityPopTextTokenAdded", "Bandit", "marked"),
+                "Bandit takes 7 damage (critical). Bandit dies. target dodged. Knight missed with strike",
+                Loc.Get("AccessibilityPopTextTokenAdded", "Knight", "Block"),
+                Loc.Get("AccessibilityPopTextStressDamage", "Knight", "10.5")
             }, ScreenReader.Spoken);
         }
 
@@ -301,34 +301,34 @@ namespace Dd2Accessibility.Tests
         {
             using CombatSheetScene scene = Combat();
             Library<string, TokenDefinition> tokens = new Library<string, TokenDefinition>();
-            TokenDefinition riposte = new TokenDefinition { m_Id = "riposte", ShowName = true, m_ShowConsumePopText = true };
-            tokens.Add("riposte", riposte);
+            TokenDefinition counter = new TokenDefinition { m_Id = "counter", ShowName = true, m_ShowConsumePopText = true };
+            tokens.Add("counter", counter);
             SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance = tokens;
             scene.OnDispose(() => SingletonMonoBehaviour<Library<string, TokenDefinition>>.Instance = null);
-            ActorInstance paladin = scene.Actors.GetLibraryElement(1);
+            ActorInstance knight = scene.Actors.GetLibraryElement(1);
 
-            EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "riposte");
-            EventTokenRemoved.Trigger(paladin, false, SourceType.COMBAT, 0, null, riposte);
+            EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "counter");
+            EventTokenRemoved.Trigger(knight, false, SourceType.COMBAT, 0, null, counter);
             EventStressHeal.Trigger(1, SourceType.COMBAT, 4f);
             EventStressHeal.Trigger(1, SourceType.COMBAT, 4f);
             Assert.Equal(new[]
             {
-                Loc.Get("AccessibilityPopTextTokenConsumed", "Paladin", "riposte"),
-                Loc.Get("AccessibilityPopTextStressHeal", "Paladin", "4")
+                Loc.Get("AccessibilityPopTextTokenConsumed", "Knight", "counter"),
+                Loc.Get("AccessibilityPopTextStressHeal", "Knight", "4")
             }, ScreenReader.Spoken);
 
             // The battle-end cleanup drops the pending suppression, so the next removal is spoken;
             // outside combat nothing is.
             ScreenReader.Clear();
-            EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "riposte");
-            paladin.OnBattleEnd();
-            EventTokenRemoved.Trigger(paladin, false, SourceType.COMBAT, 0, null, riposte);
+            EventTokenConsumed.Trigger(1, TokenConsumeType.REACTIVE, "counter");
+            knight.OnBattleEnd();
+            EventTokenRemoved.Trigger(knight, false, SourceType.COMBAT, 0, null, counter);
             GameModeMgr.CurrentMode = GameModeType.INN;
             EventStressDamage.Trigger(1, 3f);
             Assert.Equal(new[]
             {
-                Loc.Get("AccessibilityPopTextTokenConsumed", "Paladin", "riposte"),
-                Loc.Get("AccessibilityPopTextTokenRemoved", "Paladin", "riposte")
+                Loc.Get("AccessibilityPopTextTokenConsumed", "Knight", "counter"),
+                Loc.Get("AccessibilityPopTextTokenRemoved", "Knight", "counter")
             }, ScreenReader.Spoken);
         }
     }

@@ -256,8 +256,8 @@ namespace Dd2Accessibility.Tests
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             BossSelectWidgetBhv widget = scene.Make<BossSelectWidgetBhv>("boss select");
-            SelectBossOptionBhv court = BossOption(scene, widget, "The Scarlet Court", true);
-            SelectBossOptionBhv shroud = BossOption(scene, widget, "The Shroud", false);
+            SelectBossOptionBhv court = BossOption(scene, widget, "The Red Court", true);
+            SelectBossOptionBhv mistfall = BossOption(scene, widget, "The Mistfall", false);
             SelectBossOptionBhv blank = BossOption(scene, widget, " ", true);
 
             widget.OnScreenOpenCompleted();
@@ -268,15 +268,15 @@ namespace Dd2Accessibility.Tests
             court.OnSelected();
             blank.OnSelected();
             court.OnSelected();
-            Assert.Equal(new[] { "The Scarlet Court", "The Scarlet Court" }, ScreenReader.Spoken);
+            Assert.Equal(new[] { "The Red Court", "The Red Court" }, ScreenReader.Spoken);
 
             // A locked option is read through its own format (a hidden string), and the confirm
             // names the last option read (also a hidden format here).
             ScreenReader.Clear();
-            shroud.OnSelected();
+            mistfall.OnSelected();
             widget.OnConfirm();
             Assert.Equal(2, ScreenReader.Spoken.Count);
-            Assert.DoesNotContain("The Shroud", ScreenReader.Spoken);
+            Assert.DoesNotContain("The Mistfall", ScreenReader.Spoken);
 
             // Reopening forgets the choice: a confirm with no option read says nothing.
             widget.OnScreenOpenCompleted();

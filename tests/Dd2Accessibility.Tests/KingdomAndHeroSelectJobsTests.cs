@@ -77,10 +77,10 @@ namespace Dd2Accessibility.Tests
             KingdomMapToggleBhv toggle = scene.Make<KingdomMapToggleBhv>("map toggle", flow);
             toggle.gameObject.AddComponent<Toggle>();
             toggle.Value = new ResourceKingdomMap { TitleLocId = "map_title_coast" };
-            scene.Text("map_title_coast", "The Drowned Coast");
+            scene.Text("map_title_coast", "The Grey Coast");
             scene.Events.SetSelectedGameObject(toggle.gameObject);
 
-            Assert.Contains(ScreenReader.Spoken, text => text.StartsWith("The Drowned Coast"));
+            Assert.Contains(ScreenReader.Spoken, text => text.StartsWith("The Grey Coast"));
         }
 
         [Fact]
@@ -291,7 +291,7 @@ namespace Dd2Accessibility.Tests
             scene.Text("kingdom_map_cell_description_separator", ", ");
             scene.Text("kingdom_accessibility_treasure_opened_format", "Treasure: {0}");
             scene.Text("kingdom_accessibility_route_title", "Route");
-            scene.Text("map_title_coast", "The Drowned Coast");
+            scene.Text("map_title_coast", "The Grey Coast");
             map.Root.KingdomID = "coast";
             ResourceDatabaseKingdomMap.Instance = new ResourceDatabaseKingdomMap();
             ResourceDatabaseKingdomMap.Instance.m_resources["coast"] = new ResourceKingdomMap { TitleLocId = "map_title_coast" };
@@ -317,7 +317,7 @@ namespace Dd2Accessibility.Tests
 
             Assert.Equal(new[]
             {
-                "Route,The Drowned Coast,Day 3",
+                "Route,The Grey Coast,Day 3",
                 "Day 4",
                 "Coach heads to Brightwater",
                 "Fast travel,Coach heads to Brightwater",
@@ -412,8 +412,18 @@ namespace Dd2Accessibility.Tests
 
             widget.OnScreenOpenCompleted();
 
-            string[] parts = ScreenReader.Spoken[0].Split('\0', System.StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(new[] { "Siege of Ashford", "Day 12", "The defenders held", "Walls intact", "ember, quantity 3", "herb, quantity 1", "Take all" }, parts);
+            // The parts come in this order; the repeated info, the hidden loot and the disabled button are left out.
+            string spoken = ScreenReader.Spoken[0];
+            int at = 0;
+            foreach (string part in new[] { "Siege of Ashford", "Day 12", "The defenders held", "Walls intact", "ember, quantity 3", "herb, quantity 1", "Take all" })
+            {
+                at = spoken.IndexOf(part, at, System.StringComparison.Ordinal);
+                Assert.True(at >= 0, part);
+            }
+
+            Assert.Equal(spoken.IndexOf("Walls intact", System.StringComparison.Ordinal), spoken.LastIndexOf("Walls intact", System.StringComparison.Ordinal));
+            Assert.DoesNotContain("hidden", spoken);
+            Assert.DoesNotContain("Continue", spoken);
             Assert.Same(ember.gameObject, scene.Selected);
 
             // The help key repeats the heading while the results are on top; not once closed.

@@ -19,7 +19,7 @@ namespace Dd2Accessibility.Tests
         public PluginFixture()
         {
             ScreenReader.Clear();
-            Manager = new GameObject("BepInEx_Manager");
+            Manager = new GameObject("Plugins");
             Plugin = Manager.AddComponent<CorePlugin>();
             SpokenAtStart = ScreenReader.Spoken.ToList();
             ScreenReader.Clear();

@@ -52,7 +52,7 @@ namespace Dd2Accessibility.Tests
         {
             using TestScene scene = new TestScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
             scene.Text("infernal_torch_boss_completion_title", "Valley cleared");
-            scene.Text("boss_a.name", "Scarlet Knight");
+            scene.Text("boss_a.name", "Red Knight");
             scene.Text("boss_b.name", "Hollow Queen");
             Library<string, BossDefinition> bosses = new Library<string, BossDefinition>();
             bosses.Add("boss_a", new BossDefinition { m_Id = "boss_a", m_SelectBiomeType = BiomeType.VALLEY });
@@ -97,9 +97,9 @@ namespace Dd2Accessibility.Tests
                 new[]
                 {
                     "Valley cleared. 3 flames, 1 tasks",
-                    "Scarlet Knight: Red flame",
+                    "Red Knight: Red flame",
                     "Hollow Queen: Blue flame",
-                    "Burns red Scarlet Knight: complete Hollow Queen: missing"
+                    "Burns red Red Knight: complete Hollow Queen: missing"
                 },
                 ScreenReader.Spoken);
             Assert.Equal(reward.gameObject, scene.Selected);
@@ -140,7 +140,7 @@ namespace Dd2Accessibility.Tests
             Assert.Equal(
                 new[]
                 {
-                    "Crypt depths Three ghouls Battle 2 of 3. Claimed: Gold, quantity 30, Bone, quantity 2. Upcoming: Relic, quantity 1. Press on: Ctrl+Shift+G. Retreat.",
+                    "Crypt depths Three wolfs Battle 2 of 3. Claimed: Gold, quantity 30, Bone, quantity 2. Upcoming: Relic, quantity 1. Press on: Ctrl+Shift+G. Retreat.",
                     "Press on, button"
                 },
                 ScreenReader.Spoken);
@@ -229,7 +229,7 @@ namespace Dd2Accessibility.Tests
         {
             using TestScene scene = new TestScene(GameModeType.INN, InputSystemBhv.InputDevice.KEYBOARD);
             HospitalScreenBhv hospital = scene.Make<HospitalScreenBhv>("hospital");
-            hospital.m_screenName = "Sanitarium";
+            hospital.m_screenName = "Clinic";
             scene.CommonUi.IsHospitalActive = true;
             scene.CommonUi.m_activeHospitalInstance = hospital;
             scene.Actor(7, "Ann", "Duelist");
@@ -252,7 +252,7 @@ namespace Dd2Accessibility.Tests
             EventHospitalHealActor.Trigger(7, true);
 
             Assert.Equal(
-                new[] { "Sanitarium", "Duelist healed.", "Ben healed.", "Duelist: Fever treated.", "Duelist: Skeptic locked.", "Duelist: Skeptic treated." },
+                new[] { "Clinic", "Duelist healed.", "Ben healed.", "Duelist: Fever treated.", "Duelist: Skeptic locked.", "Duelist: Skeptic treated." },
                 ScreenReader.Spoken);
         }
 
@@ -471,7 +471,7 @@ namespace Dd2Accessibility.Tests
 
             Assert.Equal(3, ScreenReader.Spoken.Count);
             Assert.Equal("Dialog details unavailable.", ScreenReader.Spoken[0]);
-            Assert.StartsWith("Crypt depths Three ghouls Battle 2 of 2.", ScreenReader.Spoken[1]);
+            Assert.StartsWith("Crypt depths Three wolfs Battle 2 of 2.", ScreenReader.Spoken[1]);
             Assert.Equal("Retreat, button", ScreenReader.Spoken[2]);
             Assert.Null(scene.Selected);
         }
@@ -487,7 +487,7 @@ namespace Dd2Accessibility.Tests
             TextMeshProUGUI message = scene.Make<TextMeshProUGUI>("message", dialog);
             message.text = "Crypt depths";
             TextMeshProUGUI title = scene.Make<TextMeshProUGUI>("title", dialog);
-            title.text = "Three ghouls";
+            title.text = "Three wolfs";
             Transform claimed = scene.Make("claimed", dialog).transform;
             Transform upcoming = scene.Make("upcoming", dialog).transform;
             Reward(scene, claimed, "Gold", 30);

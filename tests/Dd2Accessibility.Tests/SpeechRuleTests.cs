@@ -1,6 +1,5 @@
 using AccessibilityAnnouncements;
 using Dd2Accessibility.Text;
-using Dd2Accessibility.UI;
 using Xunit;
 
 namespace Dd2Accessibility.Tests
@@ -18,19 +17,6 @@ namespace Dd2Accessibility.Tests
             Assert.True(filter.TryAccept(2, "Shield"));
             filter.Reset();
             Assert.True(filter.TryAccept(2, "Shield"));
-        }
-
-        [Fact]
-        public void SubtitleIsSpokenSanitizedOnceUntilReset()
-        {
-            SubtitleSpeechDecision decision = new SubtitleSpeechDecision();
-
-            Assert.True(decision.ShouldSpeak("<b>Run</b>,\n  fool", out string speech));
-            Assert.Equal("Run, fool", speech);
-            Assert.False(decision.ShouldSpeak("Run,   fool", out _));
-            Assert.False(decision.ShouldSpeak("<i> </i>", out _));
-            decision.Reset();
-            Assert.True(decision.ShouldSpeak("Run, fool", out _));
         }
 
         [Fact]

@@ -135,7 +135,7 @@ namespace Dd2Accessibility.Tests
         [Fact]
         public void SubtitleIsSpokenOnceAndMutesToastsUntilItCloses()
         {
-            DataContextBhv subtitle = Context(Make<Transform>("Subtitle"), (StringTable.ajF(), "The <b>lighthouse</b> waits."));
+            DataContextBhv subtitle = Context(Make<Transform>("Subtitle"), (StringTable.ajF(), "The <b>tower</b> waits."));
             GameObject toast = Make<TutorialToastUIBhv>("Tutorial toast").gameObject;
             Context(toast.transform, (StringTable.ajg(), "Press Enter to embark."));
 
@@ -146,7 +146,7 @@ namespace Dd2Accessibility.Tests
             SubtitlesUtils.TryUpdateDisplay(false, "sub_1", subtitle);
             toast.GetComponent<TutorialToastUIBhv>().ResetText();
 
-            Assert.Equal(new[] { "The lighthouse waits.", "Press Enter to embark." }, ScreenReader.Spoken);
+            Assert.Equal(new[] { "The tower waits.", "Press Enter to embark." }, ScreenReader.Spoken);
             Assert.False(SubtitleAccessibilityHandler.IsSubtitleActive);
         }
 
@@ -173,17 +173,17 @@ namespace Dd2Accessibility.Tests
             DoomResetScreenWidgetBhv widget = Make<DoomResetScreenWidgetBhv>("Doom reset", screen);
             Button button = widget.gameObject.AddComponent<Button>();
             TextMeshProUGUI description = Make<TextMeshProUGUI>("Boss description", widget);
-            description.text = "The Shroud";
+            description.text = "The Mistfall";
             SetField(widget, "boss_desc", description);
             SetField(widget, "m_BossCommitFlavourText", Context(widget, ("consequence_expanded", "Doom resets.")));
             ScreenStackBhv stack = Make<ScreenStackBhv>("Stack");
             stack.m_screens.Add(new ScreenStackBhv.ScreenOrderItem { m_screenObj = screen.gameObject });
             ScreenStackBhv.Instance = stack;
             RunBhv run = Make<RunBhv>("Run");
-            run.RunManager.Boss = new BossDefinition { m_Id = "shroud" };
+            run.RunManager.Boss = new BossDefinition { m_Id = "mistfall" };
             RunBhv.Instance = run;
             GameLocalization localization = new GameLocalization();
-            localization.m_localizedStrings["boss_shroud_haunting"] = new List<string> { "It haunts you." };
+            localization.m_localizedStrings["boss_mistfall_haunting"] = new List<string> { "It haunts you." };
             localization.m_localizedStrings["doom_reset_confirm"] = new List<string> { "Reset?" };
             Singleton<GameLocalization>.Instance = localization;
             InputSystemBhv.Instance = Make<InputSystemBhv>("Input");
@@ -191,12 +191,12 @@ namespace Dd2Accessibility.Tests
             try
             {
                 widget.OnScreenOpenCompleted();
-                Assert.Equal(new[] { "The Shroud. It haunts you.. Doom resets.. Reset?" }, ScreenReader.Spoken);
+                Assert.Equal(new[] { "The Mistfall: It haunts you. Doom resets. Reset?" }, ScreenReader.Spoken);
                 Assert.Same(button.gameObject, EventSystem.current.currentSelectedGameObject);
                 ScreenReader.Clear();
                 EventSystem.current.SetSelectedGameObject(null);
                 EventSystem.current.SetSelectedGameObject(button.gameObject);
-                Assert.Equal(new[] { "The Shroud. Reset?" }, ScreenReader.Spoken);
+                Assert.Equal(new[] { "The Mistfall. Reset?" }, ScreenReader.Spoken);
                 ScreenReader.Clear();
 
                 DataContextBhv subtitle = Context(Make<Transform>("Subtitle"), (StringTable.ajF(), "Again."));
@@ -204,7 +204,7 @@ namespace Dd2Accessibility.Tests
                 widget.OnScreenOpenCompleted();
                 SubtitlesUtils.TryUpdateDisplay(false, "sub", subtitle);
                 SubtitlesUtils.TryUpdateDisplay(false, "sub", subtitle);
-                Assert.Equal(new[] { "Again.", "The Shroud. It haunts you.. Doom resets.. Reset?" }, ScreenReader.Spoken);
+                Assert.Equal(new[] { "Again.", "The Mistfall: It haunts you. Doom resets. Reset?" }, ScreenReader.Spoken);
                 ScreenReader.Clear();
 
                 widget.OnScreenCloseCompleted();

@@ -200,22 +200,22 @@ namespace Dd2Accessibility.Tests
             localization.m_localizedStrings["skeleton"] = new List<string> { "Skeleton" };
             Singleton<GameLocalization>.Instance = localization;
             Library<string, ActorDataClass> classes = new Library<string, ActorDataClass>();
-            classes.Add("skeleton", new ActorDataClass { Id = "skeleton", Tags = { "undead" } });
-            classes.Add("ghoul", new ActorDataClass { Id = "ghoul", Tags = { "feral" } });
-            classes.Add("ghast", new ActorDataClass { Id = "ghast", Tags = { "feral" } });
+            classes.Add("skeleton", new ActorDataClass { Id = "skeleton", Tags = { "beast" } });
+            classes.Add("wolf", new ActorDataClass { Id = "wolf", Tags = { "wild" } });
+            classes.Add("boar", new ActorDataClass { Id = "boar", Tags = { "wild" } });
             SingletonMonoBehaviour<Library<string, ActorDataClass>>.Instance = classes;
             try
             {
                 SourceDefinition<EffectDefinition> camp = Effect(new BuffDefinition[0], Condition(ConditionType.BUFF_TAG_AMOUNT, "in_camp", 1), new ConditionDefinition { ConditionString = "secret" });
                 SourceDefinition<EffectDefinition> bleed = Effect(
                     new[] { new BuffDefinition { m_Id = "bleed", Tags = { "marked" } } },
-                    Condition(ConditionType.TAG, "undead", 0),
+                    Condition(ConditionType.TAG, "beast", 0),
                     Condition(ConditionType.BUFF_TAG_AMOUNT, "marked", 0),
-                    Condition(ConditionType.TAG, "feral", 0));
+                    Condition(ConditionType.TAG, "wild", 0));
 
                 string description = ActorDataEffectDescription.GetDescription(new[] { camp, bleed }, ActorDataEffectType.FRIENDLY_DEATH);
 
-                Assert.Equal("In campSkeleton and tag_feral and bleed", description);
+                Assert.Equal("In campSkeleton and tag_wild and bleed", description);
             }
             finally
             {
