@@ -92,7 +92,6 @@ namespace UnityEngine
 
         public static float time { get; internal set; }
 
-        public static float unscaledTime { get; internal set; }
 
         public static float deltaTime { get; internal set; } = 1f / 60f;
     }
@@ -122,7 +121,6 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.time += Time.deltaTime;
-            Time.unscaledTime += Time.deltaTime;
             foreach (MonoBehaviour b in Object.Live.OfType<MonoBehaviour>().Where(b => !b.started && b.isActiveAndEnabled).ToArray())
             {
                 b.started = true;
@@ -260,7 +258,5 @@ namespace UnityEngine
         public bool cull { get; set; }
 
         public float GetAlpha() => alpha;
-
-        public void SetAlpha(float value) => alpha = value;
     }
 }

@@ -192,13 +192,11 @@ namespace UnityEngine.InputSystem
 
         public string path { get; set; }
 
-        public string overridePath { get; set; }
-
         public string interactions { get; set; }
 
         public string groups { get; set; }
 
-        public string effectivePath => overridePath ?? path;
+        public string effectivePath => path;
     }
 
     /// <summary>
@@ -370,8 +368,6 @@ namespace UnityEngine.InputSystem
             public bool performed => phase == InputActionPhase.Performed;
 
             public bool canceled => phase == InputActionPhase.Canceled;
-
-            public bool ReadValueAsButton() => phase == InputActionPhase.Started || phase == InputActionPhase.Performed;
         }
     }
 
@@ -507,22 +503,13 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.Controls
 {
-    /// <summary>A button: pressed state and the frame it went down.</summary>
+    /// <summary>A button and its pressed state.</summary>
     public class ButtonControl : InputControl
     {
-        private int downFrame = -1;
-
         public bool isPressed { get; private set; }
-
-        public bool wasPressedThisFrame => downFrame == Time.frameCount;
 
         internal void Set(bool pressed)
         {
-            if (pressed && !isPressed)
-            {
-                downFrame = Time.frameCount;
-            }
-
             isPressed = pressed;
         }
     }

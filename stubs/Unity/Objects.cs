@@ -502,10 +502,6 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine) => Stop(c => c == routine);
-
-        public void StopCoroutine(IEnumerator routine) => Stop(c => c.Owner == this && c.Stack.Contains(routine));
-
         private static void Stop(Func<Coroutine, bool> match)
         {
             foreach (Coroutine c in Running.Where(match).ToArray())

@@ -204,9 +204,6 @@ namespace Assets.Code.Game
         public bool IsBiomePanelActive { get; set; }
         public bool IsDrivingUIActive { get; set; }
 
-        public bool IsHeroRibbonCanvasSortingOverridden { get; private set; }
-        public bool AreHeroRibbonsActive { get; private set; }
-
         public void SetDrivingUIActive(bool active, bool immediate)
         {
             IsDrivingUIActive = active;
@@ -214,12 +211,10 @@ namespace Assets.Code.Game
 
         public void SetHeroRibbonCanvasSortingOverride(bool overridden)
         {
-            IsHeroRibbonCanvasSortingOverridden = overridden;
         }
 
         public void SetHeroRibbonsActive(bool active, bool immediate)
         {
-            AreHeroRibbonsActive = active;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

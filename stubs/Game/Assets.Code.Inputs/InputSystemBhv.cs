@@ -99,20 +99,6 @@ namespace Assets.Code.Inputs
             }
         }
 
-        /// <summary>
-        /// Hands an action's input to every listener registered for its name.
-        /// </summary>
-        public static void TriggerAction(string actionName, InputActionDelegateValues values)
-        {
-            if (s_listeners.TryGetValue(actionName, out List<InputActionDelegate> listeners))
-            {
-                foreach (InputActionDelegate listener in listeners.ToArray())
-                {
-                    listener(actionName, values);
-                }
-            }
-        }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Initialize(InputSourceBase inputSource)
         {

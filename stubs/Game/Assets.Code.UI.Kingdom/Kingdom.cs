@@ -45,17 +45,12 @@ namespace Assets.Code.UI.Kingdom
         private int m_CurrentlySelectedEventObjIndex;
         private TextTooltipBhv m_SiegeEventTextTooltip;
 
-        public bool IsCursedCounterTooltipVisible { get; private set; }
-        public bool IsSiegeTooltipVisible { get; private set; }
-
         public void ToggleCursedCounterTooltip(bool visible)
         {
-            IsCursedCounterTooltipVisible = visible;
         }
 
         public void ToggleSiegeTooltipVisibility(bool visible)
         {
-            IsSiegeTooltipVisible = visible;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

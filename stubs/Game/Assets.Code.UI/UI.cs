@@ -97,11 +97,9 @@ namespace Assets.Code.UI
     public class AltarMemoryBhv : MonoBehaviour
     {
         public bool CanReroll { get; set; }
-        public bool IsRerollHeld { get; private set; }
 
         public void SetRerollHeld(bool isHeld)
         {
-            IsRerollHeld = isHeld;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -132,11 +130,8 @@ namespace Assets.Code.UI
     /// </summary>
     public class AltarOfHopeUiBhv : MonoBehaviour
     {
-        public bool IsInputEmbarkHeld { get; private set; }
-
         public void SetInputEmbarkHeld(bool isHeld)
         {
-            IsInputEmbarkHeld = isHeld;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -606,7 +601,7 @@ namespace Assets.Code.UI
     /// </summary>
     public class RandomContainer
     {
-        public static System.Random s_random = new System.Random(0);
+        private static readonly System.Random s_random = new System.Random(0);
 
         public static int Range(RandomIdentifier randomIdentifier, int minInclusive, int maxExclusive)
         {

@@ -22,12 +22,9 @@ namespace Assets.Code.Video
     /// </summary>
     public class VideoPlayerControllerBhv : MonoBehaviour
     {
-        public string m_playingVideoId;
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Play(string videoId, Action onComplete, bool isSkippable, CinematicGameModeChangeType changeType, GameModeType gameModeType)
         {
-            m_playingVideoId = videoId;
             return true;
         }
 
