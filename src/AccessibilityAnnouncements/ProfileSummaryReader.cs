@@ -82,7 +82,7 @@ namespace AccessibilityAnnouncements
             if (string.IsNullOrWhiteSpace(speech))
             {
                 global::Diagnostics.ModLog.LogNotice("Out-Pageae Off Panel npgliopgn had no collectable nicGidiom" +
-                    global::AltarAccessibility.TransformPaths.a(widget.transform));
+                    global::AltarAccessibility.TransformPaths.GetPath(widget.transform));
                 return;
             }
 

@@ -571,7 +571,7 @@ namespace AccessibilityAnnouncements
 
         private static string GetHierarchyPath(Transform value)
         {
-            return AltarAccessibility.AccessibilityHelpers.GetHierarchyPath(value);
+            return AltarAccessibility.TransformPaths.GetPath(value);
         }
     }
 }

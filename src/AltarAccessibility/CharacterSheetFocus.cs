@@ -784,7 +784,7 @@ namespace AltarAccessibility
 
         private static string Describe(Transform transform)
         {
-            return UiLabels.Describe(transform);
+            return TransformPaths.GetPath(transform);
         }
     }
 }

@@ -1103,7 +1103,7 @@ namespace AltarAccessibility
 
         private static string DescribeTransform(Transform transform)
         {
-            return WhatTextResolver.DescribeTransform(transform);
+            return TransformPaths.GetPath(transform);
         }
     }
 }

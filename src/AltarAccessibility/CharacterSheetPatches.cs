@@ -355,7 +355,7 @@ namespace AltarAccessibility
             if (sheet == null || deviceEvent == null || deviceEvent.m_inputDevice != Assets.Code.Inputs.InputSystemBhv.InputDevice.KEYBOARD
                 || !sheet.InTooltipView)
                 return false;
-            global::Diagnostics.ModLog.LogNotice((StringTable.Text586() + TargetDescriber.Describe(sheet.transform)));
+            global::Diagnostics.ModLog.LogNotice((StringTable.Text586() + TransformPaths.GetPath(sheet.transform)));
             return true;
         }
 
@@ -366,7 +366,7 @@ namespace AltarAccessibility
             if (!values.m_performed || !TryGetOpenSheet(out sheet))
                 return false;
             global::Diagnostics.ModLog.LogLabeled((StringTable.Text587()),
-                (StringTable.Text588() + TargetDescriber.Describe(sheet.transform)));
+                (StringTable.Text588() + TransformPaths.GetPath(sheet.transform)));
             return true;
         }
 
@@ -397,7 +397,7 @@ namespace AltarAccessibility
             GameObject selected = EventSystem.current.currentSelectedGameObject;
             if (IsFocusableInSheet(sheet, selected))
             {
-                global::Diagnostics.ModLog.LogNotice((StringTable.Text591() + TargetDescriber.Describe(selected.transform)));
+                global::Diagnostics.ModLog.LogNotice((StringTable.Text591() + TransformPaths.GetPath(selected.transform)));
                 return;
             }
 
@@ -416,7 +416,7 @@ namespace AltarAccessibility
             // The first interactable widget in panel-list order is chosen, scanning panels in list
             // order and stopping at the first match.
             EventSystem.current.SetSelectedGameObject(first.gameObject);
-            global::Diagnostics.ModLog.LogNotice((StringTable.Text593() + TargetDescriber.Describe(first.transform)));
+            global::Diagnostics.ModLog.LogNotice((StringTable.Text593() + TransformPaths.GetPath(first.transform)));
         }
 
         private static bool TryGetOpenSheet(out Assets.Code.UI.Widgets.CharacterSheetUiBhv sheet)
@@ -528,7 +528,7 @@ namespace AltarAccessibility
             }
 
             EventSystem.current.SetSelectedGameObject(initial.gameObject);
-            global::Diagnostics.ModLog.LogNotice((StringTable.Text600() + TargetDescriber.Describe(initial.transform)));
+            global::Diagnostics.ModLog.LogNotice((StringTable.Text600() + TransformPaths.GetPath(initial.transform)));
             return true;
         }
 

@@ -29,46 +29,5 @@ namespace AltarAccessibility
         {
             return GetPath(gameObject == null ? null : gameObject.transform);
         }
-
-        public static string a(Transform transform)
-        {
-            return GetPath(transform);
-        }
-    }
-
-    /// <summary>Path of a transform for the log; see TransformPaths.</summary>
-    internal static class m
-    {
-        public static string a(Transform transform)
-        {
-            return TransformPaths.GetPath(transform);
-        }
-    }
-
-    /// <summary>Path of a transform for the log; see TransformPaths.</summary>
-    internal static class HierarchyPathBuilder
-    {
-        public static string GetPath(Transform transform)
-        {
-            return TransformPaths.GetPath(transform);
-        }
-    }
-
-    /// <summary>Path of a transform for the log; see TransformPaths.</summary>
-    internal static class AccessibilityHelpers
-    {
-        public static string GetHierarchyPath(Transform transform)
-        {
-            return TransformPaths.GetPath(transform);
-        }
-    }
-
-    /// <summary>Path of a transform for the log; see TransformPaths.</summary>
-    internal static class TargetDescriber
-    {
-        public static string Describe(Transform transform)
-        {
-            return TransformPaths.GetPath(transform);
-        }
     }
 }

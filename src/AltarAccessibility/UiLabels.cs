@@ -1,18 +1,10 @@
-using UnityEngine;
-
 namespace AltarAccessibility
 {
     /// <summary>
-    /// Labels for the log, and the fixed texts of the embark guidance.
+    /// The fixed texts of the embark guidance.
     /// </summary>
     internal static class UiLabels
     {
-        /// <summary>Path of a transform for the log; see TransformPaths.</summary>
-        public static string Describe(Transform transform)
-        {
-            return TransformPaths.GetPath(transform);
-        }
-
         /// <summary>
         /// Fixed texts of the embark guidance: localization keys (value equal to the name), the
         /// game's localization, field and data-context names, and log texts.

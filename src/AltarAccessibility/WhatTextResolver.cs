@@ -58,10 +58,5 @@ namespace AltarAccessibility
             parts.AddRange(HoverAnnouncer.BuildSkillDetails(button.SkillId, button.ActorGuid));
             return CharacterSheetTargetSpeech.Build(parts.ToArray());
         }
-
-        internal static string DescribeTransform(Transform transform)
-        {
-            return TransformPaths.GetPath(transform);
-        }
     }
 }

@@ -137,7 +137,7 @@ namespace KingdomAccessibility
             }
 
             EventSystem.current.SetSelectedGameObject(selectable.gameObject);
-            ModLog.LogNotice(StringTable.XF() + global::AltarAccessibility.m.a(selectable.transform));
+            ModLog.LogNotice(StringTable.XF() + global::AltarAccessibility.TransformPaths.GetPath(selectable.transform));
         }
 
         /// <summary>

@@ -307,7 +307,7 @@ namespace KingdomAccessibility
 
         private static string DescribePath(Transform transform)
         {
-            return global::AltarAccessibility.m.a(transform);
+            return global::AltarAccessibility.TransformPaths.GetPath(transform);
         }
     }
 }

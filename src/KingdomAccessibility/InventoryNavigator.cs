@@ -901,7 +901,7 @@ namespace KingdomAccessibility
 
         static string GetPath(Transform transform)
         {
-            return HierarchyPathUtil.a(transform);
+            return AltarAccessibility.TransformPaths.GetPath(transform);
         }
     }
 }

@@ -208,7 +208,7 @@ namespace KingdomAccessibility
             EventSystem.current.SetSelectedGameObject(firstSelectable.gameObject);
             ModLog.LogNotice(
                 StringTable.WP() + reason + StringTable.CachedText261()
-                + KeyboardMenuSelectionNameBuilder.ResolveName(firstSelectable.transform));
+                + AltarAccessibility.TransformPaths.GetPath(firstSelectable.transform));
             return true;
         }
 
@@ -383,7 +383,7 @@ namespace KingdomAccessibility
             // selected.
             EventSystem.current.SetSelectedGameObject(null);
             s_instance.StartCoroutine(CommonUiBhv.WaitThenSelect(firstSelectable.gameObject));
-            ModLog.LogNotice(StringTable.WV() + KeyboardMenuSelectionNameBuilder.ResolveName(firstSelectable.transform));
+            ModLog.LogNotice(StringTable.WV() + AltarAccessibility.TransformPaths.GetPath(firstSelectable.transform));
         }
 
         private static void OnActiveInputDeviceChanged(EventActiveInputDeviceChanged eventData)

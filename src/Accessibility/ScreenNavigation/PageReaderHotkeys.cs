@@ -200,7 +200,7 @@ namespace Accessibility.ScreenNavigation
                 UnityEngine.UI.Selectable selectable = current.GetComponent<UnityEngine.UI.Selectable>();
                 if (selectable != null && selectable.enabled && selectable.gameObject.activeInHierarchy && selectable.IsInteractable())
                 {
-                    ModLog.LogNotice(StringTable.CachedText3194() + AltarAccessibility.HierarchyPathBuilder.GetPath(start) + StringTable.CachedText3195() + AltarAccessibility.HierarchyPathBuilder.GetPath(current));
+                    ModLog.LogNotice(StringTable.CachedText3194() + AltarAccessibility.TransformPaths.GetPath(start) + StringTable.CachedText3195() + AltarAccessibility.TransformPaths.GetPath(current));
                     return true;
                 }
 
