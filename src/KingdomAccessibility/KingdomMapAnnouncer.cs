@@ -175,10 +175,7 @@ namespace KingdomAccessibility
 
 		private static string joinSpeech(List<string> fragments)
 		{
-			var description = Singleton<Assets.Code.Locale.Localization>.TryGetInstance(out var localization)
-				? localization.GetString("kingdom_event_description_label", true)
-				: "Event description.";
-			return KingdomMapCellSpeechContent.Build(fragments, description);
+			return KingdomMapCellSpeechContent.Build(fragments, null);
 		}
 
 		/// <summary>

@@ -4,6 +4,7 @@ using Assets.Code.Actor;
 using Assets.Code.Combat;
 using Assets.Code.CommonLogic.Pooling;
 using Assets.Code.Data;
+using Assets.Code.Events;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
 using Assets.Code.Platform;
@@ -536,8 +537,12 @@ namespace Dd2Accessibility.Tests
                     scene.Text(key, "[" + key + "]");
                 }
 
-                scene.Select(scene.Button("report button", scene.Screen<UiScreenBhv>("options"), "Report a problem"));
-                UserReportingUiBhv report = scene.Screen<UserReportingUiBhv>("report");
+                Button opener = scene.Button("report button", scene.Screen<UiScreenBhv>("options"), "Report a problem");
+                scene.Select(opener);
+                // The game enters the report state before it puts the report screen on the stack.
+                UserReportingUiBhv report = scene.Make<UserReportingUiBhv>("report");
+                report.State = UserReportingState.UserReport;
+                scene.Push(report.gameObject.AddComponent<UiScreenBhv>());
                 UserReportScreenWidgetBhv form = scene.Make<UserReportScreenWidgetBhv>("form", report);
                 report.UserReportForm = form;
                 report.SummaryInput = scene.Make<InputField>("summary", form);
@@ -576,12 +581,15 @@ namespace Dd2Accessibility.Tests
                     "[" + Loc.ReportAddScreenshot + "]"
                 }, ScreenReader.Spoken);
 
-                // Closed with focus left behind on the report: the way back is lost, said once.
+                // Closed with focus left behind on the report: focus goes back to the button the
+                // report was opened from, which is read; no failure cue, and the report's toggles are
+                // no longer read.
                 ScreenReader.Clear();
                 scene.Pop(report);
                 report.GetComponent<UiScreenBhv>().OnFinishedClosing();
                 report.AttachLogFilesToggle.isOn = true;
-                Assert.Equal(new[] { Loc.Get(Loc.ReportBuildFailed) }, ScreenReader.Spoken);
+                Assert.Same(opener.gameObject, scene.Selected);
+                Assert.Equal(new[] { "Report a problem" }, ScreenReader.Spoken);
             }
         }
 

@@ -18,6 +18,7 @@ using Assets.Code.UI.Screens;
 using Assets.Code.UI.Tooltips;
 using Assets.Code.UI.Widgets;
 using Assets.Code.Utils;
+using Dd2Accessibility.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -525,15 +526,12 @@ namespace Dd2Accessibility.Tests
             scene.Label("Stale text", panel).gameObject.SetActive(false);
             Button close = scene.Button("close", panel, "Close");
             TestScene.Set(panel, "m_btn_close", close);
+            scene.Text("kingdom_event_description_label", "Event description");
 
             screen.OnFinishedOpening();
 
-            string spoken = ScreenReader.Spoken[0];
-            Assert.StartsWith("Ashford", spoken);
-            Assert.EndsWith("Three guests rest here", spoken);
-            Assert.Equal(spoken.IndexOf("Three guests"), spoken.LastIndexOf("Three guests"));
-            Assert.DoesNotContain("Stale text", spoken);
-            Assert.DoesNotContain("Close", spoken);
+            // The parts are joined with the default separator, not the description label.
+            Assert.Equal(KingdomMapCellSpeechContent.Build(new[] { "Ashford", "Three guests rest here" }, null), ScreenReader.Spoken[0]);
             Assert.Same(close.gameObject, scene.Selected);
         }
 

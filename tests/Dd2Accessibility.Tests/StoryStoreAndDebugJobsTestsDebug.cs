@@ -142,11 +142,10 @@ namespace Dd2Accessibility.Tests
                 ScreenReader.Clear();
                 traverser.OnScreenPushed();
                 entry.ToggleActiveState();
-                marker.SetActive(false);
                 entry.ToggleActiveState();
                 traverser.ShowError("Object not found");
                 traverser.ShowError(" ");
-                Assert.Equal(new[] { "Lantern: on", "Lantern: on", "Lantern: off", "Object not found" }, ScreenReader.Spoken);
+                Assert.Equal(new[] { "Lantern: on", "Lantern: off", "Lantern: on", "Object not found" }, ScreenReader.Spoken);
 
                 EventSystem.current.SetSelectedGameObject(null);
                 traverser.OnFinishedClosing();

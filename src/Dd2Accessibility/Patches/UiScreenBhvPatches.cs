@@ -13,6 +13,7 @@ namespace Dd2Accessibility.Patches
     /// Tells the screen readers that follow one screen's life when any game screen has finished
     /// opening or closing. Each handler checks for itself whether the screen is one of its own (by
     /// the widget it carries or the screen it recorded), so every screen is passed to all of them.
+    /// The problem report's reader also hears when the game enters the report state.
     /// </summary>
     internal static class UiScreenBhvPatches
     {
@@ -97,6 +98,22 @@ namespace Dd2Accessibility.Patches
                 if (report != null)
                 {
                     UserReportScreenNavigator.RestoreFocus(report);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The game enters the report state before it builds the report screen, so the control the
+        /// report is opened from is recorded here, for RestoreFocus to hand focus back to.
+        /// </summary>
+        [HarmonyPatch(typeof(UserReportingUiBhv), nameof(UserReportingUiBhv.State), MethodType.Setter)]
+        internal static class UserReportingStatePatch
+        {
+            private static void Postfix(UserReportingUiBhv __instance)
+            {
+                if (UserReportScreenNavigator.IsStateActive(__instance))
+                {
+                    UserReportScreenNavigator.CaptureFocus();
                 }
             }
         }

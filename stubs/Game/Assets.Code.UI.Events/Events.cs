@@ -147,7 +147,7 @@ namespace Assets.Code.UI.Events
         public object CurrentUserReport { get; set; }
         public InputField DescriptionInput { get; set; }
         public Text ProgressText { get; set; }
-        public UserReportingState State { get; set; }
+        public UserReportingState State { get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
         public Selectable SubmitButton { get; set; }
         public InputField SummaryInput { get; set; }
         public UserReportScreenWidgetBhv UserReportForm { get; set; }

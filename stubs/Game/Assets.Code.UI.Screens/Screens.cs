@@ -628,9 +628,13 @@ namespace Assets.Code.UI.Screens
         private Button context;
         private GameObject indicator;
 
+        /// <summary>
+        /// Flips the traversed object's active state, which the state marker shows.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ToggleActiveState()
         {
+            stateMarker.SetActive(!stateMarker.activeSelf);
         }
     }
 
