@@ -457,7 +457,10 @@ namespace Accessibility.ScreenNavigation
             {
                 // A dropdown change can add or remove controls, so the loop is rebuilt instead of
                 // a label being read.
-                ApplyKeyboardNavigation(StringTable.CachedText3224());
+                if (IsKeyboardActive())
+                {
+                    ApplyKeyboardNavigation(StringTable.CachedText3224());
+                }
                 ModLog.LogNotice(StringTable.CachedText3225() + GetPath(control.transform));
                 return;
             }
