@@ -168,7 +168,7 @@ namespace AccessibilityAnnouncements
                 }
 
                 var text = Dd2Accessibility.Text.TextSanitizer.ForLog(
-                    Assets.Code.Utils.Singleton<Assets.Code.Locale.Localization>.Instance.TryGetString("title", false));
+                    Assets.Code.Utils.Singleton<Assets.Code.Locale.Localization>.Instance.TryGetString(CantDiscardKey, false));
                 // The text is returned even when it is blank, which makes the item hint empty. The
                 // problem is only reported.
                 if (string.IsNullOrWhiteSpace(text))
