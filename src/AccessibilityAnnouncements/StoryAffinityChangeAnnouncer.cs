@@ -36,10 +36,10 @@ namespace AccessibilityAnnouncements
                 return;
             }
 
-            string actorIdentity = ActorNameFormatter.GetActorDescriptionById(actorGuid, "Story.Choice.RelationshipResult.UnknownActor");
+            string actorIdentity = ActorNameFormatter.GetActorDescriptionById(change.m_SouceActorGuid.Value, "Story.Choice.RelationshipResult.UnknownActor");
             if (string.IsNullOrWhiteSpace(actorIdentity))
             {
-                ModLog.LogWarning2(string.Format("Story choice affinity result: actor name not found for {0}", actorGuid));
+                ModLog.LogWarning2(string.Format("Story choice affinity result: actor name not found for {0}", change.m_SouceActorGuid.Value));
                 return;
             }
 

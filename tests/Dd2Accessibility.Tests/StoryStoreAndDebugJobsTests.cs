@@ -94,6 +94,22 @@ namespace Dd2Accessibility.Tests
             string preview = Assert.Single(ScreenReader.Spoken);
             Assert.Matches("^\\+2.+Stress, -1$", preview);
 
+            // Another actor's leaning toward the focused choice's actor is spoken with that actor's name.
+            Library<uint, ActorInstance> actors = new Library<uint, ActorInstance>();
+            actors.Add(1, new ActorInstance { ActorGuid = 1, ActorName = "Ann" });
+            actors.Add(2, new ActorInstance { ActorGuid = 2, ActorName = "Ben" });
+            SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = actors;
+            first.ActorGuid = 1;
+            ScreenReader.Clear();
+            first.HandleEventAffinityConnectionLeaningChange(new Assets.Code.Affinity.Events.EventAffinityConnectionLeaningChange
+            {
+                m_Connection = new Assets.Code.Affinity.AffinityConnection { ActorGuids = new List<uint> { 1, 2 }, Leaning = 4, LeaningMax = 10 },
+                m_LeaningChange = 3,
+                m_SouceActorGuid = 2
+            });
+            SingletonMonoBehaviour<Library<uint, ActorInstance>>.Instance = null;
+            Assert.Equal(new[] { "Relationship changes: Ben +3, 4 of 10" }, ScreenReader.Spoken);
+
             screen.OnScreenCloseStart();
             Assert.False(AccessibilityAnnouncements.StoryChoiceAnnouncer.IsStoryActive);
             InputSystemBhv.Instance = null;
