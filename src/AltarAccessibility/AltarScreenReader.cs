@@ -67,6 +67,10 @@ namespace AltarAccessibility
         /// than once. It is cleared only when the altar UI closes.
         /// </summary>
         private static string lastAnnouncedSubScreenName;
+        /// <summary>
+        /// The offer whose reroll is currently held by keyboard input, so its release reaches it.
+        /// </summary>
+        private static AltarMemoryBhv heldRerollMemory;
 
         public static string CurrentSubScreenName => currentSubScreenName;
 
@@ -323,19 +327,24 @@ namespace AltarAccessibility
             }
             GameObject selected = EventSystem.current.currentSelectedGameObject;
             // Reroll works on the offer that has keyboard focus. With no focus, a non-offer
-            // focused, or an offer that cannot reroll, the input is ignored without a message.
+            // focused, or an offer that cannot reroll, the press is ignored without a message.
             AltarMemoryBhv memory = selected != null ? selected.GetComponent<AltarMemoryBhv>() : null;
-            if (memory == null || !memory.CanReroll) return;
+            // A release goes to the offer that was held, even if focus has moved or it can no
+            // longer reroll.
+            if (values.m_canceled && heldRerollMemory != null) memory = heldRerollMemory;
+            else if (memory == null || !memory.CanReroll) return;
             // Started marks the reroll as held and canceled releases it, so holding the key acts
             // like holding the on-screen reroll control.
             if (values.m_started)
             {
                 memory.SetRerollHeld(true);
+                heldRerollMemory = memory;
                 ModLog.LogLabeled(StringTable.CachedText313(), StringTable.CachedText318());
             }
             else if (values.m_canceled)
             {
                 memory.SetRerollHeld(false);
+                heldRerollMemory = null;
                 ModLog.LogLabeled(StringTable.CachedText313(), StringTable.CachedText319());
             }
         }
