@@ -234,10 +234,13 @@ namespace Diagnostics
             }
 
             InputControl selected = operation.selectedControl;
-            // Any key other than Backspace returns without a change, so the rebinding goes on as
-            // normal.
+            // Any key other than Backspace completes the rebinding as normal, since setting this
+            // callback turns off automatic completion.
             if (selected == null || !InputControlPath.Matches(BackspaceBindingPath, selected))
+            {
+                operation.Complete();
                 return;
+            }
 
             try
             {

@@ -455,7 +455,8 @@ namespace UnityEngine.InputSystem
 
         /// <summary>
         /// An interactive rebind: once <see cref="Start"/>ed, the next <see cref="Keyboard.Press"/> becomes its
-        /// <see cref="selectedControl"/>, the OnPotentialMatch callback runs, and unless it canceled, the rebind ends.
+        /// <see cref="selectedControl"/>. Without an OnPotentialMatch callback the rebind completes; with one, it
+        /// stays open until the callback completes or cancels it.
         /// </summary>
         public class RebindingOperation : IDisposable
         {
@@ -465,6 +466,8 @@ namespace UnityEngine.InputSystem
             public bool started { get; private set; }
 
             public bool canceled { get; private set; }
+
+            public bool completed { get; private set; }
 
             public InputControl selectedControl { get; private set; }
 
@@ -488,14 +491,26 @@ namespace UnityEngine.InputSystem
                 Started.Remove(this);
             }
 
+            public void Complete()
+            {
+                completed = true;
+                started = false;
+                Started.Remove(this);
+            }
+
             public void Dispose() => Cancel();
 
             internal void Offer(InputControl control)
             {
                 selectedControl = control;
-                potentialMatch?.Invoke(this);
-                started = false;
-                Started.Remove(this);
+                if (potentialMatch == null)
+                {
+                    Complete();
+                }
+                else
+                {
+                    potentialMatch(this);
+                }
             }
         }
     }
