@@ -398,7 +398,7 @@ namespace KingdomAccessibility
                 // The step is passed as the second argument as well, so the game's own method
                 // knows which way to search.
                 moveSelectionMethod.Invoke(inventory.ItemContainerBhv, new object[] { index + step, step });
-                FocusInventoryCore(inventory, StringTable.VD(), true, true);
+                FocusInventoryCore(inventory, StringTable.VD(), true, false);
                 ModLog.LogLabeled(label, string.Format(StringTable.Vd(), direction));
                 return true;
             }
