@@ -305,14 +305,14 @@ internal static class KingdomMapFocus
 
         if (_cameraControlSaved)
         {
-            // The camera is restored only on request, but the saved value is dropped either way. A
-            // later enable then reads the camera's current setting again.
+            // The camera is restored only on request, and the saved value is kept until then, so a
+            // later enable does not read the forced setting.
             if (restoreCamera && _presentation != null && _presentation.MapCamera != null)
             {
                 _presentation.MapCamera.AllowUserControl = _savedCameraControl;
             }
 
-            _cameraControlSaved = false;
+            _cameraControlSaved = !restoreCamera;
         }
 
         TrackedSelectables.Clear();

@@ -510,6 +510,9 @@ namespace Dd2Accessibility.Tests
             Keyboard.Press("Ctrl+Shift+S");
             Assert.StartsWith("Brightwater", ScreenReader.Spoken[0]);
 
+            // A spell without map input keeps the camera's own setting for the close.
+            map.Presentation.EnableMapInput(false);
+            map.Presentation.EnableMapInput(true);
             map.Close();
             Assert.True(map.Camera.AllowUserControl);
         }
