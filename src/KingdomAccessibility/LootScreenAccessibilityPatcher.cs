@@ -122,6 +122,12 @@ namespace KingdomAccessibility
                     continue;
 
                 Navigation skillNavigation = skillSelectable.navigation;
+                if (skillNavigation.mode != Navigation.Mode.Explicit)
+                {
+                    skillNavigation.selectOnLeft = skillSelectable.FindSelectableOnLeft();
+                    skillNavigation.selectOnRight = skillSelectable.FindSelectableOnRight();
+                    skillNavigation.selectOnUp = skillSelectable.FindSelectableOnUp();
+                }
                 skillNavigation.mode = Navigation.Mode.Explicit;
                 // Only an empty down link is filled, so links the game already set are kept. Mode
                 // is forced to Explicit because selectOnDown is used only in that mode.
@@ -141,6 +147,12 @@ namespace KingdomAccessibility
             }
 
             fallbackNavigation = fallback.navigation;
+            if (fallbackNavigation.mode != Navigation.Mode.Explicit)
+            {
+                fallbackNavigation.selectOnLeft = fallback.FindSelectableOnLeft();
+                fallbackNavigation.selectOnRight = fallback.FindSelectableOnRight();
+                fallbackNavigation.selectOnDown = fallback.FindSelectableOnDown();
+            }
             fallbackNavigation.mode = Navigation.Mode.Explicit;
             if (fallbackNavigation.selectOnUp == null)
                 fallbackNavigation.selectOnUp = lastSkill;
