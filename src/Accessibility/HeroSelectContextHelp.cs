@@ -31,7 +31,7 @@ namespace Accessibility
                 return false;
             }
 
-            o context = DetermineContext();
+            HeroSelectHelpContext context = DetermineContext();
             string help = HeroSelectHintFormatter.BuildHintText(
                 context,
                 ModConfig.InnSubScreenPreviousBinding,
@@ -52,35 +52,35 @@ namespace Accessibility
         /// sheet, take priority over the focused object, and the game type decides only when
         /// nothing more specific matches.
         /// </summary>
-        private static o DetermineContext()
+        private static HeroSelectHelpContext DetermineContext()
         {
             if (LoadoutAnnouncer.IsActive)
             {
-                return o.C;
+                return HeroSelectHelpContext.LoadoutAnnouncer;
             }
 
             if (CharacterSheetFocus.IsCharacterSheetOnTop())
             {
-                return o.b;
+                return HeroSelectHelpContext.CharacterSheet;
             }
 
             UnityEngine.GameObject selectedObject = GetSelectedObject();
             if (IsLoadoutSelection(selectedObject))
             {
-                return o.B;
+                return HeroSelectHelpContext.LoadoutSelection;
             }
 
             if (IsAllowedHeroesSelection(selectedObject))
             {
-                return o.c;
+                return HeroSelectHelpContext.AllowedHeroes;
             }
 
             if (Singleton<GameTypeMgr>.HasInstance() && Singleton<GameTypeMgr>.Instance.CurrentGameType == GameType.KINGDOM)
             {
-                return o.a;
+                return HeroSelectHelpContext.Kingdom;
             }
 
-            return o.A;
+            return HeroSelectHelpContext.Screen;
         }
 
         private static bool IsLoadoutSelection(UnityEngine.GameObject selectedObject)

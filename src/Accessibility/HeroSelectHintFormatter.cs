@@ -11,7 +11,7 @@ namespace Accessibility
     internal static class HeroSelectHintFormatter
     {
         public static string BuildHintText(
-            o context,
+            HeroSelectHelpContext context,
             string previousBinding,
             string nextBinding,
             string previousTabBinding,
@@ -30,15 +30,15 @@ namespace Accessibility
 
             switch (context)
             {
-                case o.a:
+                case HeroSelectHelpContext.Kingdom:
                     return Loc.Get(StringTable.re(), nextTab, gamepadX);
-                case o.B:
+                case HeroSelectHelpContext.LoadoutSelection:
                     return Loc.Get(StringTable.rF(), gamepadX);
-                case o.b:
+                case HeroSelectHelpContext.CharacterSheet:
                     return Loc.Get(StringTable.rf(), previousTab, nextTab, moreInfo, gamepadX, AssetPathLabel.GetLocalizedLabel(currentActorStatusBinding));
-                case o.C:
+                case HeroSelectHelpContext.LoadoutAnnouncer:
                     return Loc.Get(StringTable.rG(), previousTab, nextTab, gamepadX);
-                case o.c:
+                case HeroSelectHelpContext.AllowedHeroes:
                     return Loc.Get(StringTable.rg(), previous, next, previousTab, nextTab, gamepadX);
                 // Any unmatched context, including the plain non-kingdom one, gets the basic hint.
                 default:

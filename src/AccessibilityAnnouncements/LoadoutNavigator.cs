@@ -20,7 +20,7 @@ namespace AccessibilityAnnouncements
         private const string EditNameButtonName = "EditNameButton";
         private const string DeleteButtonName = "DeleteButton";
 
-        public static bool ReportSelectedLoadout(H messageKey, bool bypassDeviceCheck = false)
+        public static bool ReportSelectedLoadout(LoadoutReportKey messageKey, bool bypassDeviceCheck = false)
         {
             SkillLoadoutWidgetBhv widget;
             if (!TryGetCurrentWidget(bypassDeviceCheck, out widget))

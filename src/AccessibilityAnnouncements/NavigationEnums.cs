@@ -1,18 +1,18 @@
 namespace AccessibilityAnnouncements
 {
     /// <summary>
-    /// Step of the profile summary reader: A (0) steps back, a steps forward.
+    /// Step of the profile summary reader: Previous (0) steps back, Next steps forward.
     /// </summary>
-    public enum C
+    public enum ProfileSummaryStep
     {
-        A,
-        a
+        Previous,
+        Next
     }
 
     /// <summary>
     /// Arrow key that asked for the loadout report; it is only written to the log.
     /// </summary>
-    public enum H
+    public enum LoadoutReportKey
     {
         Up,
         Left,

@@ -109,10 +109,10 @@ namespace AccessibilityAnnouncements
         }
 
         /// <summary>
-        /// Direction 0 steps back and C.a steps forward. Both stop at the ends of the list, with no
+        /// Previous steps back and Next steps forward. Both stop at the ends of the list, with no
         /// wrap. Any other value repeats the current part.
         /// </summary>
-        public static bool MoveSelection(C direction)
+        public static bool MoveSelection(ProfileSummaryStep direction)
         {
             // Returns false, so the caller handles the input normally, when no summary is tracked,
             // when there are no parts, or when another screen covers the panel.
@@ -121,11 +121,11 @@ namespace AccessibilityAnnouncements
                 return false;
             }
 
-            if (direction == 0 && partIndex > 0)
+            if (direction == ProfileSummaryStep.Previous && partIndex > 0)
             {
                 partIndex--;
             }
-            else if (direction == global::AccessibilityAnnouncements.C.a && partIndex < parts.Count - 1)
+            else if (direction == ProfileSummaryStep.Next && partIndex < parts.Count - 1)
             {
                 partIndex++;
             }

@@ -117,14 +117,14 @@ namespace KingdomAccessibility
         /// Invokes the native purchase handler of the chosen upgrade slot while the upgrade screen is on top.
         /// The native delegate still validates and confirms each purchase.
         /// </summary>
-        public static bool TryNavigate(l slot)
+        public static bool TryNavigate(InnUpgradeSlot slot)
         {
             // Returns true whenever the shortcut was handled, even on failure, and false only when
             // the slot is unknown or the screen is not on top.
-            if (slot == l.UNKNOWN || !IsScreenOnTop())
+            if (slot == InnUpgradeSlot.UNKNOWN || !IsScreenOnTop())
                 return false;
 
-            MethodInfo handler = slot == l.FIRST ? FirstSlotHandler : SecondSlotHandler;
+            MethodInfo handler = slot == InnUpgradeSlot.FIRST ? FirstSlotHandler : SecondSlotHandler;
 
             if (handler == null)
             {
@@ -135,13 +135,13 @@ namespace KingdomAccessibility
 
             try
             {
-                string action = slot == l.FIRST ? StringTable.Text567() : StringTable.Text566();
+                string action = slot == InnUpgradeSlot.FIRST ? StringTable.Text567() : StringTable.Text566();
                 // Builds input values as if the action had been pressed, so the native handler
                 // runs its usual checks and confirmation.
                 Assets.Code.Inputs.InputActionDelegateValues values =
                     new Assets.Code.Inputs.InputActionDelegateValues(true, false, false, 1f, StringTable.CachedText350());
                 handler.Invoke(activeScreen, new object[] { action, values });
-                ModLog.LogLabeled(slot == l.FIRST ? StringTable.oA() : StringTable.Oz(), string.Format(StringTable.Xn(), slot));
+                ModLog.LogLabeled(slot == InnUpgradeSlot.FIRST ? StringTable.oA() : StringTable.Oz(), string.Format(StringTable.Xn(), slot));
                 return true;
             }
             catch (Exception ex)

@@ -362,11 +362,11 @@ namespace KingdomAccessibility
             ModLog.LogNotice(StringTable.Vb() + DescribeSelection());
         }
 
-        public static bool TryMoveItem(a direction)
+        public static bool TryMoveItem(ItemMoveDirection direction)
         {
-            // The default direction value means no move. Only a.a steps backwards, and every other
+            // The default direction value means no move. Only Back steps backwards, and every other
             // value steps forward.
-            if (direction == default(a))
+            if (direction == default(ItemMoveDirection))
                 return false;
             if (!SingletonMonoBehaviour<InputSystemBhv>.HasInstance(false))
                 return false;
@@ -387,8 +387,8 @@ namespace KingdomAccessibility
                 return false;
             }
 
-            var label = direction == a.a ? StringTable.Text567() : StringTable.Text566();
-            var step = direction == a.a ? -1 : 1;
+            var label = direction == ItemMoveDirection.Back ? StringTable.Text567() : StringTable.Text566();
+            var step = direction == ItemMoveDirection.Back ? -1 : 1;
             try
             {
                 // The private selected index and move method are read by reflection. Both are

@@ -1,13 +1,13 @@
 namespace KingdomAccessibility
 {
     /// <summary>
-    /// Step of the inn inventory move: the default value (0) moves nothing, a steps back and b
-    /// steps forward.
+    /// Step of the inn inventory move: the default value (0) moves nothing, Back steps back and
+    /// Forward steps forward.
     /// </summary>
-    public enum a
+    public enum ItemMoveDirection
     {
-        a = 1,
-        b
+        Back = 1,
+        Forward
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ namespace KingdomAccessibility
     }
 
     /// <summary>Upgrade slot of the inn upgrade screen; UNKNOWN is no slot.</summary>
-    public enum l
+    public enum InnUpgradeSlot
     {
         UNKNOWN,
         FIRST,

@@ -1620,7 +1620,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            ProfileSummaryReader.MoveSelection(C.A);
+            ProfileSummaryReader.MoveSelection(ProfileSummaryStep.Previous);
         }
 
         /// <summary>
@@ -1634,7 +1634,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (ProfileSummaryReader.MoveSelection(C.A))
+            if (ProfileSummaryReader.MoveSelection(ProfileSummaryStep.Previous))
             {
                 return;
             }
@@ -1649,7 +1649,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            ProfileSummaryReader.MoveSelection(C.a);
+            ProfileSummaryReader.MoveSelection(ProfileSummaryStep.Next);
         }
 
         private static void OnPauseMenuKeyboardDownPerformed(InputAction.CallbackContext context)
@@ -1659,7 +1659,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (ProfileSummaryReader.MoveSelection(C.a))
+            if (ProfileSummaryReader.MoveSelection(ProfileSummaryStep.Next))
             {
                 return;
             }
@@ -1690,7 +1690,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(H.Up, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutReportKey.Up, true))
             {
                 return;
             }
@@ -1705,7 +1705,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(H.Left, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutReportKey.Left, true))
             {
                 return;
             }
@@ -1720,7 +1720,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(H.Down, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutReportKey.Down, true))
             {
                 return;
             }
@@ -1735,7 +1735,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (LoadoutNavigator.ReportSelectedLoadout(H.Right, true))
+            if (LoadoutNavigator.ReportSelectedLoadout(LoadoutReportKey.Right, true))
             {
                 return;
             }
@@ -1874,7 +1874,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (InnUpgradeNavigation.TryNavigate(l.FIRST))
+            if (InnUpgradeNavigation.TryNavigate(InnUpgradeSlot.FIRST))
             {
                 return;
             }
@@ -1884,7 +1884,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(a.a);
+            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(ItemMoveDirection.Back);
         }
 
         private static void OnInnInventoryNextFilterPerformed(InputAction.CallbackContext context)
@@ -1904,7 +1904,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            if (InnUpgradeNavigation.TryNavigate(l.SECOND))
+            if (InnUpgradeNavigation.TryNavigate(InnUpgradeSlot.SECOND))
             {
                 return;
             }
@@ -1914,7 +1914,7 @@ namespace Dd2Accessibility.Input
                 return;
             }
 
-            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(a.b);
+            global::KingdomAccessibility.InventoryNavigator.TryMoveItem(ItemMoveDirection.Forward);
         }
 
         private static void OnStageCoachPreviousTabPerformed(InputAction.CallbackContext context)
