@@ -28,8 +28,8 @@ using K = Dd2Accessibility.Localization.Loc.Keys;
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// Jobs 53-58: battle events, combat hover and skill details, combat actor hotkeys, academic
-    /// view, combat keyboard parity and combat pop-text (jobs 67-72 in the AltarSheet part).
+    /// Battle events, combat hover and skill details, combat actor hotkeys, academic
+    /// view, combat keyboard parity and combat pop-text (altar and character sheet in the AltarSheet part).
     /// </summary>
     [Collection("Plugin")]
     public sealed partial class CombatAltarAndSheetJobsTests

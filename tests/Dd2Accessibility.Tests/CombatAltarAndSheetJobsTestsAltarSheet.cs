@@ -18,7 +18,7 @@ using Xunit;
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// Jobs 67-72: altar screens and item reward; character sheet narration, keyboard focus, tabs
+    /// Altar screens and item reward; character sheet narration, keyboard focus, tabs
     /// and pages, tooltips and open behaviour.
     /// </summary>
     public sealed partial class CombatAltarAndSheetJobsTests

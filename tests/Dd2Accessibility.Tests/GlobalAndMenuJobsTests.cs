@@ -31,7 +31,7 @@ using K = Dd2Accessibility.Localization.Loc.Keys;
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// Jobs 3-19: speech history and the global hotkeys, the focus speaker, the main menu, options and
+    /// Speech history and the global hotkeys, the focus speaker, the main menu, options and
     /// key rebinding, dialogs, the pause menu, the mods screen, the problem report and the prompts, each
     /// run from its patch, hotkey or event behind the licence check.
     /// </summary>

@@ -24,13 +24,13 @@ using Xunit;
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// Jobs 27-32: hero select (cards, controls, navigation and first focus, its inventory panel),
+    /// Hero select (cards, controls, navigation and first focus, its inventory panel),
     /// the skill loadout editor, boss select and the embark screen.
     /// </summary>
     public sealed partial class KingdomAndHeroSelectJobsTests
     {
         [Fact]
-        public void Job27HeroCardsAndControlsAreSpokenOnceEachUntilThePartyIsConfirmed()
+        public void HeroCardsAndControlsAreSpokenOnceEachUntilThePartyIsConfirmed()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
@@ -75,7 +75,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job27LoadoutEntriesOnHeroSelectAreReadByNameAndAction()
+        public void LoadoutEntriesOnHeroSelectAreReadByNameAndAction()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
@@ -99,7 +99,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job28ANavigationKeyWithNothingFocusedFocusesTheFirstHero()
+        public void ANavigationKeyWithNothingFocusedFocusesTheFirstHero()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
@@ -126,7 +126,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job28CommittingAPathAndClosingThePathPanelFocusTheSpawnedHero()
+        public void CommittingAPathAndClosingThePathPanelFocusTheSpawnedHero()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
@@ -153,7 +153,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job28TheNextPageKeyOnAKingdomHeroReportsAPageThatDidNotChange()
+        public void TheNextPageKeyOnAKingdomHeroReportsAPageThatDidNotChange()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
@@ -176,7 +176,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job29TheHeroSelectInventoryFocusesTheFirstItemAndLinksThePlayersItems()
+        public void TheHeroSelectInventoryFocusesTheFirstItemAndLinksThePlayersItems()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.HERO_SELECT;
@@ -210,7 +210,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job30TheLoadoutEditorReadsItsHeadingRowsAndButtonsAsFocusMoves()
+        public void TheLoadoutEditorReadsItsHeadingRowsAndButtonsAsFocusMoves()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             UiScreenBhv screen = scene.Make<UiScreenBhv>("loadout screen");
@@ -252,7 +252,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job31BossOptionsAreReadOnceEachAndTheConfirmNamesTheLastOne()
+        public void BossOptionsAreReadOnceEachAndTheConfirmNamesTheLastOne()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             BossSelectWidgetBhv widget = scene.Make<BossSelectWidgetBhv>("boss select");
@@ -286,7 +286,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job32TheEmbarkScreenReadsItsRequirementAndEachRelationshipOnce()
+        public void TheEmbarkScreenReadsItsRequirementAndEachRelationshipOnce()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.EMBARK;
@@ -331,7 +331,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job32OnAGamepadTheFirstOpenRelationshipIsFocusedAndRelationshipsAreDescribed()
+        public void OnAGamepadTheFirstOpenRelationshipIsFocusedAndRelationshipsAreDescribed()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene(InputSystemBhv.InputDevice.GAMEPAD);
             GameModeMgr.CurrentMode = GameModeType.EMBARK;

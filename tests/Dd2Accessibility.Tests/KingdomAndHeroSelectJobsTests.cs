@@ -27,7 +27,7 @@ using Xunit;
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// Jobs 20-26: the kingdom main menu and creation steps, save selection, the kingdom map (cells,
+    /// The kingdom main menu and creation steps, save selection, the kingdom map (cells,
     /// location panel, alt view), its events, the results screen and siege results.
     /// </summary>
     [Collection("Plugin")]
@@ -39,7 +39,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job20KingdomMainMenuFocusesTheFirstUsableButton()
+        public void KingdomMainMenuFocusesTheFirstUsableButton()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             KingdomMainMenuUIBhv menu = scene.Make<KingdomMainMenuUIBhv>("kingdom main menu");
@@ -65,7 +65,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job20MenuFocusIsLeftToTheGamepadAndCreationItemsAreDescribed()
+        public void MenuFocusIsLeftToTheGamepadAndCreationItemsAreDescribed()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene(InputSystemBhv.InputDevice.GAMEPAD);
             KingdomMainMenuUIBhv menu = scene.Make<KingdomMainMenuUIBhv>("kingdom main menu");
@@ -85,7 +85,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job21SaveSelectionFocusesTheFirstSaveAndKeepsFocusAcrossADelete()
+        public void SaveSelectionFocusesTheFirstSaveAndKeepsFocusAcrossADelete()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             KingdomMainMenuUIBhv menu = scene.Make<KingdomMainMenuUIBhv>("kingdom main menu");
@@ -130,7 +130,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job21ARenameKeepsFocusOnTheRenamedSave()
+        public void ARenameKeepsFocusOnTheRenamedSave()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             KingdomMainMenuUIBhv menu = scene.Make<KingdomMainMenuUIBhv>("kingdom main menu");
@@ -149,7 +149,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job22CellNavigationStepsAsideForPanelsScreensAndTheGamepad()
+        public void CellNavigationStepsAsideForPanelsScreensAndTheGamepad()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             MapScene map = new MapScene(scene);
@@ -181,7 +181,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job23AltViewReadsItsContextAndTheArrowKeysDriveItsCursor()
+        public void AltViewReadsItsContextAndTheArrowKeysDriveItsCursor()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             MapScene map = new MapScene(scene);
@@ -246,7 +246,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job23GangEscalationIsReadAndHidesTheOtherTooltipsOutsideTheAltViewNothingIsRead()
+        public void GangEscalationIsReadAndHidesTheOtherTooltipsOutsideTheAltViewNothingIsRead()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             MapScene map = new MapScene(scene);
@@ -278,7 +278,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job24KingdomEventsAreAnnouncedWithTheirDayPlaceAndItems()
+        public void KingdomEventsAreAnnouncedWithTheirDayPlaceAndItems()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             MapScene map = new MapScene(scene);
@@ -332,7 +332,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job24AnEventThatCannotBeReadSaysSoInsteadOfStayingSilent()
+        public void AnEventThatCannotBeReadSaysSoInsteadOfStayingSilent()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             MapScene map = new MapScene(scene);
@@ -350,7 +350,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job25ResultsAreSpokenOnlyAfterThePresentationAndTheHelpKeyTakesThemWhileShown()
+        public void ResultsAreSpokenOnlyAfterThePresentationAndTheHelpKeyTakesThemWhileShown()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             GameModeMgr.CurrentMode = GameModeType.RESULTS;
@@ -385,7 +385,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job26SiegeResultsReadTheResultLootAndButtonsAndFocusTheFirstItem()
+        public void SiegeResultsReadTheResultLootAndButtonsAndFocusTheFirstItem()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             UiScreenBhv screen = scene.Make<UiScreenBhv>("siege results screen");
@@ -438,7 +438,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job26AnEmptyResultSpeaksTheHeadingAndFocusFallsToTheButtons()
+        public void AnEmptyResultSpeaksTheHeadingAndFocusFallsToTheButtons()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             UiScreenBhv screen = scene.Make<UiScreenBhv>("siege results screen");
@@ -488,7 +488,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job22OpeningTheMapFocusesTheCoachCellAndReadsIt()
+        public void OpeningTheMapFocusesTheCoachCellAndReadsIt()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             MapScene map = new MapScene(scene);
@@ -518,7 +518,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job22TheLocationPanelReadsItsLabelsOnceAndFocusesItsCloseButton()
+        public void TheLocationPanelReadsItsLabelsOnceAndFocusesItsCloseButton()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             UiScreenBhv screen = scene.Make<UiScreenBhv>("inn location screen");
@@ -539,7 +539,7 @@ namespace Dd2Accessibility.Tests
         }
 
         [Fact]
-        public void Job22TheLocationPanelFallsBackToThePromptAndLeavesOtherScreensAlone()
+        public void TheLocationPanelFallsBackToThePromptAndLeavesOtherScreensAlone()
         {
             using KingdomAndHeroSelectJobsScene scene = new KingdomAndHeroSelectJobsScene();
             UiScreenBhv other = scene.Make<UiScreenBhv>("other screen");

@@ -40,7 +40,7 @@ using Xunit;
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// Jobs 43-52: intersection route choices, minimap, region overview, stage coach cues and
+    /// Intersection route choices, minimap, region overview, stage coach cues and
     /// configuration, node entry and battle-continue dialogs, hospital, hero ribbon, driving
     /// inventory and torch completion.
     /// </summary>
@@ -290,8 +290,8 @@ namespace Dd2Accessibility.Tests
         {
             using TestScene scene = new TestScene(GameModeType.COMBAT, InputSystemBhv.InputDevice.KEYBOARD);
             GameTypeMgr.Instance = new GameTypeMgr { IsGameTypeStarted = true, CurrentGameType = GameType.EXPEDITION };
-            Harmony harmony = new Harmony("j21.stall");
-            scene.OnDispose(() => harmony.UnpatchAll("j21.stall"));
+            Harmony harmony = new Harmony("tests.stall");
+            scene.OnDispose(() => harmony.UnpatchAll("tests.stall"));
             harmony.Patch(
                 AccessTools.Method(typeof(BattleStateMachine), nameof(BattleStateMachine.HandleEventBattleStall)),
                 postfix: new HarmonyMethod(typeof(RoadAndHospitalJobsTests), nameof(StallCostsTorch)));
@@ -405,7 +405,7 @@ namespace Dd2Accessibility.Tests
         }
 
         /// <summary>
-        /// Jobs 43 and 50 read the road indicators' and the hero ribbon's fields by hidden names, which
+        /// The road indicators' and the hero ribbon's fields are read by hidden names, which
         /// no stand-in can carry: the arrival speaks only its fallback line, the rest stays silent.
         /// </summary>
         [Fact]

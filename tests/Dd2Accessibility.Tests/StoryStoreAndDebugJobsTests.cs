@@ -37,7 +37,7 @@ using Object = UnityEngine.Object;
 namespace Dd2Accessibility.Tests
 {
     /// <summary>
-    /// Jobs 59-66 and 73-79: story screens, barks, subtitles, toasts, doom reset, loot, stores, debug mode and menu,
+    /// Story screens, barks, subtitles, toasts, doom reset, loot, stores, debug mode and menu,
     /// diagnostics, snapshots, debug screens, description fixes, the mod profile copy fix and the long-text readers.
     /// </summary>
     [Collection("Plugin")]
