@@ -137,7 +137,7 @@ namespace Accessibility.ScreenNavigation
             ModLog.LogNotice(StringTable.CachedText3207() + GetPath(builderScreen.transform));
         }
 
-        public static void OnPartyAttachFailed(DebugEditorPrefPartyBuilder builder)
+        public static void OnPartyConfigOpened(DebugEditorPrefPartyBuilder builder)
         {
             RefreshFocus(builder, StringTable.CachedText3208());
         }
@@ -164,7 +164,7 @@ namespace Accessibility.ScreenNavigation
             RestoreFocus(selectionToRestore, screenToRestore);
         }
 
-        public static void OnPartyActivated(DebugEditorPrefPartyBuilder builder)
+        public static void OnPartyExported(DebugEditorPrefPartyBuilder builder)
         {
             if (!IsActiveBuilder(builder))
             {

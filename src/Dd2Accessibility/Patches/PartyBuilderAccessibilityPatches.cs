@@ -33,7 +33,7 @@ namespace Dd2Accessibility.Patches
         [HarmonyPostfix]
         private static void HandlePartyConfigOpened(DebugEditorPrefPartyBuilder __instance)
         {
-            PartyBuilderFocusController.OnPartyAttachFailed(__instance);
+            PartyBuilderFocusController.OnPartyConfigOpened(__instance);
         }
 
         [HarmonyPatch(typeof(DebugEditorPrefPartyBuilder), "PopPartyConfigPanel")]
@@ -56,7 +56,7 @@ namespace Dd2Accessibility.Patches
             [HarmonyPostfix]
             private static void AnnounceSuccess(DebugEditorPrefPartyBuilder __instance)
             {
-                PartyBuilderFocusController.OnPartyActivated(__instance);
+                PartyBuilderFocusController.OnPartyExported(__instance);
             }
 
             /// <summary>
