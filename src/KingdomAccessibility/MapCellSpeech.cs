@@ -65,9 +65,9 @@ namespace KingdomAccessibility
             }
 
             KingdomMapCellBhv cellBehaviour = focused.GetComponentInParent<KingdomMapCellBhv>(true);
-            string speech;
+            string shortSpeech;
             string detailedSpeech;
-            if (!TryBuild(cellBehaviour, out detailedSpeech, out speech))
+            if (!TryBuild(cellBehaviour, out shortSpeech, out detailedSpeech))
             {
                 MarkFallbackUnavailable(StringTable.Text2540());
                 // Returns true even on failure, because the focus was a cell and the failure has
@@ -77,8 +77,8 @@ namespace KingdomAccessibility
 
             ModLog.LogLabeled(
                 StringTable.Text1504(),
-                string.Format(StringTable.Text2541(), cellBehaviour.Coordinates, TextSanitizer.ForLog(speech)));
-            ScreenReaderService.Say(speech);
+                string.Format(StringTable.Text2541(), cellBehaviour.Coordinates, TextSanitizer.ForLog(detailedSpeech)));
+            ScreenReaderService.Say(detailedSpeech);
             return true;
         }
 
