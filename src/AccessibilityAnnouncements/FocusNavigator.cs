@@ -27,8 +27,6 @@ using SR = Dd2Accessibility.Services.ScreenReaderService;
 
 using Loc = Dd2Accessibility.Localization.Loc;
 
-using s = AccessibilityAnnouncements.NativeTextMarker;
-
 using System.Collections.Generic;
 
 using System;
@@ -78,7 +76,7 @@ namespace AccessibilityAnnouncements
             new Dictionary<Selectable, Navigation> ();
 
         // Добавленные обертки; удаляются вместе с созданными ими Selectable.
-        private static readonly List<s> Wrappers = new List<s> ();
+        private static readonly List<NativeTextMarker> Wrappers = new List<NativeTextMarker> ();
 
         // Имена спрайтов атласа в порядке таблицы спрайтов.
         private static readonly List<string> SpriteNames = new List<string> ();
@@ -99,7 +97,7 @@ namespace AccessibilityAnnouncements
 
         private static Selectable lastFocused;
 
-        private static s spriteWrapper;
+        private static NativeTextMarker spriteWrapper;
 
         private static int spriteIndex;
 
@@ -535,14 +533,14 @@ namespace AccessibilityAnnouncements
         private static bool TryAddWrapper (GameObject target,
                                            ElementKind kind,
                                            string text,
-                                           out s wrapper)
+                                           out NativeTextMarker wrapper)
         {
             wrapper = null;
 
             // A target that already has a wrapper is reported as a failure, so no object is
             // wrapped twice.
             if (target == null ||
-                target.GetComponent<s> () != null) {
+                target.GetComponent<NativeTextMarker> () != null) {
                 ReportFailure (StringTable.aKf ());
 
                 return false;
@@ -577,7 +575,7 @@ namespace AccessibilityAnnouncements
             }
 
             wrapper =
-                target.AddComponent<s> ();
+                target.AddComponent<NativeTextMarker> ();
 
             if (wrapper == null) {
                 // If adding the wrapper fails, the Selectable just added is removed, so no orphan
@@ -605,7 +603,7 @@ namespace AccessibilityAnnouncements
             for (int index = 0;
                  index < Wrappers.Count;
                  index++) {
-                s wrapper =
+                NativeTextMarker wrapper =
                     Wrappers [index];
 
                 if (wrapper == null ||
@@ -628,7 +626,7 @@ namespace AccessibilityAnnouncements
         {
             return EventSystem.current != null &&
                    EventSystem.current.currentSelectedGameObject != null &&
-                   EventSystem.current.currentSelectedGameObject.GetComponentInParent<s> (true) !=
+                   EventSystem.current.currentSelectedGameObject.GetComponentInParent<NativeTextMarker> (true) !=
                        null;
         }
 
@@ -686,7 +684,7 @@ namespace AccessibilityAnnouncements
             for (int index = 0;
                  index < Wrappers.Count;
                  index++) {
-                s wrapper =
+                NativeTextMarker wrapper =
                     Wrappers [index];
 
                 if (wrapper == null) {
@@ -914,7 +912,7 @@ namespace AccessibilityAnnouncements
                     null ||
                 selectable.GetComponentInParent<CharacterSheetSkillButtonBhv> (true) !=
                     null ||
-                selectable.GetComponentInParent<s> (true) !=
+                selectable.GetComponentInParent<NativeTextMarker> (true) !=
                     null) {
                 return true;
             }
@@ -1089,7 +1087,7 @@ namespace AccessibilityAnnouncements
         /// <summary>
         /// Only horizontal moves are handled; vertical moves are left to the explicit navigation.
         /// </summary>
-        internal static void OnMove (s wrapper,
+        internal static void OnMove (NativeTextMarker wrapper,
                                      AxisEventData axisEvent)
         {
             if (axisEvent == null ||

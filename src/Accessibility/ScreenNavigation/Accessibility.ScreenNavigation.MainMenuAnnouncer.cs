@@ -21,7 +21,6 @@ using KingdomAccessibility;
 
 namespace Accessibility.ScreenNavigation
 {
-    using i = ModOptionsAnnouncementProfile;
 
     /// <summary>
     /// Tracks a main-menu lock taken while a mod screen widget is open and undoes it when that
@@ -202,16 +201,16 @@ namespace Accessibility.ScreenNavigation
         /// stray separator in the speech.
         /// </summary>
         internal static string FormatItemSpeech(string title, bool active, string targetText, string targetContext,
-            i wording)
+            ModOptionsAnnouncementProfile wording)
         {
             string quest = Loc.Get(active ? StringTable.aDM() : StringTable.aDl());
             string sanitizedTitle = JoinParts(new string[] { title, quest });
-            if (wording == i.a)
+            if (wording == ModOptionsAnnouncementProfile.ImportedModExpandedSection)
             {
                 return Loc.Get(StringTable.aDm(), new object[] { sanitizedTitle });
             }
 
-            if (wording == i.B)
+            if (wording == ModOptionsAnnouncementProfile.ImportedModExpandable)
             {
                 return Loc.Get(StringTable.aDN(), new object[] { JoinParts(new string[] { title, targetContext }) });
             }

@@ -18,8 +18,6 @@ using UnityEngine.UI;
 
 namespace Accessibility.ScreenNavigation
 {
-    using L = LabelKind;
-
     internal static class OptionsSpeechHelper
     {
         public static string GetOptionSpeech(GameObject currentObject)
@@ -152,27 +150,27 @@ namespace Accessibility.ScreenNavigation
             bool selectedTab = screenActive && IsTabSelected(instance, optionTab, eventSystem);
             bool hasOptionContext = false;
             Selectable target = screenActive ? FindFirstOptionSelectable(instance, out hasOptionContext) : null;
-            L outcome = LabelKindResolver.ResolveLabelKind(screenActive, selectedTab, hasOptionContext, target != null);
+            LabelKind outcome = LabelKindResolver.ResolveLabelKind(screenActive, selectedTab, hasOptionContext, target != null);
 
-            if (outcome == L.None)
+            if (outcome == LabelKind.Untracked)
             {
                 ModLog.LogNotice(StringTable.adD());
                 return;
             }
 
-            if (outcome == L.a)
+            if (outcome == LabelKind.TabNotSelected)
             {
                 ModLog.LogNotice(string.Format(StringTable.@add(), optionTab, GetPath(eventSystem?.currentSelectedGameObject?.transform)));
                 return;
             }
 
-            if (outcome == L.B)
+            if (outcome == LabelKind.GroupNotSelected)
             {
                 ModLog.LogNotice(StringTable.adE());
                 return;
             }
 
-            if (outcome == L.b)
+            if (outcome == LabelKind.NoSelectable)
             {
                 ModLog.LogNotice(StringTable.ade());
                 ScreenReaderService.Say(Loc.Get(StringTable.adF()));

@@ -1,25 +1,23 @@
 namespace Accessibility.ScreenNavigation
 {
-    using T = OptionRouteAction;
-
     internal static class BoolChoiceResolver
     {
         /// <summary>
         /// The first flag wins over the second; the second is checked only when the first is false.
         /// </summary>
-        internal static T ResolveChoice(bool first, bool second)
+        internal static OptionRouteAction ResolveChoice(bool first, bool second)
         {
             if (first)
             {
-                return T.A;
+                return OptionRouteAction.AnnounceCurrentRoute;
             }
 
             if (!second)
             {
-                return T.a;
+                return OptionRouteAction.NoRoute;
             }
 
-            return T.B;
+            return OptionRouteAction.FocusFallbackRoute;
         }
     }
 }

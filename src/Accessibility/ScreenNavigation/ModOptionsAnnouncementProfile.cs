@@ -1,16 +1,13 @@
 namespace Accessibility.ScreenNavigation
 {
     /// <summary>
-    /// Wording of a mod item's speech in SpeechFormatter.FormatItemSpeech, which names the first
-    /// two values i.a and i.B: the toggle (title and state), the expand button (title and
-    /// description), or the header (every part).
+    /// Wording of a mod item's speech in SpeechFormatter.FormatItemSpeech: the toggle (title and
+    /// state), the expand button (title and description), or the header (every part).
     /// </summary>
     internal enum ModOptionsAnnouncementProfile
     {
         ImportedModExpandedSection,
         ImportedModExpandable,
-        ImportedModHeader,
-        a = ImportedModExpandedSection,
-        B = ImportedModExpandable
+        ImportedModHeader
     }
 }

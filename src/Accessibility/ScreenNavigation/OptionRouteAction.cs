@@ -2,15 +2,12 @@ namespace Accessibility.ScreenNavigation
 {
     /// <summary>
     /// What the controls page does on open: speak the focused route, do nothing, or move focus to
-    /// the first usable route. BoolChoiceResolver names the same values T.A, T.a and T.B.
+    /// the first usable route.
     /// </summary>
     internal enum OptionRouteAction
     {
         AnnounceCurrentRoute,
         NoRoute,
-        FocusFallbackRoute,
-        A = AnnounceCurrentRoute,
-        a = NoRoute,
-        B = FocusFallbackRoute
+        FocusFallbackRoute
     }
 }

@@ -12,8 +12,6 @@ using UnityEngine.UI;
 
 namespace Accessibility.ScreenNavigation
 {
-    using r = OptionsMenuTabKind;
-
     internal static class OptionsMenuAnnouncer4
     {
         /// <summary>
@@ -70,26 +68,26 @@ namespace Accessibility.ScreenNavigation
             Selectable target = pageActive ? GetFirstFocusableSelectable(tab.m_page) : null;
             // The resolver checks its flags in order, so an earlier failed condition hides every
             // later one.
-            r state = SelectionStateResolver.ResolveSelectionState(isOpen, tabSelected, pageActive, target != null);
-            if (state == r.A)
+            OptionsMenuTabKind state = SelectionStateResolver.ResolveSelectionState(isOpen, tabSelected, pageActive, target != null);
+            if (state == OptionsMenuTabKind.MenuNotRegistered)
             {
                 ModLog.LogNotice(StringTable.aES());
                 return;
             }
 
-            if (state == r.a)
+            if (state == OptionsMenuTabKind.TabNotSelected)
             {
                 ModLog.LogNotice(string.Format(StringTable.aEs(), tabIndex, GetPath(eventSystem?.currentSelectedGameObject?.transform)));
                 return;
             }
 
-            if (state == r.B)
+            if (state == OptionsMenuTabKind.PageNotShown)
             {
                 ModLog.LogNotice(StringTable.aET());
                 return;
             }
 
-            if (state == r.b)
+            if (state == OptionsMenuTabKind.NoTarget)
             {
                 ModLog.LogNotice(StringTable.aEt());
                 ScreenReaderService.Say(Dd2Accessibility.Localization.Loc.Get(StringTable.aEU()));

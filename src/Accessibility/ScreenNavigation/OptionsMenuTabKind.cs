@@ -2,7 +2,7 @@ namespace Accessibility.ScreenNavigation
 {
     /// <summary>
     /// Outcome of the options tab checks (FocusStateResolver2, SelectionStateResolver): the first
-    /// failing check, or SelectTarget. SelectionStateResolver names the same values r.A to r.C.
+    /// failing check, or SelectTarget.
     /// </summary>
     internal enum OptionsMenuTabKind
     {
@@ -10,11 +10,6 @@ namespace Accessibility.ScreenNavigation
         TabNotSelected,
         PageNotShown,
         NoTarget,
-        SelectTarget,
-        A = MenuNotRegistered,
-        a = TabNotSelected,
-        B = PageNotShown,
-        b = NoTarget,
-        C = SelectTarget
+        SelectTarget
     }
 }

@@ -1,36 +1,34 @@
 namespace Accessibility.ScreenNavigation
 {
-    using r = OptionsMenuTabKind;
-
     internal static class SelectionStateResolver
     {
         /// <summary>
         /// Flags are checked in argument order and the first false one decides the state; all true
-        /// gives C.
+        /// gives SelectTarget.
         /// </summary>
-        internal static r ResolveSelectionState(bool menuOpen, bool tabSelected, bool pageActive, bool hasTarget)
+        internal static OptionsMenuTabKind ResolveSelectionState(bool menuOpen, bool tabSelected, bool pageActive, bool hasTarget)
         {
             if (!menuOpen)
             {
-                return r.A;
+                return OptionsMenuTabKind.MenuNotRegistered;
             }
 
             if (!tabSelected)
             {
-                return r.a;
+                return OptionsMenuTabKind.TabNotSelected;
             }
 
             if (!pageActive)
             {
-                return r.B;
+                return OptionsMenuTabKind.PageNotShown;
             }
 
             if (!hasTarget)
             {
-                return r.b;
+                return OptionsMenuTabKind.NoTarget;
             }
 
-            return r.C;
+            return OptionsMenuTabKind.SelectTarget;
         }
     }
 }
