@@ -20,7 +20,7 @@ namespace KingdomAccessibility
         {
             string value = Dd2Accessibility.Text.TextSanitizer.ForLog(text);
 
-            if (!Dd2Accessibility.Text.TextSanitizer.a(value))
+            if (!Dd2Accessibility.Text.TextSanitizer.HasPlaceholder(value))
                 return value;
 
             if (item == null)
@@ -38,7 +38,7 @@ namespace KingdomAccessibility
 
             string desc;
 
-            if (!Dd2Accessibility.Text.TextSanitizer.A(value, lines, out desc))
+            if (!Dd2Accessibility.Text.TextSanitizer.TryFillPlaceholders(value, lines, out desc))
                 return Fallback(value, StringTable.Xs());
 
             return desc;
@@ -53,7 +53,7 @@ namespace KingdomAccessibility
             ModLog.LogWarning2(StringTable.XT() + reason);
             string value = Dd2Accessibility.Localization.Loc.Get(StringTable.Text476());
 
-            if (Dd2Accessibility.Text.TextSanitizer.A(description, new[] { value }, out string desc))
+            if (Dd2Accessibility.Text.TextSanitizer.TryFillPlaceholders(description, new[] { value }, out string desc))
                 return desc;
 
             ModLog.LogWarning2(StringTable.Xt());

@@ -43,7 +43,7 @@ namespace Dd2Accessibility.Text
         /// sanitizes the result. False, with an empty result, when the text asks for more values
         /// than there are or is not a valid format.
         /// </summary>
-        public static bool A(string format, string[] values, out string text)
+        public static bool TryFillPlaceholders(string format, string[] values, out string text)
         {
             try
             {
@@ -60,7 +60,7 @@ namespace Dd2Accessibility.Text
         /// <summary>
         /// True when the text still holds an unfilled format placeholder such as {0}.
         /// </summary>
-        public static bool a(string text)
+        public static bool HasPlaceholder(string text)
         {
             return FormatPlaceholder.IsMatch(text);
         }
