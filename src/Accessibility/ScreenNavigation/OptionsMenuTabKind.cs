@@ -1,7 +1,7 @@
 namespace Accessibility.ScreenNavigation
 {
     /// <summary>
-    /// Outcome of the options tab checks (FocusStateResolver2, SelectionStateResolver): the first
+    /// Outcome of the options tab checks (GameplayFocusStateResolver, SelectionStateResolver): the first
     /// failing check, or SelectTarget.
     /// </summary>
     internal enum OptionsMenuTabKind

@@ -30,9 +30,9 @@ namespace Dd2Accessibility.Patches
                 // has a focused control.
                 OptionsMenuFocuser.FocusFirstOptionControl(__instance);
                 OptionsMenuAnnouncer.OnOptionsMenuOpened(__instance);
-                OptionsMenuAnnouncer4.AnnounceMenuOpened(__instance);
-                OptionsMenuAnnouncer3.RegisterMenu(__instance);
-                OptionsMenuAnnouncer2.AnnounceMenuOpened(__instance);
+                GraphicsOptionsAnnouncer.AnnounceMenuOpened(__instance);
+                GameplayOptionsAnnouncer.RegisterMenu(__instance);
+                ControlsOptionsAnnouncer.AnnounceMenuOpened(__instance);
                 // Opening fans out to every announcer and the navigator. Closing, tab changes and
                 // item changes must reach the same set, or one helper keeps stale menu state.
                 OptionsMenuNavigator.RegisterMenu(__instance);
@@ -46,9 +46,9 @@ namespace Dd2Accessibility.Patches
             {
                 // These unregister the same helpers that registered when the menu opened.
                 OptionsMenuAnnouncer.OnOptionsMenuClosed(__instance);
-                OptionsMenuAnnouncer4.TrackMenuClosed(__instance);
-                OptionsMenuAnnouncer3.UnregisterMenu(__instance);
-                OptionsMenuAnnouncer2.AnnounceMenuClosed(__instance);
+                GraphicsOptionsAnnouncer.TrackMenuClosed(__instance);
+                GameplayOptionsAnnouncer.UnregisterMenu(__instance);
+                ControlsOptionsAnnouncer.AnnounceMenuClosed(__instance);
                 OptionsMenuNavigator.UnregisterMenu(__instance);
             }
         }
@@ -59,9 +59,9 @@ namespace Dd2Accessibility.Patches
             private static void Postfix(OptionsMenuUiBhv __instance, int buttonIndex)
             {
                 OptionsMenuAnnouncer.OnOptionsTabChanged(__instance, buttonIndex);
-                OptionsMenuAnnouncer4.AnnounceTabFocus(__instance, buttonIndex);
-                OptionsMenuAnnouncer3.NavigateToTab(__instance, buttonIndex);
-                OptionsMenuAnnouncer2.SelectTab(__instance, buttonIndex);
+                GraphicsOptionsAnnouncer.AnnounceTabFocus(__instance, buttonIndex);
+                GameplayOptionsAnnouncer.NavigateToTab(__instance, buttonIndex);
+                ControlsOptionsAnnouncer.SelectTab(__instance, buttonIndex);
                 // The tab index is forwarded unchanged to every helper, so they all agree on the
                 // active tab.
                 OptionsMenuNavigator.SelectTab(__instance, buttonIndex);
@@ -101,8 +101,8 @@ namespace Dd2Accessibility.Patches
             private static void Postfix(OptionsItemBhv __instance)
             {
                 OptionsMenuAnnouncer.OnOptionItemSelected(__instance);
-                OptionsMenuAnnouncer4.AnnounceOptionItem(__instance);
-                OptionsMenuAnnouncer2.AnnounceOptionItem(__instance);
+                GraphicsOptionsAnnouncer.AnnounceOptionItem(__instance);
+                ControlsOptionsAnnouncer.AnnounceOptionItem(__instance);
             }
         }
 
@@ -112,10 +112,10 @@ namespace Dd2Accessibility.Patches
             private static void Postfix(OptionsItemBhv __instance)
             {
                 OptionsMenuAnnouncer.OnOptionItemSelected(__instance);
-                OptionsMenuAnnouncer4.AnnounceOptionItem(__instance);
-                // Toggles also reach OptionsMenuAnnouncer3, which slider changes do not.
-                OptionsMenuAnnouncer3.AnnounceOptionItem(__instance);
-                OptionsMenuAnnouncer2.AnnounceOptionItem(__instance);
+                GraphicsOptionsAnnouncer.AnnounceOptionItem(__instance);
+                // Toggles also reach GameplayOptionsAnnouncer, which slider changes do not.
+                GameplayOptionsAnnouncer.AnnounceOptionItem(__instance);
+                ControlsOptionsAnnouncer.AnnounceOptionItem(__instance);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Dd2Accessibility.Patches
             private static void Postfix()
             {
                 // The widget type name is passed as a string to identify the source.
-                OptionsMenuAnnouncer3.AnnounceSelection("LanguageWidgetBhv");
+                GameplayOptionsAnnouncer.AnnounceSelection("LanguageWidgetBhv");
             }
         }
 
@@ -134,7 +134,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix()
             {
-                OptionsMenuAnnouncer3.AnnounceSelection("InputDeviceHandlingWidgetBhv");
+                GameplayOptionsAnnouncer.AnnounceSelection("InputDeviceHandlingWidgetBhv");
             }
         }
 
@@ -143,7 +143,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix()
             {
-                OptionsMenuAnnouncer4.AnnounceCurrentSelection("WindowModeWidgetBhv");
+                GraphicsOptionsAnnouncer.AnnounceCurrentSelection("WindowModeWidgetBhv");
             }
         }
 
@@ -152,7 +152,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix()
             {
-                OptionsMenuAnnouncer4.AnnounceCurrentSelection("ScreenResolutionWidgetBhv");
+                GraphicsOptionsAnnouncer.AnnounceCurrentSelection("ScreenResolutionWidgetBhv");
             }
         }
 
@@ -177,7 +177,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix()
             {
-                OptionsMenuAnnouncer4.AnnounceCurrentSelection("MonitorPickerBhv");
+                GraphicsOptionsAnnouncer.AnnounceCurrentSelection("MonitorPickerBhv");
             }
         }
 
@@ -186,7 +186,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix()
             {
-                OptionsMenuAnnouncer4.AnnounceCurrentSelection("MaxFPSDropdownBhv");
+                GraphicsOptionsAnnouncer.AnnounceCurrentSelection("MaxFPSDropdownBhv");
             }
         }
 
@@ -195,7 +195,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix()
             {
-                OptionsMenuAnnouncer4.AnnounceCurrentSelection("VSyncToggleBhv");
+                GraphicsOptionsAnnouncer.AnnounceCurrentSelection("VSyncToggleBhv");
             }
         }
 
@@ -204,7 +204,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix()
             {
-                OptionsMenuAnnouncer4.AnnounceCurrentSelection("QualityLevelSliderBhv");
+                GraphicsOptionsAnnouncer.AnnounceCurrentSelection("QualityLevelSliderBhv");
             }
         }
 
@@ -215,7 +215,7 @@ namespace Dd2Accessibility.Patches
             {
                 // Announcements follow the binding container opening and closing, so the reader
                 // knows when key rebinding starts and ends.
-                OptionsMenuAnnouncer2.AnnounceBindingFocus(__instance);
+                ControlsOptionsAnnouncer.AnnounceBindingFocus(__instance);
             }
         }
 
@@ -224,7 +224,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix(InputBindingsWidgetBhv __instance)
             {
-                OptionsMenuAnnouncer2.AnnounceBindingExit(__instance);
+                ControlsOptionsAnnouncer.AnnounceBindingExit(__instance);
             }
         }
 
@@ -235,7 +235,7 @@ namespace Dd2Accessibility.Patches
             {
                 // The method name is passed as a string so the announcer can tell which rebind
                 // step triggered it.
-                OptionsMenuAnnouncer2.AnnounceRebindAction(__instance, "OnInputActionSelected");
+                ControlsOptionsAnnouncer.AnnounceRebindAction(__instance, "OnInputActionSelected");
             }
         }
 
@@ -244,7 +244,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix(RebindInputActionBhv __instance)
             {
-                OptionsMenuAnnouncer2.AnnounceRebindAction(__instance, "RefreshLabels");
+                ControlsOptionsAnnouncer.AnnounceRebindAction(__instance, "RefreshLabels");
             }
         }
 
@@ -253,7 +253,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix(RebindInputActionBhv __instance)
             {
-                OptionsMenuAnnouncer2.AnnounceRebindAction(__instance, "ResetBinding");
+                ControlsOptionsAnnouncer.AnnounceRebindAction(__instance, "ResetBinding");
             }
         }
 
@@ -262,7 +262,7 @@ namespace Dd2Accessibility.Patches
         {
             private static void Postfix(RebindInputActionBhv __instance)
             {
-                OptionsMenuAnnouncer2.AnnounceRebindAction(__instance, "ClearBinding");
+                ControlsOptionsAnnouncer.AnnounceRebindAction(__instance, "ClearBinding");
             }
         }
 

@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 
 namespace Accessibility.ScreenNavigation {
-    internal static class FocusStateResolver2 {
+    internal static class GameplayFocusStateResolver {
         /// <summary>
         /// Checks run in order, and the first one that fails names the state. For example,
         /// registered, tab selected and page shown but with no target gives NoTarget.

@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 namespace Accessibility.ScreenNavigation
 {
-    internal static class OptionsMenuAnnouncer4
+    internal static class GraphicsOptionsAnnouncer
     {
         /// <summary>
         /// Instance IDs of menus seen opening; later announcements are ignored for any menu not in

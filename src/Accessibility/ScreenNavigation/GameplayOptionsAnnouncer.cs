@@ -17,7 +17,7 @@ namespace Accessibility.ScreenNavigation {
     /// Speaks options-menu focus changes on gameplay pages and moves focus when a gameplay tab
     /// opens. Only menus that have been registered are handled.
     /// </summary>
-    internal static class OptionsMenuAnnouncer3 {
+    internal static class GameplayOptionsAnnouncer {
         /// <summary>
         /// Menus are keyed by Unity instance ID. A menu that is never unregistered stays in the set
         /// after it is destroyed.
@@ -53,7 +53,7 @@ namespace Accessibility.ScreenNavigation {
                 return;
             }
 
-            // Every input is computed up front so that FocusStateResolver2 alone decides the
+            // Every input is computed up front so that GameplayFocusStateResolver alone decides the
             // outcome. An unregistered menu never reads its tabs.
             bool isRegistered = registeredMenus.Contains(menu.GetInstanceID());
             EventSystem eventSystem = EventSystem.current;
@@ -67,7 +67,7 @@ namespace Accessibility.ScreenNavigation {
             // This avoids landing on a silent control.
             Selectable target = hasGameplayPage ? FindSpeakableSelectable(tab.m_page) : null;
 
-            switch (FocusStateResolver2.ResolveFocusState(isRegistered, tabSelected, hasGameplayPage, target != null)) {
+            switch (GameplayFocusStateResolver.ResolveFocusState(isRegistered, tabSelected, hasGameplayPage, target != null)) {
                 case OptionsMenuTabKind.MenuNotRegistered:
                     ModLog.LogNotice(StringTable.CachedText3135());
                     break;

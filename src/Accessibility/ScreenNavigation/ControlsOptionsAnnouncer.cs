@@ -19,7 +19,7 @@ namespace Accessibility.ScreenNavigation;
 /// Per-menu tracking keyed by Unity instance ID; a menu is only announced on after
 /// AnnounceMenuOpened has registered it and until AnnounceMenuClosed removes it.
 /// </summary>
-internal static class OptionsMenuAnnouncer2
+internal static class ControlsOptionsAnnouncer
 {
     /// <summary>
     /// Instance IDs of menus that have been opened and not yet closed; lookups elsewhere return
