@@ -467,8 +467,6 @@ namespace UnityEngine.InputSystem
 
             public bool canceled { get; private set; }
 
-            public bool completed { get; private set; }
-
             public InputControl selectedControl { get; private set; }
 
             public RebindingOperation OnPotentialMatch(Action<RebindingOperation> callback)
@@ -493,7 +491,6 @@ namespace UnityEngine.InputSystem
 
             public void Complete()
             {
-                completed = true;
                 started = false;
                 Started.Remove(this);
             }

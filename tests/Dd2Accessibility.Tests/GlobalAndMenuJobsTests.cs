@@ -313,7 +313,7 @@ namespace Dd2Accessibility.Tests
                 Keyboard.Press("Shift+F2");
                 Assert.True(rebind.canceled);
                 Assert.False(taken.canceled);
-                Assert.True(taken.completed);
+                Assert.False(taken.started);
                 Assert.Equal("f2", taken.selectedControl.name, ignoreCase: true);
                 Assert.Empty(ScreenReader.Spoken);
             }
