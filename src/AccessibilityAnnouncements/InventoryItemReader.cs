@@ -183,8 +183,9 @@ namespace AccessibilityAnnouncements
         }
 
         /// <summary>
-        /// Fills the first localized variant of the key with the discard binding label. An empty
-        /// result means the prompt could not be built, and the reason has already been reported.
+        /// Fills the first localized variant of the key with the binding label of the subject's
+        /// button token, @{Sell} or @{Discard}. An empty result means the prompt could not be
+        /// built, and the reason has already been reported.
         /// </summary>
         private static string FormatButtonPrompt(string key, string subject)
         {
@@ -203,7 +204,7 @@ namespace AccessibilityAnnouncements
                 return string.Empty;
             }
 
-            var buttonLabel = global::Accessibility.ContextAnnouncer.GetBindingLabel(DiscardPromptToken);
+            var buttonLabel = global::Accessibility.ContextAnnouncer.GetBindingLabel(subject);
             if (string.IsNullOrWhiteSpace(buttonLabel))
             {
                 ReportMissingInfo(subject, "missing discard button prompt");

@@ -5,11 +5,13 @@ using App.Text;
 using Assets.Code.Actor;
 using Assets.Code.Bark;
 using Assets.Code.Boss;
+using Assets.Code.Cost;
 using Assets.Code.Data;
 using Assets.Code.Game;
 using Assets.Code.Inputs;
 using Assets.Code.Item;
 using Assets.Code.Library;
+using Assets.Code.Player;
 using Assets.Code.Run;
 using Assets.Code.Source;
 using Assets.Code.Story;
@@ -310,6 +312,24 @@ namespace Dd2Accessibility.Tests
                 store.ItemContainerBhv.RemoveElement(0);
                 Assert.Same(shovel.gameObject, EventSystem.current.currentSelectedGameObject);
 
+                // Selling: the inventory opens over the store, and a sellable item's hint names the
+                // sell button.
+                UiScreenBhv bagScreen = Make<UiScreenBhv>("Inventory screen");
+                InventoryUiBhv bag = Make<InventoryUiBhv>("Inventory", bagScreen);
+                bag.ItemContainerBhv = Make<PlayerInventoryItemContainerBhv>("Bag", bag);
+                PlayerInventoryItemBhv salve = Make<PlayerInventoryItemBhv>("Salve", bag.ItemContainerBhv);
+                salve.Item = new ItemInstance(new ItemDefinition { m_id = "Salve", m_canDiscard = true, SellCostDefinition = new CostDefinition { m_itemQty = 4, ItemId = "gold" } }, 1, 0, false);
+                salve.ItemContainer = bag.ItemContainerBhv;
+                salve.Selectable = salve.gameObject.AddComponent<Button>();
+                stack.m_screens.Add(new ScreenStackBhv.ScreenOrderItem { m_screenObj = bagScreen.gameObject });
+                CommonUiBhv.Instance.m_activeInventoryInstance = bagScreen;
+                GameTypeMgr.Instance = new GameTypeMgr { PlayerInventory = new PlayerItemInventory { m_isSellingActive = true } };
+                GameModeMgr.CurrentMode = GameModeType.DRIVING;
+                Singleton<GameLocalization>.Instance = new GameLocalization();
+                Singleton<GameLocalization>.Instance.m_localizedStrings["gamepad_item_sell_value"] = new List<string> { "Sell with {0}" };
+                EventSystem.current.SetSelectedGameObject(salve.gameObject);
+                Assert.Contains("Sell with @{Sell}", ScreenReader.Spoken[ScreenReader.Spoken.Count - 1]);
+
                 store.OnScreenCloseStart();
                 Assert.Equal(original.mode, shovel.navigation.mode);
                 Assert.Null(shovel.navigation.selectOnDown);
@@ -319,6 +339,9 @@ namespace Dd2Accessibility.Tests
                 ScreenStackBhv.Instance = null;
                 CommonUiBhv.Instance = null;
                 InputSystemBhv.Instance = null;
+                GameTypeMgr.Instance = null;
+                GameModeMgr.CurrentMode = default;
+                Singleton<GameLocalization>.Instance = null;
             }
         }
 
