@@ -58,12 +58,12 @@ namespace AccessibilityAnnouncements
                 return false;
             }
 
-            // When any location rank is enabled, the elemental ranks are spoken under the location
-            // wording instead of the elemental wording. With no location ranks, a blank elemental
+            // When any location rank is enabled, the location ranks are spoken under the location
+            // wording instead of the elemental ranks. With no location ranks, a blank elemental
             // list is simply skipped.
             if (includeLocation && HasAnyEnabledRank(locationRanks))
             {
-                if (!TryFormatRanks(elemental, skill.Id, out var locationText) || string.IsNullOrWhiteSpace(locationText))
+                if (!TryFormatRanks(locationRanks, skill.Id, out var locationText) || string.IsNullOrWhiteSpace(locationText))
                 {
                     ModLog.LogWarning2(LocalizationKeys.SkillAffixAnnouncerLocaleResolveFailedPrefix + skill.Id);
                     return false;
