@@ -330,11 +330,11 @@ namespace AccessibilityAnnouncements
             startParams = new StoryTriggerData(
                 storyType,
                 new List<string>(tags),
-                storyType.GetName(),
+                anyTag,
                 trigger.CombatArenaBgOverride,
                 trigger.BattleConfigurationTableId,
                 tile.GetNodeSubType(),
-                anyTag,
+                storyType.GetName(),
                 tint);
             return true;
         }
