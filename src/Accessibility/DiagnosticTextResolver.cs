@@ -521,7 +521,7 @@ namespace Accessibility
             string directionName = direction == ActorNavigationDirection.Previous
                 ? StringTable.Text576()
                 : StringTable.Text575();
-            // Arguments in order: started true, performed and canceled false, value 1.
+            // Arguments in order: performed true, canceled and started false, value 1.
             InputActionDelegateValues values = new InputActionDelegateValues(
                 true,
                 false,
